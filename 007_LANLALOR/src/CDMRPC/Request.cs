@@ -1,0 +1,9 @@
+namespace CDMRPC
+{
+    /// <summary>
+    /// Adds no fields of its own, so it goes over the wire exactly as a Payload.
+    /// </summary>
+    public class Request : Payload
+    {
+    }
+}
