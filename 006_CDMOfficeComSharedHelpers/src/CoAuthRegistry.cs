@@ -128,9 +128,9 @@ namespace CDMOfficeComShared.Helpers
 			else
 				hklm = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry32);
 
-			string writeLogToFile = (string)hklm.OpenSubKey(@"SOFTWARE\IAM Cloud\CloudDriveMapper\CoAuthSettings")?.GetValue("WriteLogToFile");
-			string verboseSetting = (string)hklm.OpenSubKey(@"SOFTWARE\IAM Cloud\CloudDriveMapper\CoAuthSettings")?.GetValue("Verbose");
-			string writetoeventlog = (string)hklm.OpenSubKey(@"SOFTWARE\IAM Cloud\CloudDriveMapper\CoAuthSettings")?.GetValue("WriteToEventLog");
+			string writeLogToFile = (string)hklm.OpenSubKey(@"SOFTWARE\TelmeMex\CloudDriveMapper\CoAuthSettings")?.GetValue("WriteLogToFile");
+			string verboseSetting = (string)hklm.OpenSubKey(@"SOFTWARE\TelmeMex\CloudDriveMapper\CoAuthSettings")?.GetValue("Verbose");
+			string writetoeventlog = (string)hklm.OpenSubKey(@"SOFTWARE\TelmeMex\CloudDriveMapper\CoAuthSettings")?.GetValue("WriteToEventLog");
 
 			Boolean.TryParse(verboseSetting, out bool verbose);
 			Boolean.TryParse(writetoeventlog, out bool writeToEventLog);
@@ -146,7 +146,7 @@ namespace CDMOfficeComShared.Helpers
 				hklm = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry32);
 			
 			// Returns null when the CoAuthSettings key or the LoggedInUser value does not exist.
-			return (string)hklm.OpenSubKey(@"SOFTWARE\IAM Cloud\CloudDriveMapper\CoAuthSettings")?.GetValue("LoggedInUser");
+			return (string)hklm.OpenSubKey(@"SOFTWARE\TelmeMex\CloudDriveMapper\CoAuthSettings")?.GetValue("LoggedInUser");
 		}
 		private void RegistryMRURemoval(RegistryKey baseKey, OfficeDetails application, string originaldoc)
 		{
