@@ -1,0 +1,212 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System.Text;
+using System.Text.RegularExpressions;
+using FENDAVIO.Helper;
+using FENDAVIO.Helper.MSAL;
+using LANLALOR.CDM.Models;
+using Logger;
+using Newtonsoft.Json;
+using TelmeMex.Network;
+
+namespace FENDAVIO
+{
+    /// <summary>
+    /// The session work behind Main2 and its timers: connects the prepared drives, keeps them
+    /// connected, rebuilds the discovered drive lists and tells the Office add-ins which letters
+    /// are mapped.
+    /// </summary>
+    public static class TimerControls
+    {
+        private static readonly EventLogger log = new EventLogger(LogSource.CloudDriveMapper);
+        private static readonly object sessionLock = new object();
+        private const int INTERNET_COOKIE_HTTPONLY = 0x00002000;
+
+        public static DateTime MSTeamLastRebuild;
+        public static DateTime ShortcutsLastRebuild;
+
+        [DllImport("wininet.dll", CharSet = CharSet.Unicode, SetLastError = true)]
+        private static extern int InternetSetCookieEx(string url, string cookieName, string cookieData, int flags, IntPtr reserved);
+
+        [DllImport("mpr.dll", CharSet = CharSet.Unicode)]
+        private static extern int WNetGetConnection(string localName, StringBuilder remoteName, ref int length);
+
+        /// <summary>
+        /// Connects every prepared (Online) drive that is not connected: all of them when
+        /// allDrives is set, otherwise (the session tick) those that were connected and have
+        /// dropped. force first renews the sign-in. Returns false when a drive failed, so the
+        /// caller can try again with force.
+        /// </summary>
+        public static bool SessionHandler(bool force = false, bool afterDrivePrep = false, bool allDrives = false)
+        {
+            if (UserDetails.SignedOut) return true;
+            lock (sessionLock)
+            {
+                try
+                {
+                    log.Entry(39810, EventLogEntryType.Information, true, $" force={force} prep={afterDrivePrep} all={allDrives}");
+                    if (force) RenewSignIn();
+                    if (!UserDetails.IsAuthenticated) return false;
+
+                    bool allMapped = true;
+                    foreach (var mdg in MappingDataList.AllMappings.ToList())
+                    {
+                        if (mdg.driveStatus != DriveStatus.Online || string.IsNullOrEmpty(mdg.driveLetter)) continue;
+                        bool present = Directory.Exists(mdg.driveLetter + @":\");
+                        if (mdg.successfullyMapped && present) continue;
+                        if (!mdg.successfullyMapped && !allDrives) continue;
+                        try
+                        {
+                            if (!MapDrive(mdg)) allMapped = false;
+                        }
+                        catch (Exception ex)
+                        {
+                            mdg.successfullyMapped = false;
+                            allMapped = false;
+                            log.Entry(39813, EventLogEntryType.Error, false, $" {mdg.driveLetter}: {ex.Message}");
+                        }
+                    }
+
+                    UserDetails.driveCount = MappingDataList.AllMappings.Count(m => m.successfullyMapped);
+                    WriteCoAuthMappings();
+                    return allMapped;
+                }
+                catch (Exception ex)
+                {
+                    log.Entry(39811, EventLogEntryType.Error, false, $" {ex.Message}");
+                    return false;
+                }
+            }
+        }
+
+        private static void RenewSignIn()
+        {
+            MsalAuthManager.RefreshAuthentication().GetAwaiter().GetResult();
+        }
+
+        /// <summary>
+        /// Hands the drive's sign-in cookies to WinINet (the WebClient redirector sends them), then
+        /// maps the letter; converged drives become a virtual drive on their local folder.
+        /// </summary>
+        private static bool MapDrive(MappingDataGeneric mdg)
+        {
+            string share;
+            if (mdg.isConverged)
+            {
+                share = Path.Combine(GeneralSettings.convergedPath, mdg.driveLetter);
+                Directory.CreateDirectory(share);
+            }
+            else
+            {
+                share = NetworkDrive.RemotePath(mdg.primaryWebUrl?.ToString());
+                if (UserDetails.DriveAuthentications.TryGetValue(mdg.lanlalorId, out AuthenticationResult auth) && auth?.Cookies != null)
+                {
+                    string site = $"{mdg.primaryWebUrl.Scheme}://{mdg.primaryWebUrl.Host}";
+                    InternetSetCookieEx(site, "FedAuth", auth.Cookies.SharepointFedAuth, INTERNET_COOKIE_HTTPONLY, IntPtr.Zero);
+                    InternetSetCookieEx(site, "rtFa", auth.Cookies.SharepointRtFa, INTERNET_COOKIE_HTTPONLY, IntPtr.Zero);
+                }
+            }
+
+            var drive = new NetworkDrive { LocalDrive = mdg.driveLetter, DriveLabel = mdg.driveLabel, ShareName = share };
+            int result = drive.MapDrive(mdg.isConverged);
+            mdg.successfullyMapped = result == 0;
+            log.Entry(mdg.successfullyMapped ? 39812 : 39813, mdg.successfullyMapped ? EventLogEntryType.Information : EventLogEntryType.Error,
+                mdg.successfullyMapped, $" {mdg.driveLetter}: {share} ({result})");
+
+            if (mdg.successfullyMapped && mdg.addToQuickAccess)
+                QuickAccess.AddFolderToQuickAccess(mdg.driveLetter + @":\", mdg.driveLabel, IconHandler.lanlalorIconPath, default);
+            return mdg.successfullyMapped;
+        }
+
+        /// <summary>
+        /// Writes the letter and web address of each mapped drive where the Office add-ins read
+        /// them (CoAuthMappings), so a document saved on the drive can be reopened online.
+        /// </summary>
+        internal static void WriteCoAuthMappings()
+        {
+            var config = new CoAuthConfig();
+            foreach (var m in MappingDataList.AllMappings.Where(m => m.successfullyMapped && !m.isConverged && m.primaryWebUrl != null && !string.IsNullOrEmpty(m.driveLetter)))
+                config.MappingItems.Add(new CoAuthItem(char.ToUpperInvariant(m.driveLetter[0]), m.primaryWebUrl.ToString()));
+
+            try
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(GeneralSettings.CoAuthMappingConfig));
+                File.WriteAllText(GeneralSettings.CoAuthMappingConfig, JsonConvert.SerializeObject(config));
+            }
+            catch (Exception ex)
+            {
+                log.Entry(39814, EventLogEntryType.Warning, false, $" {GeneralSettings.CoAuthMappingConfig}: {ex.Message}");
+            }
+        }
+
+        /// <summary>
+        /// Rediscovers the converged drives from their mapping lines and connects what is new.
+        /// The first pass after mapping only rebuilds the lists whose cache was found stale.
+        /// </summary>
+        public static void driveListRebuild(bool initialRebuild)
+        {
+            if (MappingHandler.MapAllIsInProcess || MappingHandler.DriveRebuildIsInProcess || UserDetails.RawMappedDrives == null) return;
+            MappingHandler.DriveRebuildIsInProcess = true;
+            try
+            {
+                foreach (var raw in UserDetails.RawMappedDrives.ToList())
+                {
+                    var mdg = MappingDataList.AllMappings.FirstOrDefault(m => m.lanlalorId == raw.LanlalorId);
+                    if (mdg == null || !mdg.isConverged || (initialRebuild && !mdg.rebuildCache)) continue;
+                    log.Entry(39815, EventLogEntryType.Information, true, $" {mdg.driveLetter}");
+                    MappingHandler.DrivePrep(Regex.Split(raw.RawValue, @"\[\|\]"), CacheRetrieval.RebuildCache, raw.LanlalorId);
+                }
+                SessionHandler(false, false, true);
+            }
+            catch (Exception ex)
+            {
+                log.Entry(39816, EventLogEntryType.Error, false, $" {ex.Message}");
+            }
+            finally
+            {
+                MappingHandler.DriveRebuildIsInProcess = false;
+            }
+        }
+
+        /// <summary>
+        /// Clears Internet Explorer's (WinINet's) cookies and, unless ignoreUnC is 1, its cached
+        /// files, without showing the browser's dialog.
+        /// </summary>
+        public static void ClearIESilently(int ignoreUnC, string reason = null)
+        {
+            // ClearMyTracksByProcess: 2 = cookies, 8 = temporary internet files
+            int flags = ignoreUnC == 1 ? 2 : 2 | 8;
+            log.Entry(39817, EventLogEntryType.Information, true, $" {flags} {reason}");
+            try
+            {
+                using (var p = Process.Start(new ProcessStartInfo("RunDll32.exe", $"InetCpl.cpl,ClearMyTracksByProcess {flags}") { CreateNoWindow = true, UseShellExecute = false }))
+                    p?.WaitForExit(30000);
+            }
+            catch (Exception ex)
+            {
+                log.Entry(39818, EventLogEntryType.Warning, false, $" {ex.Message}");
+            }
+        }
+
+        /// <summary>
+        /// The remote path a drive ("X:") is connected to, or null when it is not a network drive.
+        /// </summary>
+        public static string GetDrivePath(string localName)
+        {
+            int length = 1024;
+            var remote = new StringBuilder(length);
+            try
+            {
+                return WNetGetConnection(localName, remote, ref length) == 0 ? remote.ToString() : null;
+            }
+            catch (Exception ex)
+            {
+                log.Entry(39819, EventLogEntryType.Warning, true, $" {localName}: {ex.Message}");
+                return null;
+            }
+        }
+    }
+}

@@ -1,0 +1,117 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using CDMRPC;
+using FENDAVIO.Helper.RPC;
+using LANLALOR.CDM.Models;
+using LANLALOR.CDM.Models.RPC;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace FENDAVIO.Tests
+{
+    /// <summary>
+    /// 002's pipe server answering the RPC client of 007, as the Explorer extension calls it.
+    /// </summary>
+    public class RpcServerTests : IDisposable
+    {
+        readonly string dir = Path.Combine(Path.GetTempPath(), "rpc-" + Guid.NewGuid().ToString("N"));
+        readonly MappingDataGeneric drive = new MappingDataGeneric
+        {
+            lanlalorId = Guid.NewGuid(),
+            driveLetter = "S",
+            driveLabel = "Finance",
+            primaryWebUrl = new Uri("https://contoso.sharepoint.com/sites/finance/shared documents"),
+            successfullyMapped = true
+        };
+
+        public RpcServerTests()
+        {
+            new JSONActionHandler().Start();
+            MappingDataList.AllMappings.Clear();
+            MappingDataList.AllMappings.Add(drive);
+            Directory.CreateDirectory(dir);
+        }
+
+        public void Dispose()
+        {
+            MappingDataList.AllMappings.Clear();
+            Directory.Delete(dir, true);
+        }
+
+        internal static JObject Ask(RequestType type, object body = null)
+        {
+            var request = new JSONRequest { RequestType = type, RequestBody = body == null ? null : JObject.FromObject(body) };
+            return new JSONActionTrigger().TriggerRequest(request, 5000).ResponseBody;
+        }
+
+        [Fact]
+        public void ShellDetectionAnswersWithTheProgramsMappings()
+        {
+            var answer = Ask(RequestType.ShellDetection, new JObject()).ToObject<ResponseShellDetection>();
+
+            Assert.True(answer.IsAlive);
+            var mapping = Assert.Single(answer.AllMappings);
+            Assert.Equal("S", mapping.driveLetter);
+            Assert.Equal(drive.lanlalorId, mapping.lanlalorId);
+            Assert.Equal(drive.primaryWebUrl, mapping.primaryWebUrl);
+        }
+
+        [Fact]
+        public void IsMappedFindsADriveByItsAddressOrLetter()
+        {
+            var byUrl = Ask(RequestType.IsMapped, new RequestIsMapped { Path = "https://contoso.sharepoint.com/sites/finance/shared documents/plan.docx" }).ToObject<ResponseIsMapped>();
+            var other = Ask(RequestType.IsMapped, new RequestIsMapped { DriveLetter = "Q" }).ToObject<ResponseIsMapped>();
+
+            Assert.True(byUrl.IsMapped);
+            Assert.Equal("S", byUrl.DriveLetter);
+            Assert.Equal("Finance", byUrl.FriendlyName);
+            Assert.False(other.IsMapped);
+        }
+
+        [Fact]
+        public void GetDrivesLeavesOutTheMappedLetters()
+        {
+            var answer = Ask(RequestType.GetDrives).ToObject<ResponseGetDrives>();
+
+            Assert.DoesNotContain("S", answer.AvailableDrives);
+            Assert.Contains("T", answer.AvailableDrives);
+        }
+
+        [Fact]
+        public void MoveItemMovesTheFileAndRefusesAMissingOne()
+        {
+            string source = Path.Combine(dir, "report.txt"), target = Path.Combine(dir, "cloud", "report.txt");
+            Directory.CreateDirectory(Path.GetDirectoryName(target));
+            File.WriteAllText(source, "data");
+
+            var moved = Ask(RequestType.MoveItem, new RequestMoveItem { SourcePath = source, DestinationPath = target }).ToObject<ResponseMoveItem>();
+            var missing = Ask(RequestType.MoveItem, new RequestMoveItem { SourcePath = source + ".none", DestinationPath = target + "2" }).ToObject<ResponseMoveItem>();
+
+            Assert.True(moved.MoveActioned);
+            for (int i = 0; i < 50 && !File.Exists(target); i++) Thread.Sleep(100);
+            Assert.Equal("data", File.ReadAllText(target));
+            Assert.False(File.Exists(source));
+            Assert.False(missing.MoveActioned);
+        }
+
+        [Fact]
+        public void PreviewOfAnUnknownMappingFails()
+        {
+            var answer = Ask(RequestType.OpenPreviewFileInSPO, new RequestOpenPreveiwInSPO { driveMappingId = Guid.NewGuid(), Path = "a.txt" }).ToObject<ResponseOpenPreviewInSPO>();
+
+            Assert.False(answer.LoadedSuccessfully);
+            Assert.Null(answer.PreviewUrl);
+        }
+
+        [Fact]
+        public void MapReportsFailureWhereWindowsCannotMap()
+        {
+            var answer = Ask(RequestType.Map, new RequestMap { DriveLetter = "T", Path = "https://contoso.sharepoint.com/sites/hr", FriendlyName = "HR" }).ToObject<ResponseMap>();
+
+            Assert.False(answer.MapSuccessful);
+            Assert.False(string.IsNullOrEmpty(answer.Message));
+        }
+    }
+}

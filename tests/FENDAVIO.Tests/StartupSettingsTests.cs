@@ -1,0 +1,69 @@
+using System;
+using System.IO;
+using LANLALOR.CDM.Models;
+using Microsoft.Identity.Client;
+using Microsoft.Win32;
+using Xunit;
+
+namespace FENDAVIO.Tests
+{
+    public class StartupSettingsTests : IDisposable
+    {
+        public StartupSettingsTests()
+        {
+            Clear();
+        }
+
+        public void Dispose() => Clear();
+
+        static void Clear()
+        {
+            Registry.CurrentUser.DeleteSubKeyTree(StartupSettings.ProductKey, false);
+            Registry.LocalMachine.DeleteSubKeyTree(StartupSettings.ProductKey, false);
+        }
+
+        static void Set(RegistryKey hive, string name, string value)
+        {
+            using (var key = hive.CreateSubKey(StartupSettings.ProductKey)) key.SetValue(name, value);
+        }
+
+        [Fact]
+        public void ProcessRegistryTakesTheUsersValueBeforeTheMachines()
+        {
+            Set(Registry.CurrentUser, "MasterSettings", "4096");
+            Set(Registry.LocalMachine, "MasterSettings", "1");
+            Set(Registry.LocalMachine, "SequentialDriveLetters", "h,i");
+            Set(Registry.CurrentUser, "AzureAppId", "app-1");
+            Set(Registry.CurrentUser, "BrowserExtensionSettings", "1");
+            Set(Registry.LocalMachine, "AuthUIPromptType", "forcelogin");
+
+            StartupSettings.ProcessRegistry();
+
+            Assert.Equal(MasterSettings.PreCacheClearDown, GeneralSettings.MasterOptions);
+            Assert.True(GeneralSettings.PreCacheClearDown);
+            Assert.Equal(new[] { 'H', 'I' }, GeneralSettings.SequentialDriveLetters);
+            Assert.Equal("app-1", GeneralSettings.AzureApp.AzureAppId);
+            Assert.Equal(BrowserExtensionOptions.Allow, GeneralSettings.BrowserExtensionSettings);
+            Assert.Equal(Prompt.ForceLogin, GeneralSettings.AuthUIPromptType);
+            Assert.Equal(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "IAM Cloud", "CloudDriveMapper", "CoAuthMappings.json"),
+                GeneralSettings.CoAuthMappingConfig);
+        }
+
+        [Fact]
+        public void ProcessParametersReadsTheSwitches()
+        {
+            Set(Registry.CurrentUser, "MasterSettings", "4096");
+            Set(Registry.CurrentUser, "AzureAppId", "app-1");
+            StartupSettings.ProcessRegistry();
+            CommandLineParameters.CredentialCacheOverride = false;
+
+            StartupSettings.ProcessParameters(new[] { "/EmailAddress=ann@contoso.com", "/PreClear=false", "/AzureEnvironment=china", "/CredentialCacheOverride", "stray" });
+
+            Assert.Equal("ann@contoso.com", CommandLineParameters.EmailAddress);
+            Assert.False(GeneralSettings.PreCacheClearDown);
+            Assert.Equal(AzureEnvironment.China, CommandLineParameters.AzureEnvironment);
+            Assert.Equal(AzureCloudInstance.AzureChina, GeneralSettings.AzureApp.AzureCloudInstance);
+            Assert.True(CommandLineParameters.CredentialCacheOverride);
+        }
+    }
+}
