@@ -11,6 +11,7 @@ using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
+using DriveType = LANLALOR.CDM.Models.DriveType;
 
 namespace LANLALOR.CDM.ShellExtension {
 
@@ -61,13 +62,13 @@ namespace LANLALOR.CDM.ShellExtension {
 
             //SPO Open
             if (SelectedItemPaths.Count() == 1 && IsOwned(isCDMDetected)) {
-                // Unkown means the drive letter matched no mapping, so no SharePoint entry is
+                // Unknown means the drive letter matched no mapping, so no SharePoint entry is
                 // added.
                 var itemType = OpenInSPODetection(isCDMDetected);
-                if (itemType != SelectedItemType.Unkown) {
+                if (itemType != SelectedItemType.Unknown) {
                     // The label follows the detected type. SharePoint drives report Other, which
                     // falls through to the download text even for folders.
-                    string menuText = itemType == SelectedItemType.Folder ? "Open folder in SharePoint Online" : itemType == SelectedItemType.FilePreview ? "Preview file in SharePoint Online" : "Download file via SharePoint Online";
+                    string menuText = itemType == SelectedItemType.Folder ? "Open folder in SharePoint Online" : itemType == SelectedItemType.PreviewFile ? "Preview file in SharePoint Online" : "Download file via SharePoint Online";
                     menuItem = new ToolStripMenuItem {
                         Text = menuText
                     };
@@ -140,7 +141,7 @@ namespace LANLALOR.CDM.ShellExtension {
         private ResponseShellDetection GetShellDetection() {
             try {
                 JSONRequest request = new JSONRequest();
-                request.RequestType = RequestType.ShellHelloWorlddRPC;
+                request.RequestType = RequestType.ShellDetection;
                 request.RequestBody = JObject.Parse("{}");
 
                 var cdmrpc = new CDMRPC.JSONActionTrigger();
@@ -198,7 +199,7 @@ namespace LANLALOR.CDM.ShellExtension {
                 return false;
             }
 
-            Boolean isOneDriveMapped = (from d in detection.AllMappings where d.driveType.Equals(DriveType.OneDrive) select d).Any();
+            Boolean isOneDriveMapped = (from d in detection.AllMappings where d.driveType.Equals(DriveType.MyOneDrive) select d).Any();
 
             return isOneDriveMapped;
         }
@@ -210,17 +211,17 @@ namespace LANLALOR.CDM.ShellExtension {
             // backslashes are passed on unchanged.
             string driveRelativeUrlPath = SelectedItemPaths.First().Replace(driveLetter + @":\", "");
 
-            if (selectedItemType == SelectedItemType.Folder || selectedItemType == SelectedItemType.File || selectedItemType == SelectedItemType.Other) {
+            if (selectedItemType == SelectedItemType.Folder || selectedItemType == SelectedItemType.DownloadFile || selectedItemType == SelectedItemType.Other) {
                 // Trim drops leading and trailing backslashes from the web URL before "/" and the
                 // relative path are appended. Process.Start hands the URL to the default browser.
                 Process.Start(GenMapping.primaryWebUrl.ToString().Trim('\\') + "/" + driveRelativeUrlPath);
                 return;
             }
 
-            if (selectedItemType == SelectedItemType.FilePreview) {
+            if (selectedItemType == SelectedItemType.PreviewFile) {
                 try {
                     JSONRequest request = new JSONRequest();
-                    request.RequestType = RequestType.OpenPreviewInSPO;
+                    request.RequestType = RequestType.OpenPreviewFileInSPO;
                     // For a preview, the service is given the mapping id and the drive-relative
                     // path, and it builds the preview URL.
                     request.RequestBody = JObject.FromObject(new RequestOpenPreveiwInSPO { driveMappingId = GenMapping.lanlalorId, Path = driveRelativeUrlPath });
@@ -253,12 +254,12 @@ namespace LANLALOR.CDM.ShellExtension {
             var GenMapping = detection.AllMappings?.FirstOrDefault(d => d.driveLetter.Equals(driveLetter));
 
             if (GenMapping == null) {
-                return SelectedItemType.Unkown;
+                return SelectedItemType.Unknown;
             }
 
             // SharePoint mappings always give Other, before the folder check. Both files and
             // folders there are opened by plain URL.
-            if (GenMapping.driveType == DriveType.SharePoint) {
+            if (GenMapping.driveType == DriveType.SharePointStatic) {
                 return SelectedItemType.Other;
             }
 
@@ -270,15 +271,15 @@ namespace LANLALOR.CDM.ShellExtension {
 
             //Could be a file now let's check
             if (fileExtension == null) {
-                return SelectedItemType.Unkown;
+                return SelectedItemType.Unknown;
             }
 
             // Only the lookup table decides between preview and download. An unlisted extension
             // gives File.
             if (IsPreviewExtension()) {
-                return SelectedItemType.FilePreview;
+                return SelectedItemType.PreviewFile;
             } else {
-                return SelectedItemType.File;
+                return SelectedItemType.DownloadFile;
             }
         }
 
@@ -350,7 +351,7 @@ namespace LANLALOR.CDM.ShellExtension {
             try {
                 // Uses the first OneDrive mapping. If there are several, the others are never
                 // chosen.
-                var GenMapping = cdmdetect.AllMappings?.FirstOrDefault(d => d.driveType.Equals(DriveType.OneDrive));
+                var GenMapping = cdmdetect.AllMappings?.FirstOrDefault(d => d.driveType.Equals(DriveType.MyOneDrive));
 
                 if (GenMapping == null) {
                     return;

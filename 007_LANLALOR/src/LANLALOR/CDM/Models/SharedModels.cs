@@ -208,7 +208,8 @@ namespace LANLALOR.CDM.Models
         Folder,
         PreviewFile,
         DownloadFile,
-        ExtenalOneDrive
+        ExtenalOneDrive,
+        Other
     }
 
     public static class Messages
