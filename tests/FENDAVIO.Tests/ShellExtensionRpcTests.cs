@@ -1,0 +1,98 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using FENDAVIO.Helper.RPC;
+using LANLALOR.CDM.Models;
+using LANLALOR.CDM.ShellExtension;
+using Xunit;
+using DriveType = LANLALOR.CDM.Models.DriveType;
+
+namespace FENDAVIO.Tests
+{
+    /// <summary>
+    /// The Explorer extension (005) as Explorer joins it, answered by 002's own pipe server. With
+    /// MONO_IOMAP=all a drive path "S:\Plans" is the folder "S:/Plans" below the current one.
+    /// </summary>
+    public class ShellExtensionRpcTests : IDisposable
+    {
+        readonly string folder = Path.Combine(Path.GetTempPath(), "cdm-ext-" + Guid.NewGuid().ToString("N"));
+
+        public ShellExtensionRpcTests()
+        {
+            new JSONActionHandler().Start();
+            Directory.CreateDirectory(folder);
+            Directory.CreateDirectory("S:");
+            Directory.CreateDirectory("O:");
+            MappingDataList.AllMappings.Clear();
+        }
+
+        public void Dispose()
+        {
+            MappingDataList.AllMappings.Clear();
+            Directory.Delete(folder, true);
+            Directory.Delete("S:", true);
+            Directory.Delete("O:", true);
+        }
+
+        static void Map(string letter, DriveType type) => MappingDataList.AllMappings.Add(new MappingDataGeneric
+        {
+            lanlalorId = Guid.NewGuid(),
+            driveLetter = letter,
+            driveType = type,
+            primaryWebUrl = new Uri("https://contoso.sharepoint.com/sites/finance/shared documents"),
+            successfullyMapped = true
+        });
+
+        static ToolStripItem[] Entries(params string[] selected)
+        {
+            var menu = new CloudDriveMapperShell { SelectedItemPaths = selected }.QueryContextMenu();
+            return menu.Items.OfType<ToolStripMenuItem>().SelectMany(m => m.DropDownItems.Cast<ToolStripItem>()).ToArray();
+        }
+
+        [Fact]
+        public void AFolderOnAMappedDriveOpensInSharePoint()
+        {
+            Map("S", DriveType.ExternalOneDrive);
+            Directory.CreateDirectory("S:/Plans");
+            File.WriteAllText("S:/plan.docx", "x");
+
+            Assert.Equal("Open folder in SharePoint Online", Assert.Single(Entries(@"S:\Plans")).Text);
+            Assert.Equal("Preview file in SharePoint Online", Assert.Single(Entries(@"S:\plan.docx")).Text);
+        }
+
+        [Fact]
+        public void CloudifyMovesALocalFileOntoTheOneDriveDrive()
+        {
+            Map("O", DriveType.MyOneDrive);
+            string name = "cdm-" + Guid.NewGuid().ToString("N") + ".txt", source = Path.Combine(folder, name);
+            File.WriteAllText(source, "data");
+            var cloudify = Assert.Single(Entries(source));
+            Assert.Equal("Cloudify", cloudify.Text);
+            Assert.True(cloudify.Enabled);
+
+            // The extension ends with a message box; the user's part is to close it.
+            var user = new System.Windows.Forms.Timer { Interval = 500 };
+            user.Tick += (s, e) => Application.OpenForms.Cast<Form>().ToList().ForEach(f => f.Close());
+            user.Start();
+            cloudify.PerformClick();
+            user.Stop();
+
+            string target = @"O:\" + name;
+            for (int i = 0; i < 50 && !File.Exists(target); i++) Thread.Sleep(100);
+            Assert.Equal("data", File.ReadAllText(target));
+            Assert.False(File.Exists(source));
+        }
+
+        [Fact]
+        public void WithoutAOneDriveMappingCloudifyIsDisabled()
+        {
+            Map("S", DriveType.SharePointStatic);
+            var cloudify = Assert.Single(Entries(Path.Combine(folder, "..")));
+
+            Assert.Equal("Cloudify (OneDrive Mapping Required)", cloudify.Text);
+            Assert.False(cloudify.Enabled);
+        }
+    }
+}
