@@ -1,8 +1,6 @@
 using LANLALOR.CDM.Models;
-using FENDAVIO.App.PowerShell;
 using System;
 using System.Diagnostics.Eventing.Reader;
-using System.Management.Automation;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -10,7 +8,6 @@ using System.Windows.Input;
 using System.Windows.Media.Animation;
 using System.Windows.Interop;
 using static FENDAVIO.MinimiseToTray;
-using Vanara.PInvoke;
 using System.Windows.Threading;
 using FENDAVIO.Helper;
 

@@ -58,7 +58,7 @@ namespace FENDAVIO
                 finalMenu.Items.Add(separator);
             }
 
-            if (showHiddenMenu && !FlagsHelper.IsSet(MasterSettings.DisableLoggingMenuInSystray, GeneralSettings.MasterOptions))
+            if (showHiddenMenu && !FlagsHelper.IsSet(MasterSettings.DisableUserLogMenu, GeneralSettings.MasterOptions))
             {
 
                 Item = new ToolStripMenuItem
@@ -124,7 +124,7 @@ namespace FENDAVIO
                 // Offers "disable future" when the user status is not Disabled, the values are
                 // per-user and the DisableLogging bit is set, or whenever the status is explicitly
                 // Enabled.
-                if ((UserDetails.UserLogStatus != UserLogStatuses.Disabled && !isHKLM && FlagsHelper.IsSet(MasterSettings.DisableLogging, GeneralSettings.MasterOptions))
+                if ((UserDetails.UserLogStatus != UserLogStatuses.Disabed && !isHKLM && FlagsHelper.IsSet(MasterSettings.VerboseLogging, GeneralSettings.MasterOptions))
                 || UserDetails.UserLogStatus == UserLogStatuses.Enabled)
                 {
                     var disableFutureLogging = new ToolStripMenuItem() { Text = Language.Resource.Menu_DisableFuture };
@@ -136,12 +136,12 @@ namespace FENDAVIO
                             var master = GeneralSettings.MasterOptions;
                             // Clearing the DisableLogging bit is what this item does. The enable
                             // branch below sets the same bit instead.
-                            FlagsHelper.Unset(MasterSettings.DisableLogging, ref master);
+                            FlagsHelper.Unset(MasterSettings.VerboseLogging, ref master);
                             // The flags are stored as a decimal string of their int value, so
                             // flags 5 are written as "5". If the key is missing, key is null and
                             // the exception is swallowed, leaving the status unchanged.
                             key.SetValue("MasterSettings", $"{(int)master}");
-                            UserDetails.UserLogStatus = UserLogStatuses.Disabled;
+                            UserDetails.UserLogStatus = UserLogStatuses.Disabed;
                             SetCoAuthLogDetails();
                         }
                         catch (Exception)
@@ -158,7 +158,7 @@ namespace FENDAVIO
                         {
                             var key = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\TelmeMex\CloudDriveMapper", RegistryKeyPermissionCheck.ReadWriteSubTree);
                             var master = GeneralSettings.MasterOptions;
-                            FlagsHelper.Set(MasterSettings.DisableLogging, ref master);
+                            FlagsHelper.Set(MasterSettings.VerboseLogging, ref master);
                             key.SetValue("MasterSettings", $"{(int)master}");
                             UserDetails.UserLogStatus = UserLogStatuses.Enabled;
                             SetCoAuthLogDetails();
@@ -456,7 +456,7 @@ namespace FENDAVIO
             Item.Click += About_Click;
             finalMenu.Items.Add(Item);
 
-            if (FlagsHelper.IsSet(MasterSettings.EnableLanguageChanging, GeneralSettings.MasterOptions))
+            if (FlagsHelper.IsSet(MasterSettings.AllowUsersLanguageSelection, GeneralSettings.MasterOptions))
             {
                 var changeLanguage = new ToolStripMenuItem
                 {
@@ -559,7 +559,7 @@ namespace FENDAVIO
             }
 
             // Exit is hidden entirely when the close-disable flag is set.
-            if (!FlagsHelper.IsSet(MasterSettings.DisableCloseInMenuBar, GeneralSettings.MasterOptions))
+            if (!FlagsHelper.IsSet(MasterSettings.NoUserExit, GeneralSettings.MasterOptions))
             {
                 Item = new ToolStripMenuItem
                 {
@@ -778,7 +778,7 @@ namespace FENDAVIO
             {
                 FolderRedirection.Restore();
                 // Drives are unmapped on exit unless the flag says to keep them connected.
-                if (!FlagsHelper.IsSet(MasterSettings.DisableDiscoWhenCloseClicked, GeneralSettings.MasterOptions))
+                if (!FlagsHelper.IsSet(MasterSettings.OnExitDoNothing, GeneralSettings.MasterOptions))
                     MappingHandler.UnMapDrivesOnExit();
                 App.Exit();
             }
@@ -834,7 +834,7 @@ namespace FENDAVIO
             
             // The same flag as in Exit decides whether drives are unmapped and cleanup runs on
             // sign-out.
-            if (!FlagsHelper.IsSet(MasterSettings.DisableDiscoWhenCloseClicked, GeneralSettings.MasterOptions))
+            if (!FlagsHelper.IsSet(MasterSettings.OnExitDoNothing, GeneralSettings.MasterOptions))
             {
                 MappingHandler.UnMapDrivesOnExit();
                 App.Cleanup();

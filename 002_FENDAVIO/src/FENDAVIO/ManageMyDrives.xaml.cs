@@ -4,8 +4,6 @@
 using LANLALOR.CDM.Models;
 using FENDAVIO.Helper;
 using FENDAVIO.Model;
-using WELTERIACommunication;
-using WELTERIACommunication.Model.Responses.Azure.SharePoint;
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
@@ -95,7 +93,7 @@ namespace FENDAVIO
             driveList.Items.Clear();
             driveList.ItemsSource = customDrives;
 
-            MappedDrives(ShowMappedDriveType.AllowedDrives); //  initial load
+            MappedDrives(ShowMappedDriveType.OnlyWithAccess); //  initial load
         }
         private void MappedDrives(ShowMappedDriveType showType)
         {
@@ -121,7 +119,7 @@ namespace FENDAVIO
                                     // mark it in an other list for Unmapping as ALL other mapped drives were discovered through LANLALOR Data or the Network
                                     if (result == 0)
                                     {
-                                        NetworkDriveList.Items.Add(new FENDAVIO.Model.ListViewData(disk.Name, drive, FriendlyNameForDriveType(DriveType.UnknownConvergeDrive), DriveType.UnknownConvergeDrive));
+                                        NetworkDriveList.Items.Add(new FENDAVIO.Model.ListViewData(disk.Name, drive, FriendlyNameForDriveType(DriveType.GenericConverge), DriveType.GenericConverge));
                                     }
                                 }
                             }
@@ -133,7 +131,7 @@ namespace FENDAVIO
                                 if (result == 0)
                                 {
                                     var drive = WELTERIACloud.Network.NetworkDrive.VDGetDriveMapping(disk.Name[0]);
-                                    NetworkDriveList.Items.Add(new FENDAVIO.Model.ListViewData(disk.Name, drive, FriendlyNameForDriveType(DriveType.Orphaned), DriveType.Orphaned));
+                                    NetworkDriveList.Items.Add(new FENDAVIO.Model.ListViewData(disk.Name, drive, FriendlyNameForDriveType(DriveType.GenericNetwork), DriveType.GenericNetwork));
                                 }
                             }
 
@@ -159,7 +157,7 @@ namespace FENDAVIO
                 {
                     switch (showType)
                     {
-                        case ShowMappedDriveType.AllowedDrives:
+                        case ShowMappedDriveType.OnlyWithAccess:
                             if (driveMap.driveStatus != DriveStatus.Restricted && !driveMap.isCustomDrive)
                                 NetworkDriveList.Items.Add(new FENDAVIO.Model.ListViewData(driveMap.driveLetter, string.Format($"{driveMap.primaryWebUrl}"), FriendlyNameForDriveType(driveMap.driveType), driveMap.driveType));
 
@@ -173,7 +171,7 @@ namespace FENDAVIO
                             NetworkDriveOrphaned.Foreground = new SolidColorBrush(Colors.Blue);
                             break;
 
-                        case ShowMappedDriveType.BlockedDrives:
+                        case ShowMappedDriveType.OnlyWithBlocked:
                             if (driveMap.driveStatus == DriveStatus.Restricted && !driveMap.isCustomDrive)
                             {
                                 NetworkDriveList.Items.Add(new FENDAVIO.Model.ListViewData(driveMap.driveLetter, string.Format($"{driveMap.primaryWebUrl}"), FriendlyNameForDriveType(driveMap.driveType), driveMap.driveType));
@@ -206,7 +204,7 @@ namespace FENDAVIO
                     }
                 }
 
-                if (showType == ShowMappedDriveType.BlockedDrives && !String.IsNullOrEmpty(GeneralSettings.ManageDriveBlockDriveList))
+                if (showType == ShowMappedDriveType.OnlyWithBlocked && !String.IsNullOrEmpty(GeneralSettings.ManageDriveBlockDriveList))
                 {
                     var blocklist = GeneralSettings.ManageDriveBlockDriveList.Split(',');
                     foreach (var blockedDrive in blocklist)
@@ -217,7 +215,7 @@ namespace FENDAVIO
                             if (!addedBlockList.Contains(string.Format($"{validDrive}")))
                             {
                                 // This is a drive letter the LANLALOR Conductor has blocked from mapping through LANLALOR.  Add it to the list.
-                                NetworkDriveList.Items.Add(new FENDAVIO.Model.ListViewData(string.Format($"{validDrive}"), FENDAVIO.Language.Resource.Manage_Blocked ?? "", FENDAVIO.Language.Resource.Manage_Blocked ?? "" , DriveType.ConductorBlocked));
+                                NetworkDriveList.Items.Add(new FENDAVIO.Model.ListViewData(string.Format($"{validDrive}"), FENDAVIO.Language.Resource.Manage_Blocked ?? "", FENDAVIO.Language.Resource.Manage_Blocked ?? "" , DriveType.Blocked));
                                 addedBlockList.Add(string.Format($"{validDrive}"));
                             }
                         }
@@ -229,25 +227,25 @@ namespace FENDAVIO
             string f = string.Empty;
             switch (dt)
             {
-                case DriveType.OneDriveCloud:
+                case DriveType.ExternalOneDrive:
                     f = FENDAVIO.Language.Resource.Manage_DriveTypeEOD;
                     break;
-                case DriveType.UnknownConvergeDrive:
+                case DriveType.GenericConverge:
                     f = FENDAVIO.Language.Resource.Manage_DriveTypeCon;
                     break;
-                case DriveType.Orphaned:
+                case DriveType.GenericNetwork:
                     f = FENDAVIO.Language.Resource.Manage_DriveTypeNetwork;
                     break;
-                case DriveType.TeamsSiteDrive:
+                case DriveType.MSTeamConverge:
                     f = FENDAVIO.Language.Resource.Manage_DriveTypeTeams;
                     break;
-                case DriveType.OneDrive:
+                case DriveType.MyOneDrive:
                     f = FENDAVIO.Language.Resource.Manage_DriveTypeOD;
                     break;
-                case DriveType.SPSite:
+                case DriveType.SharePointSiteConverge:
                     f = FENDAVIO.Language.Resource.Manage_DriveTypeSite;
                     break;
-                case DriveType.SPDocLib:
+                case DriveType.SharePointStatic:
                     f = FENDAVIO.Language.Resource.Manage_DriveTypeSP;
                     break;
 
@@ -340,7 +338,7 @@ namespace FENDAVIO
             // Show / Hide Add Button
             switch (_driveMapType)
             {
-                case DriveMapType.GroupSP:
+                case DriveMapType.Selection:
                     if (!string.IsNullOrEmpty(CbDriveLetter.SelectedValue?.ToString())
                         && !string.IsNullOrEmpty(CbSiteDropDown.SelectedValue?.ToString())
                         && !(BttnSave.Visibility == Visibility.Visible))
@@ -369,7 +367,7 @@ namespace FENDAVIO
                     else
                         BttnAdd.Visibility = Visibility.Hidden;
                     break;
-                case DriveMapType.Manual:
+                case DriveMapType.Mannual:
                     var isDriveUrlFormatValid = validateUrlFormat();
                     if (isDriveUrlFormatValid)
                     {
@@ -496,10 +494,10 @@ namespace FENDAVIO
         private bool shouldShowConvergeType(string forceId, DriveType type)
         {
             string id = String.Empty;
-            if (type == DriveType.ShortcutGroup) id = "[shortcuts]";
-            if (type == DriveType.TeamsSiteDrive) id = "[teamsites]";
-            else if (type == DriveType.SPSite) id = "[sharepointsites]";
-            else if (type == DriveType.Both) id = "[fullconverge]";
+            if (type == DriveType.ShortcutConverge) id = "[shortcuts]";
+            if (type == DriveType.MSTeamConverge) id = "[teamsites]";
+            else if (type == DriveType.SharePointSiteConverge) id = "[sharepointsites]";
+            else if (type == DriveType.SharePointFullConverge) id = "[fullconverge]";
 
             if (string.IsNullOrEmpty(id)) return false;
             else if (forceId == id) return true;
@@ -508,7 +506,7 @@ namespace FENDAVIO
                 && x.SiteId.Equals(id, StringComparison.InvariantCultureIgnoreCase)))
                 return false;
             else if (Enumerable.Any(LANLALOR.CDM.Models.MappingDataList.AllMappings, x => x.driveType == type)) return false;
-            else if (Enumerable.Any(LANLALOR.CDM.Models.MappingDataList.AllMappings, x => x.driveType == DriveType.Both)) return false;
+            else if (Enumerable.Any(LANLALOR.CDM.Models.MappingDataList.AllMappings, x => x.driveType == DriveType.SharePointFullConverge)) return false;
             else if (customDrives.Any(x =>
                 x.DriveType == DriveMapType.Converged
                 && x.SiteId.Equals("[fullconverge]", StringComparison.InvariantCultureIgnoreCase)))
@@ -516,15 +514,15 @@ namespace FENDAVIO
                 return false;
 
             // [sharepointsites] and [teamsites]
-            var result = (type == DriveType.Both)
+            var result = (type == DriveType.SharePointFullConverge)
             && (customDrives.Any(x =>
                 x.DriveType == DriveMapType.Converged
                 && x.SiteId.Equals("[teamsites]", StringComparison.InvariantCultureIgnoreCase))
-            || Enumerable.Any(LANLALOR.CDM.Models.MappingDataList.AllMappings, x => x.driveType == DriveType.TeamsSiteDrive))
+            || Enumerable.Any(LANLALOR.CDM.Models.MappingDataList.AllMappings, x => x.driveType == DriveType.MSTeamConverge))
             && (customDrives.Any(x =>
                 x.DriveType == DriveMapType.Converged
                 && x.SiteId.Equals("[sharepointsites]", StringComparison.InvariantCultureIgnoreCase))
-            || Enumerable.Any(LANLALOR.CDM.Models.MappingDataList.AllMappings, x => x.driveType == DriveType.SPSite));
+            || Enumerable.Any(LANLALOR.CDM.Models.MappingDataList.AllMappings, x => x.driveType == DriveType.SharePointSiteConverge));
             if (result) return false;
 
             return true;
@@ -537,17 +535,17 @@ namespace FENDAVIO
             CDList.Insert(0, new ComboData { Id = "0", Value = FENDAVIO.Language.Resource.Manage_ConvergeType });
             int offset = 0;
 
-            if (shouldShowConvergeType(forceId, DriveType.TeamsSiteDrive))
+            if (shouldShowConvergeType(forceId, DriveType.MSTeamConverge))
             {
                 offset++;
                 CDList.Insert(offset, new ComboData { Id = "[teamsites]", Value = FENDAVIO.Language.Resource.Manage_Teams });
             }
-            if (shouldShowConvergeType(forceId, DriveType.SPSite))
+            if (shouldShowConvergeType(forceId, DriveType.SharePointSiteConverge))
             {
                 offset++;
                 CDList.Insert(offset, new ComboData { Id = "[sharepointsites]", Value = FENDAVIO.Language.Resource.Manage_SPSites });
             }
-            if (shouldShowConvergeType(forceId, DriveType.Both))
+            if (shouldShowConvergeType(forceId, DriveType.SharePointFullConverge))
             {
                 offset++;
                 CDList.Insert(offset, new ComboData { Id = "[fullconverge]", Value = FENDAVIO.Language.Resource.Manage_BothTeamsSPSites });
@@ -573,10 +571,10 @@ namespace FENDAVIO
             list.Insert(0, new ComboData { Id = "0", Value = FENDAVIO.Language.Resource.Manage_SelectDriveType });
             int offset = 0;
 
-            if (FlagsHelper.IsSet(CustomDriveSettings.OneDrive, GeneralSettings.CustomDriveSettings)) 
+            if (FlagsHelper.IsSet(CustomDriveSettings.AllowOneDrive, GeneralSettings.CustomDriveSettings)) 
             {
                 // Add OneDrive if this is the first I've seen it
-                if (MappingDataList.AllMappings?.Any(x => x.driveType == DriveType.OneDrive) != true 
+                if (MappingDataList.AllMappings?.Any(x => x.driveType == DriveType.MyOneDrive) != true 
                     && customDrives?.Any(x=>x.DriveType == DriveMapType.OneDrive) != true)
                 {
                     offset++;
@@ -584,10 +582,10 @@ namespace FENDAVIO
                 }
             }
 
-            if (FlagsHelper.IsSet(CustomDriveSettings.CustomShortcuts, GeneralSettings.CustomDriveSettings))
+            if (FlagsHelper.IsSet(CustomDriveSettings.AllowShortcuts, GeneralSettings.CustomDriveSettings))
             {
                 // Add Shortcuts if this is the first I've seen it
-                if (MappingDataList.AllMappings?.Any(x => x.driveType == DriveType.ShortcutGroup) != true
+                if (MappingDataList.AllMappings?.Any(x => x.driveType == DriveType.ShortcutConverge) != true
                     && customDrives?.Any(x => x.DriveType == DriveMapType.Shortcuts) != true)
                 {
                     offset++;
@@ -596,18 +594,18 @@ namespace FENDAVIO
             }
 
 
-            if (FlagsHelper.IsSet(CustomDriveSettings.Manual, GeneralSettings.CustomDriveSettings))
+            if (FlagsHelper.IsSet(CustomDriveSettings.AllowManual, GeneralSettings.CustomDriveSettings))
             {
                 offset++;
                 list.Insert(offset, new ComboData { Id = "3", Value = FENDAVIO.Language.Resource.Manage_SPSiteUrl });
             }
 
-           if (FlagsHelper.IsSet(CustomDriveSettings.Converged, GeneralSettings.CustomDriveSettings))
+           if (FlagsHelper.IsSet(CustomDriveSettings.AllowConverged, GeneralSettings.CustomDriveSettings))
             {
                 offset++;
                 list.Insert(offset, new ComboData { Id = "4", Value = FENDAVIO.Language.Resource.Manage_Converge });
             }
-            if (FlagsHelper.IsSet(CustomDriveSettings.OneDriveAndTeamSiteLibraries, GeneralSettings.CustomDriveSettings))
+            if (FlagsHelper.IsSet(CustomDriveSettings.AllowSelection, GeneralSettings.CustomDriveSettings))
             {
                 offset++;
                 list.Insert(offset, new ComboData { Id = "5", Value = FENDAVIO.Language.Resource.Manage_SPSiteList });
@@ -694,7 +692,7 @@ namespace FENDAVIO
                                 lanlalorFriendlyName = msTeam.lanlalorFriendlyName,
                                 name = msTeam.lanlalorFriendlyName,
                                 doclibs = msTeam.doclibs,
-                                TypeOrigin = DriveType.TeamsSiteDrive,
+                                TypeOrigin = DriveType.MSTeamConverge,
                                 MSTeamInfo = msTeam.MSTeamInfo,
                                 webId = msTeam.webId,
                                 webTemplate = msTeam.webTemplate
@@ -704,7 +702,7 @@ namespace FENDAVIO
                             {
                                 Id = msTeam.id,
                                 Value = $"{msTeam.displayName} ({msTeam.webUrl})",
-                                Type = DriveType.TeamsSiteDrive
+                                Type = DriveType.MSTeamConverge
                             });
 
                             }
@@ -721,7 +719,7 @@ namespace FENDAVIO
                 }
                 else
                 {
-                    var retVal = (await SharePointHandler.ConvergeAll(retrievalType, lanlalorId, DriveType.Both));
+                    var retVal = (await SharePointHandler.ConvergeAll(retrievalType, lanlalorId, DriveType.SharePointFullConverge));
                     spSitesFull = retVal?.Sites;
                     if (spSitesFull != null && spSitesFull.Count > 0)
                     {
@@ -729,14 +727,14 @@ namespace FENDAVIO
                         {
                             try
                             {
-                                spSite.TypeOrigin = DriveType.Both;
+                                spSite.TypeOrigin = DriveType.SharePointFullConverge;
                                 AllMappableSites.Add(spSite);
 
                                 ListData.Add(new ComboData
                                 {
                                     Id = spSite.id,
                                     Value = $"{spSite.displayName} ({spSite.webUrl})",
-                                    Type = DriveType.SPSite
+                                    Type = DriveType.SharePointSiteConverge
                                 });
                             }
                             catch (Exception ex)
@@ -915,7 +913,7 @@ namespace FENDAVIO
                     var isSaveSuccessful = false;
                     switch (_driveMapType)
                     {
-                        case DriveMapType.GroupSP:
+                        case DriveMapType.Selection:
                             isSaveSuccessful = AddRowSelection(lvc);
                             break;
 
@@ -923,7 +921,7 @@ namespace FENDAVIO
                             isSaveSuccessful = AddRowConverged(lvc);
                             break;
 
-                        case DriveMapType.Manual:
+                        case DriveMapType.Mannual:
                             isSaveSuccessful = AddRowManual(lvc);
                             break;
 
@@ -1017,7 +1015,7 @@ namespace FENDAVIO
             Visibility visib = System.Windows.Visibility.Hidden;
             if (itemDisplay == ItemDisplay.Show)
             {
-                _driveMapType = DriveMapType.GroupSP;
+                _driveMapType = DriveMapType.Selection;
                 visib = System.Windows.Visibility.Visible;
             }
             else
@@ -1056,7 +1054,7 @@ namespace FENDAVIO
             Visibility visib = System.Windows.Visibility.Hidden;
             if (itemDisplay == ItemDisplay.Show)
             {
-                _driveMapType = DriveMapType.Manual;
+                _driveMapType = DriveMapType.Mannual;
                 visib = System.Windows.Visibility.Visible;
             }
             BttnBackToDefault.Visibility = visib;
@@ -1129,7 +1127,7 @@ namespace FENDAVIO
             AllMappableSites = new List<LANLALOR.CDM.Models.SPSite>();
 
             // This should ONLY be called if something wasn't returned in the Team or Converged list.
-            RunSPRefresh(LANLALOR.CDM.Models.CacheRetrieval.SkipCache);
+            RunSPRefresh(LANLALOR.CDM.Models.CacheRetrieval.WithoutCache);
         }
 
         private void BttnAdd_Click(object sender, RoutedEventArgs e)
@@ -1141,7 +1139,7 @@ namespace FENDAVIO
                 var isSaveSuccessful = false;
                 switch (_driveMapType)
                 {
-                    case DriveMapType.GroupSP:
+                    case DriveMapType.Selection:
                         isSaveSuccessful = AddRowSelection();
                         break;
 
@@ -1149,7 +1147,7 @@ namespace FENDAVIO
                         isSaveSuccessful = AddRowConverged();
                         break;
 
-                    case DriveMapType.Manual:
+                    case DriveMapType.Mannual:
                         isSaveSuccessful = AddRowManual();
                         break;
 
@@ -1211,13 +1209,13 @@ namespace FENDAVIO
             {
                 // AllMappableSites or an SP wide search will return Site data
                 Uri user = new Uri(TxtSite.Text);
-                spSite = Task.Run(() => SharePointHandler.SPSiteByPathDiscovery(user, LANLALOR.CDM.Models.CacheRetrieval.SkipCache, true)).ConfigureAwait(false).GetAwaiter().GetResult();
+                spSite = Task.Run(() => SharePointHandler.SPSiteByPathDiscovery(user, LANLALOR.CDM.Models.CacheRetrieval.WithoutCache, true)).ConfigureAwait(false).GetAwaiter().GetResult();
                 if (spSite == null)
                 {
                     driveUrlMessage(FENDAVIO.Language.Resource.Manage_SPNotFound, true);
                     return false;
                 }
-                else if (!FlagsHelper.IsSet(LANLALOR.CDM.Models.CustomDriveSettings.SelfNavigation, GeneralSettings.CustomDriveSettings) && (spSite.doclibs == null))
+                else if (!FlagsHelper.IsSet(LANLALOR.CDM.Models.CustomDriveSettings.AllowManualWithoutDocLib, GeneralSettings.CustomDriveSettings) && (spSite.doclibs == null))
                 {
                     driveUrlMessage(FENDAVIO.Language.Resource.Manage_MissingDocLib, true);
                     return false;
@@ -1245,7 +1243,7 @@ namespace FENDAVIO
                     SiteId = spSite.id,
                     LibraryId = libraryid,
                     Library = spLibrary,
-                    DriveType = DriveMapType.Manual
+                    DriveType = DriveMapType.Mannual
                 });
                 if (lvc != null) drivesToUnMap.Add(new MappingDataGeneric { driveLabel = lvc.FriendlyName, driveLetter = lvc.Drive, primaryWebUrl = lvc.WebUrl });
                 driveList.ItemsSource = customDrives;
@@ -1441,7 +1439,7 @@ namespace FENDAVIO
                         WebUrl = webUrl,
                         SiteId = siteId,
                         LibraryId = libraryid,
-                        DriveType = DriveMapType.GroupSP
+                        DriveType = DriveMapType.Selection
                     });
                     if (lvc != null) drivesToUnMap.Add(new MappingDataGeneric { driveLabel = lvc.FriendlyName, driveLetter = lvc.Drive, primaryWebUrl = lvc.WebUrl });
                     driveList.ItemsSource = customDrives;
@@ -1547,7 +1545,7 @@ namespace FENDAVIO
             else
             {
                 bool lastStep = false;
-                if (site.TypeOrigin == DriveType.TeamsSiteDrive)
+                if (site.TypeOrigin == DriveType.MSTeamConverge)
                 {
                     SelectLChannel.Visibility = Visibility.Visible;
                     SelectLLibrary.Visibility = Visibility.Hidden;
@@ -1651,12 +1649,12 @@ namespace FENDAVIO
 
         private void NetworkDriveBlocked_Click(object sender, RoutedEventArgs e)
         {
-            MappedDrives(ShowMappedDriveType.BlockedDrives);
+            MappedDrives(ShowMappedDriveType.OnlyWithBlocked);
         }
 
         private void NetworkDriveAllowed_Click(object sender, RoutedEventArgs e)
         {
-            MappedDrives(ShowMappedDriveType.AllowedDrives);
+            MappedDrives(ShowMappedDriveType.OnlyWithAccess);
         }
 
         private void NetworkDriveOrphaned_Click(object sender, RoutedEventArgs e)
@@ -1786,7 +1784,7 @@ namespace FENDAVIO
             var lvc = (ListViewData)NetworkDriveList.SelectedItem;
             if (lvc != null)
             {
-                if (lvc.Type == DriveType.UnknownConvergeDrive || lvc.Type == DriveType.Orphaned)
+                if (lvc.Type == DriveType.GenericConverge || lvc.Type == DriveType.GenericNetwork)
                 {
                     defaultInputs();
                     DefaultHideShow(ItemDisplay.Hide);
@@ -1803,7 +1801,7 @@ namespace FENDAVIO
             var lvc = (ListViewData)NetworkDriveList.SelectedItem;
             if (lvc != null)
             {
-                bool isConverged = (lvc.Type == DriveType.UnknownConvergeDrive ? true : false);
+                bool isConverged = (lvc.Type == DriveType.GenericConverge ? true : false);
                 var networkDrive = new WELTERIACloud.Network.NetworkDrive() { LocalDrive = lvc.Drive, DriveLabel = null };
                 networkDrive.UnMapDrive(isConverged, false, false, false);
             }
@@ -1869,7 +1867,7 @@ namespace FENDAVIO
 
         private void BttnAdd_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            if (_driveMapType == DriveMapType.Manual)
+            if (_driveMapType == DriveMapType.Mannual)
             {
                 driveUrlMessage(FENDAVIO.Language.Resource.Manage_Evaluating);
             }

@@ -168,7 +168,7 @@ namespace FENDAVIO
         {
             ni.Visible = true;
             if (!string.IsNullOrEmpty(message))
-                if (notificationType == LANLALOR.CDM.Models.NotificationTypes.ForceShow || !notificationType.IsSet(LANLALOR.CDM.Models.GeneralSettings.DisableNotifications))
+                if (notificationType == LANLALOR.CDM.Models.NotificationTypes.Mandatory || !notificationType.IsSet(LANLALOR.CDM.Models.GeneralSettings.DisableNotifications))
                 {
                     // Each call with a link adds another click handler. Only ni_urlClick removes
                     // one.
@@ -238,7 +238,7 @@ namespace FENDAVIO
                 ni.Icon = Resources.ERROR;
                 // A false showBalloonTip suppresses only this one error balloon and is reset to
                 // true right after.
-                if (showBalloonTip && (notificationType == LANLALOR.CDM.Models.NotificationTypes.ForceShow || !notificationType.IsSet(LANLALOR.CDM.Models.GeneralSettings.DisableNotifications)))
+                if (showBalloonTip && (notificationType == LANLALOR.CDM.Models.NotificationTypes.Mandatory || !notificationType.IsSet(LANLALOR.CDM.Models.GeneralSettings.DisableNotifications)))
                     ni.ShowBalloonTip(1500, Resource.About_ProductName, string.IsNullOrEmpty(msg) ? "Error" : msg, ToolTipIcon.Error);
                 showBalloonTip = true;
                 // kindOfForm picks what a click on the error balloon opens: 1 sign-in, 2 drive
@@ -466,7 +466,7 @@ namespace FENDAVIO
                     {
                         ni.Text = ("CDM - " + driveDetailsMsg).TruncateLongString(63);
 
-                        if (LANLALOR.CDM.Models.Balloon.notificationType == LANLALOR.CDM.Models.NotificationTypes.ForceShow || !LANLALOR.CDM.Models.Balloon.notificationType.IsSet(LANLALOR.CDM.Models.GeneralSettings.DisableNotifications))
+                        if (LANLALOR.CDM.Models.Balloon.notificationType == LANLALOR.CDM.Models.NotificationTypes.Mandatory || !LANLALOR.CDM.Models.Balloon.notificationType.IsSet(LANLALOR.CDM.Models.GeneralSettings.DisableNotifications))
                             if (get_ni_details && PreviousDriveCount != allMappings && PreviousDriveCount != 0)
                             {
                                 ni.ShowBalloonTip(1500, Resource.About_ProductName, driveDetailsMsg, ToolTipIcon.Info);

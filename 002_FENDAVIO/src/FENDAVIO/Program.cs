@@ -7,7 +7,6 @@ using System.ServiceProcess;
 using System.Threading;
 using System.Windows;
 using Microsoft.Win32;
-using Microsoft.SharePoint.Client;
 using LANLALOR.CDM.Models;
 using LANLALOR.CDM.Models.SyncClientDetection;
 using FENDAVIO.Language;
@@ -38,7 +37,7 @@ namespace FENDAVIO
         /// The mutex is created already owned by this process and is named after the assembly
         /// title.
         /// </summary>
-        private static readonly Mutex mutex = new Mutex(true, AssemblyAccessor.AssemblyTitle);
+        internal static readonly Mutex mutex = new Mutex(true, AssemblyAccessor.AssemblyTitle);
         public static System.Threading.Thread sessionTimerThread;
         public static System.Threading.Thread driveListRebuildTimerThread;
         /// <summary>
@@ -129,7 +128,7 @@ namespace FENDAVIO
                 if (!GeneralSettings.IsRefresh) FileFolderHandler.DeleteFolder(GeneralSettings.convergedPath);
             }
 
-            if (FlagsHelper.IsSet(MasterSettings.ClearIECache, GeneralSettings.MasterOptions))
+            if (FlagsHelper.IsSet(MasterSettings.PreAuthClearDown, GeneralSettings.MasterOptions))
             {
                 log.Entry(39594, EventLogEntryType.Information);
                 CookieHandler.DeleteCookiesToDisk();
@@ -149,7 +148,7 @@ namespace FENDAVIO
             { App.coAuth.RegisterCOMApps(); }
 
             // Start the Browser Integration
-            if (GeneralSettings.BrowserExtensionSettings != BrowserExtensionSettings.None)
+            if (GeneralSettings.BrowserExtensionSettings != BrowserExtensionOptions.Disabled)
             {
                 browserExtensionHandler = new JSONActionHandler();
                 browserExtensionHandler.Start();
@@ -223,7 +222,7 @@ namespace FENDAVIO
                 if (UserDetails.Username == null)
                 {
                     log.Entry(30320, EventLogEntryType.Warning);
-                    App.Stop(Resource.stop_1004, NotificationTypes.SignIn, 1);
+                    App.Stop(Resource.stop_1004, NotificationTypes.Authentication, 1);
                     throw new Exception();
                 }
 
@@ -290,7 +289,7 @@ namespace FENDAVIO
                 else
                 {
                     log.Entry(30341, EventLogEntryType.Error);
-                    App.Stop(Resource.stop_1010, NotificationTypes.Licence, 3);
+                    App.Stop(Resource.stop_1010, NotificationTypes.LicenceKey, 3);
                     throw new Exception();
                 }
             }
@@ -480,13 +479,13 @@ namespace FENDAVIO
                 // Check auth has happened
                 if (!UserDetails.IsAuthenticated) throw new Exception("Unable to authenticate");
 
-                App.ShowBubble(Resource.Bubble_Mapping, NotificationTypes.Baloon, System.Windows.Forms.ToolTipIcon.Info, null, 2);
+                App.ShowBubble(Resource.Bubble_Mapping, NotificationTypes.Information, System.Windows.Forms.ToolTipIcon.Info, null, 2);
 
                 // Custom Drive settings process
                 if ((GeneralSettings.CustomDriveSettings != CustomDriveSettings.None))
                 {
                     // This code is Advanced please only use if you know what you are doing
-                    if (GeneralSettings.MasterOptions.HasFlag(MasterSettings.CustomDrive))
+                    if (GeneralSettings.MasterOptions.HasFlag(MasterSettings.AllowCustomDrive))
                     {
                         if (MappingHandler.notifyOnAdvancedAppId())
                         {
@@ -556,7 +555,7 @@ namespace FENDAVIO
                 // Only mappings still in BuildList status are prepared here.
                 if ((BuildDriveingList != null) && (BuildDriveingList.Count() > 0))
                 {
-                    App.ShowBubble(Resource.Bubble_GettingSP, NotificationTypes.Baloon, System.Windows.Forms.ToolTipIcon.Info, null, 10);
+                    App.ShowBubble(Resource.Bubble_GettingSP, NotificationTypes.Information, System.Windows.Forms.ToolTipIcon.Info, null, 10);
 
                     foreach (MappingDataGeneric item in BuildDriveingList)
                     {
@@ -579,7 +578,7 @@ namespace FENDAVIO
                 if (MappingDataList.AllMappings.Any(d => d?.successfullyMapped ?? false))
                 {
                     ProcessIcons.isStoped = true;
-                    App.ShowBubble(Resource.Bubble_AllDrives, NotificationTypes.Baloon, System.Windows.Forms.ToolTipIcon.None, null, 3);
+                    App.ShowBubble(Resource.Bubble_AllDrives, NotificationTypes.Information, System.Windows.Forms.ToolTipIcon.None, null, 3);
                     SessionTimerStart();
                     driveListRebuildTimerStart();
 
@@ -601,7 +600,7 @@ namespace FENDAVIO
                 }
                 else
                 {
-                    App.ShowBubble(Resource.Bubble_NoDrives, NotificationTypes.Baloon, System.Windows.Forms.ToolTipIcon.None, null, 3);
+                    App.ShowBubble(Resource.Bubble_NoDrives, NotificationTypes.Information, System.Windows.Forms.ToolTipIcon.None, null, 3);
                 }
 
                 // Refresh Documents & Desktop
@@ -619,7 +618,7 @@ namespace FENDAVIO
                 // not authenticated, it shows the sign-in stop. Otherwise it logs the error and
                 // shows the error icon.
                 if (!UserDetails.IsAuthenticated)
-                    App.Stop(Resource.stop_1029, NotificationTypes.SignIn, 1);
+                    App.Stop(Resource.stop_1029, NotificationTypes.Authentication, 1);
                 else
                 {
                     log.Entry(30402, EventLogEntryType.Error, false, $" {df.ToString()}");
@@ -694,7 +693,7 @@ namespace FENDAVIO
                         if (sc2.Status != ServiceControllerStatus.Running)
                         {
                             log.Entry(34106, EventLogEntryType.Error);
-                            App.Stop(Resource.stop_1030, NotificationTypes.ErrorMsg, 30);
+                            App.Stop(Resource.stop_1030, NotificationTypes.Error, 30);
                             throw new Exception();
                         }
                     }

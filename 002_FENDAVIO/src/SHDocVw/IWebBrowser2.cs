@@ -10,6 +10,7 @@ namespace SHDocVw
     ///  shell web instance
     /// </summary>
     [Guid("D30C1661-CDAF-11D0-8A3E-00C04FC9E26E")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     [ComImport()]
     [DefaultMember("Name")]
     [TypeIdentifier]

@@ -11,6 +11,7 @@ namespace SHDocVw
     /// shell web instance
     /// </summary>
     [Guid("0002DF05-0000-0000-C000-000000000046")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     [ComImport()]
     [DefaultMember("Name")]
     [TypeIdentifier]

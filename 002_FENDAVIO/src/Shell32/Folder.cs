@@ -9,6 +9,7 @@ namespace Shell32
     /// Represents a Shell folder - not the same as the file system based folders.
     /// </summary>
     [Guid("BBCBDE60-C3FF-11CE-8350-444553540000")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     [ComImport()]
     [DefaultMember("Title")]
     [TypeIdentifier]

@@ -10,6 +10,7 @@ namespace Shell32
     /// Shell32 FolderItem type.
     /// </summary>
     [Guid("FAC32C80-CBE4-11CE-8350-444553540000")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     [ComImport()]
     [DefaultMember("Name")]
     [TypeIdentifier]
@@ -30,11 +31,10 @@ namespace Shell32
             set;
         }
         /// <summary>
-        /// Returns the link object as IDispatch; it can be cast to IShellLinkDual2 for shortcut
-        /// items.
+        /// Returns the link object of a shortcut item through IDispatch.
         /// </summary>
         [DispId(1610743813)]
-        object GetLink
+        ShellLinkObject GetLink
         {
             [MethodImpl(MethodImplOptions.InternalCall), DispId(1610743813)]
             [return: MarshalAs(UnmanagedType.IDispatch)]

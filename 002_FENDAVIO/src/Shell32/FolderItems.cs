@@ -8,6 +8,7 @@ namespace Shell32
     /// Inherits IEnumerable so items can be walked with foreach over the COM collection.
     /// </summary>
     [Guid("744129E0-CBE5-11CE-8350-444553540000")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     [ComImport()]
     [TypeIdentifier]
     public interface FolderItems : IEnumerable

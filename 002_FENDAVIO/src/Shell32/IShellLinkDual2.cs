@@ -7,6 +7,7 @@ namespace Shell32
     /// Members are redeclared with "new" so their dispatch IDs resolve on this interface directly.
     /// </summary>
     [Guid("317EE249-F12E-11D2-B1E4-00C04F8EEB3E")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     [ComImport()]
     [TypeIdentifier]
     public interface IShellLinkDual2 : IShellLinkDual

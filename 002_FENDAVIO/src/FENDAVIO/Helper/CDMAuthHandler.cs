@@ -33,11 +33,11 @@ namespace FENDAVIO.Helper
         /// </summary>
         internal static DrivePermission EnsureAccess(SharepointCookieContainer domainCookies, MappingDataGeneric drive)
         {
-            DrivePermission permission = DrivePermission.Permitted;
+            DrivePermission permission = DrivePermission.Valid;
             log.Entry(39330, System.Diagnostics.EventLogEntryType.Information, true, $"{drive.driveType} {drive.AuthCheckUrl}");
 
             // With no Azure access token, no cookie check is possible, so every drive is allowed.
-            if (UserDetails.AzureAccessToken == null) return DrivePermission.Permitted;
+            if (UserDetails.AzureAccessToken == null) return DrivePermission.Valid;
 
             switch (drive.driveType)
             {
@@ -68,7 +68,7 @@ namespace FENDAVIO.Helper
                     break;
                 // Drive types not listed here are allowed without a check.
                 default:
-                    return DrivePermission.Permitted;
+                    return DrivePermission.Valid;
             }
             return permission;
         }
@@ -355,7 +355,7 @@ namespace FENDAVIO.Helper
         {
             // When the cache is disabled, this returns an empty pair and UserDetails.Username is
             // not reset to the sentinel.
-            if (FlagsHelper.IsSet(MasterSettings.DisableWindowsLogonCache, GeneralSettings.MasterOptions))
+            if (FlagsHelper.IsSet(MasterSettings.DisableCredentialSave, GeneralSettings.MasterOptions))
                 return new KeyValuePair<string, string>();
 
             string password = string.Empty;
@@ -422,7 +422,7 @@ namespace FENDAVIO.Helper
         /// </summary>
         internal static void SetLogonToCache(string username)
         {
-            if (FlagsHelper.IsSet(MasterSettings.DisableWindowsLogonCache, GeneralSettings.MasterOptions)) return;
+            if (FlagsHelper.IsSet(MasterSettings.DisableCredentialSave, GeneralSettings.MasterOptions)) return;
             
             if (!string.IsNullOrEmpty(username))
             {

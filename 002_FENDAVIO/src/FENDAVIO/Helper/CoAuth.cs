@@ -1,5 +1,4 @@
-using FENDAVIO.ExceptionHandlers;
-using FENDAVIO.Logger;
+using Logger;
 using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
@@ -25,19 +24,19 @@ namespace FENDAVIO.Helper
     {
         private static readonly EventLogger log = new EventLogger(LogSource.CloudDriveMapper);
         private static ComDetails msWordComDetails = new ComDetails(
-           AppName.MSWord,
+           AppName.Word,
            new Guid("7ce90a1c-19fd-4a93-a9fb-2423dd7eea5d").ToString().ToUpper(),
            "CDMOfficeComMSWord",
            "MSWord",
            new List<string>() { "CDMOfficeComMSWord.dll", "WordApi.dll" });
         private static ComDetails msExcelComDetails = new ComDetails(
-           AppName.MSExcel,
+           AppName.Excel,
            new Guid("7ce90a1c-19fd-4a93-a9fb-2423dd7eea5e").ToString().ToUpper(),
            "CDMOfficeComMSExcel",
            "MSExcel",
            new List<string>() { "CDMOfficeComMSExcel.dll", "ExcelApi.dll" });
         private static ComDetails msPowerPointComDetails = new ComDetails(
-           AppName.MSPowerPoint,
+           AppName.PowerPoint,
            new Guid("7ce90a1c-19fd-4a93-a9fb-2423dd7eea5f").ToString().ToUpper(),
            "CDMOfficeComMSPowerPoint",
            "MSPowerPoint",
@@ -244,7 +243,7 @@ namespace FENDAVIO.Helper
 
             switch (appName)
             {
-                case AppName.MSWord:
+                case AppName.Word:
                     var word = baseKey.OpenSubKey($"SOFTWARE\\Policies\\Microsoft\\Office\\{version}\\Word\\Coauthoring");
                     if (word != null)
                     {
@@ -254,9 +253,9 @@ namespace FENDAVIO.Helper
                     }
 
                     return true;
-                case AppName.MSExcel:
+                case AppName.Excel:
                     return true;
-                case AppName.MSPowerPoint:
+                case AppName.PowerPoint:
                     var powerpoint = baseKey.OpenSubKey($"SOFTWARE\\Policies\\Microsoft\\Office\\{version}\\Powerpoint\\Coauthoring");
                     if (powerpoint != null)
                     {
@@ -301,9 +300,9 @@ namespace FENDAVIO.Helper
                     switch (machine)
                     {
                         case 0x014c:
-                            return BinaryType.x86;
+                            return BinaryType.SCS_32BIT_BINARY;
                         case 0x8664:
-                            return BinaryType.x64;
+                            return BinaryType.SCS_64BIT_BINARY;
                         default:
                             return null;
                     }
@@ -316,12 +315,12 @@ namespace FENDAVIO.Helper
             string wordPath = GetOfficeBathPath(baseKey, "winword.exe");
             if (!string.IsNullOrEmpty(wordPath))
             {
-                if (!officeApps.Any(x => x.AppName == AppName.MSWord))
+                if (!officeApps.Any(x => x.AppName == AppName.Word))
                 {
                     bool verGood = VersionForCoAuth(wordPath, out Version version);
                     msWordComDetails.Version = version;
 
-                    if (!FlagsHelper.IsSet(MasterSettings.CoAuthCOM, GeneralSettings.MasterOptions))
+                    if (!FlagsHelper.IsSet(MasterSettings.EnableCustomCoAuth, GeneralSettings.MasterOptions))
                     {
                         if (verGood)
                             log.Entry(
@@ -335,7 +334,7 @@ namespace FENDAVIO.Helper
                     else
                     {
                         if (verGood)
-                            verGood = IsCoauthEnabled(AppName.MSWord, RegistryView.Registry64, $"{msWordComDetails.Version.Major}.{msWordComDetails.Version.Minor}");
+                            verGood = IsCoauthEnabled(AppName.Word, RegistryView.Registry64, $"{msWordComDetails.Version.Major}.{msWordComDetails.Version.Minor}");
 
                         if (!verGood)
                         {
@@ -363,7 +362,7 @@ namespace FENDAVIO.Helper
                             EventLogEntryType.Information,
                             true,
                             $"Adding Word to the list of enabled office apps");
-                        officeApps.Add(new OfficeAppsComDetail(AppName.MSWord, msWordComDetails, wordArch == BinaryType.x64, verGood));
+                        officeApps.Add(new OfficeAppsComDetail(AppName.Word, msWordComDetails, wordArch == BinaryType.SCS_64BIT_BINARY, verGood));
                     }
                 }
             }
@@ -371,12 +370,12 @@ namespace FENDAVIO.Helper
             string excelPath = GetOfficeBathPath(baseKey, "excel.exe");
             if (!string.IsNullOrEmpty(excelPath))
             {
-                if (!officeApps.Any(x => x.AppName == AppName.MSExcel))
+                if (!officeApps.Any(x => x.AppName == AppName.Excel))
                 {
                     bool verGood = VersionForCoAuth(excelPath, out Version version);
                     msExcelComDetails.Version = version;
 
-                    if (!FlagsHelper.IsSet(MasterSettings.CoAuthCOM, GeneralSettings.MasterOptions))
+                    if (!FlagsHelper.IsSet(MasterSettings.EnableCustomCoAuth, GeneralSettings.MasterOptions))
                     {
                         if (verGood)
                             log.Entry(
@@ -390,7 +389,7 @@ namespace FENDAVIO.Helper
                     else
                     {
                         if (verGood)
-                            verGood = IsCoauthEnabled(AppName.MSExcel, RegistryView.Registry64, $"{msExcelComDetails.Version.Major}.{msExcelComDetails.Version.Minor}");
+                            verGood = IsCoauthEnabled(AppName.Excel, RegistryView.Registry64, $"{msExcelComDetails.Version.Major}.{msExcelComDetails.Version.Minor}");
 
                         if (!verGood)
                         {
@@ -418,7 +417,7 @@ namespace FENDAVIO.Helper
                             EventLogEntryType.Information,
                             true,
                             $"Adding Excel to the list of enabled office apps");
-                        officeApps.Add(new OfficeAppsComDetail(AppName.MSExcel, msExcelComDetails, excelArch == BinaryType.x64, verGood));
+                        officeApps.Add(new OfficeAppsComDetail(AppName.Excel, msExcelComDetails, excelArch == BinaryType.SCS_64BIT_BINARY, verGood));
                     }
                 }
             }
@@ -426,12 +425,12 @@ namespace FENDAVIO.Helper
             string pptPath = GetOfficeBathPath(baseKey, "powerpnt.exe");
             if (!string.IsNullOrEmpty(pptPath))
             {
-                if (!officeApps.Any(x => x.AppName == AppName.MSPowerPoint))
+                if (!officeApps.Any(x => x.AppName == AppName.PowerPoint))
                 {
                     bool verGood = VersionForCoAuth(pptPath, out Version version);
                     msPowerPointComDetails.Version = version;
 
-                    if (!FlagsHelper.IsSet(MasterSettings.CoAuthCOM, GeneralSettings.MasterOptions))
+                    if (!FlagsHelper.IsSet(MasterSettings.EnableCustomCoAuth, GeneralSettings.MasterOptions))
                     {
                         if (verGood)
                             log.Entry(
@@ -445,7 +444,7 @@ namespace FENDAVIO.Helper
                     else
                     {
                         if (verGood)
-                            verGood = IsCoauthEnabled(AppName.MSPowerPoint, RegistryView.Registry64, $"{msPowerPointComDetails.Version.Major}.{msPowerPointComDetails.Version.Minor}");
+                            verGood = IsCoauthEnabled(AppName.PowerPoint, RegistryView.Registry64, $"{msPowerPointComDetails.Version.Major}.{msPowerPointComDetails.Version.Minor}");
 
                         if (!verGood)
                         {
@@ -473,7 +472,7 @@ namespace FENDAVIO.Helper
                             EventLogEntryType.Information,
                             true,
                             $"Adding PowerPoint to the list of enabled office apps");
-                        officeApps.Add(new OfficeAppsComDetail(AppName.MSPowerPoint, msPowerPointComDetails, pptArch == BinaryType.x64, verGood));
+                        officeApps.Add(new OfficeAppsComDetail(AppName.PowerPoint, msPowerPointComDetails, pptArch == BinaryType.SCS_64BIT_BINARY, verGood));
                     }
                 }
             }

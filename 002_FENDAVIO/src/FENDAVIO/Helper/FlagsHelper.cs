@@ -7,7 +7,7 @@ namespace FENDAVIO.Helper
         /// is true. T must be an enum with an int underlying type, or the unboxing throws
         /// InvalidCastException.
         /// </summary>
-        public static bool IsSet<T>(T flag, T flags) where T : struct
+        public static bool IsSet<T>(this T flag, T flags) where T : struct
         {
             int flagValue = (int)(object)flags;
             int checkValue = (int)(object)flag;

@@ -136,7 +136,7 @@ namespace FENDAVIO.Helper
             // Each branch below is skipped when its override flag is set in
             // SyncClientDetectionOptions. If every branch is skipped, mdg stays null and nothing
             // is recorded.
-            if (driveUrl.ToString().Contains("[customprep]") && !GeneralSettings.SyncClientDetectionOptions.HasFlag(SyncClientDetection.SyncClientOverrideOptions.MySiteCheck))
+            if (driveUrl.ToString().Contains("[customprep]") && !GeneralSettings.SyncClientDetectionOptions.HasFlag(LANLALOR.CDM.Models.SyncClientDetection.SyncClientOverrideOptions.DoNotMapOneDrive))
             {
                 var mySite = new MappingDataSPStatic();
                 // The "/[customprep]" segment is removed from the path. For example,
@@ -155,7 +155,7 @@ namespace FENDAVIO.Helper
                     driveLetter = driveLetter,
                     driveRoot = _root,
                     isCustomDrive = _isCustomDrive,
-                    driveType = DriveType.SPCustomPrep,
+                    driveType = DriveType.CustomPreperation,
                     AuthCheckUrl = mySite.driveUrl,
                     MSEnpoint = AzureEndpoints.SharePointEndpoint,
                     isConverged = false,
@@ -170,7 +170,7 @@ namespace FENDAVIO.Helper
 
                 if (MappingDataList.SPStatic == null) MappingDataList.SPStatic = new List<MappingDataSPStatic>();
             }
-            else if (driveUrl.ToString().Contains("[mysite]") && !GeneralSettings.SyncClientDetectionOptions.HasFlag(SyncClientDetection.SyncClientOverrideOptions.MySiteCheck))
+            else if (driveUrl.ToString().Contains("[mysite]") && !GeneralSettings.SyncClientDetectionOptions.HasFlag(LANLALOR.CDM.Models.SyncClientDetection.SyncClientOverrideOptions.DoNotMapOneDrive))
             {
                 // MySite
                 var myOD = new MappingDataOneDrive();
@@ -234,7 +234,7 @@ namespace FENDAVIO.Helper
                     driveRoot = _root,
                     AuthCheckUrl = myODRoot,
                     isCustomDrive = _isCustomDrive,
-                    driveType = DriveType.ODMaster,
+                    driveType = DriveType.MyOneDrive,
                     hasGraphAccess = true,
                     MSEnpoint = AzureEndpoints.OneDriveEndpoint,
                     isConverged = false,
@@ -250,7 +250,7 @@ namespace FENDAVIO.Helper
                 // add entries.
                 if (cacheMode != CacheRetrieval.Startup) MappingDataList.OneDrive.Add(myOD);
             }
-            else if (driveUrl.Segments.Count() > 1 && driveUrl.Segments[1].Trim('/').Equals("personal", StringComparison.InvariantCultureIgnoreCase) && !GeneralSettings.SyncClientDetectionOptions.HasFlag(SyncClientDetection.SyncClientOverrideOptions.OneDriveCheck))
+            else if (driveUrl.Segments.Count() > 1 && driveUrl.Segments[1].Trim('/').Equals("personal", StringComparison.InvariantCultureIgnoreCase) && !GeneralSettings.SyncClientDetectionOptions.HasFlag(LANLALOR.CDM.Models.SyncClientDetection.SyncClientOverrideOptions.DoNotMapExternalOD))
             {
                 // OD
                 var myOD = new MappingDataOneDrive();
@@ -274,7 +274,7 @@ namespace FENDAVIO.Helper
                     driveRoot = _root,
                     AuthCheckUrl = myODRoot,
                     isCustomDrive = _isCustomDrive,
-                    driveType = DriveType.ODStatic,
+                    driveType = DriveType.ExternalOneDrive,
                     hasGraphAccess = false,
                     MSEnpoint = AzureEndpoints.OneDriveEndpoint,
                     isConverged = false,
@@ -288,7 +288,7 @@ namespace FENDAVIO.Helper
                 if (MappingDataList.OneDrive == null) MappingDataList.OneDrive = new List<MappingDataOneDrive>();
                 if (cacheMode != CacheRetrieval.Startup) MappingDataList.OneDrive.Add(myOD);
             }
-            else if (driveUrl.ToString().Contains("[shortcuts]") && !GeneralSettings.SyncClientDetectionOptions.HasFlag(SyncClientDetection.SyncClientOverrideOptions.ShortcutCheck))
+            else if (driveUrl.ToString().Contains("[shortcuts]") && !GeneralSettings.SyncClientDetectionOptions.HasFlag(LANLALOR.CDM.Models.SyncClientDetection.SyncClientOverrideOptions.DoNotMapShortcutConverge))
             {
                 // ODFC - Shortcuts
                 var origDriveUrl = driveUrl;
@@ -303,7 +303,7 @@ namespace FENDAVIO.Helper
                     driveLabel = _driveLabel,
                     driveLetter = driveLetter,
                     isCustomDrive = _isCustomDrive,
-                    driveType = DriveType.FCShortcuts,
+                    driveType = DriveType.ShortcutConverge,
                     isConverged = true,
                     primaryWebUrl = driveUrl,
                     createAsFolder = _createAsFolder,
@@ -377,7 +377,7 @@ namespace FENDAVIO.Helper
                 if (MappingDataList.Shortcuts == null) MappingDataList.Shortcuts = new List<MappingDataShortcuts>();
                 if (cacheMode != CacheRetrieval.Startup) MappingDataList.Shortcuts.Add(shortcutConverge);
             }
-            else if (driveUrl.ToString().Contains("[teamsites]") && !GeneralSettings.SyncClientDetectionOptions.HasFlag(SyncClientDetection.SyncClientOverrideOptions.TeamSiteCheck))
+            else if (driveUrl.ToString().Contains("[teamsites]") && !GeneralSettings.SyncClientDetectionOptions.HasFlag(LANLALOR.CDM.Models.SyncClientDetection.SyncClientOverrideOptions.DoNotMapTeams))
             {
                 // Teams
                 MSTeamConvergeEnabled = true;
@@ -388,7 +388,7 @@ namespace FENDAVIO.Helper
                     driveLabel = _driveLabel,
                     driveLetter = driveLetter,
                     isCustomDrive = _isCustomDrive,
-                    driveType = DriveType.MSTeams,
+                    driveType = DriveType.MSTeamConverge,
                     isConverged = true,
                     primaryWebUrl = driveUrl,
                     createAsFolder = _createAsFolder,
@@ -438,13 +438,13 @@ namespace FENDAVIO.Helper
                 if (MappingDataList.MSTeams == null) MappingDataList.MSTeams = new List<MappingDataMSTeams>();
                 if (cacheMode != CacheRetrieval.Startup) MappingDataList.MSTeams.Add(msTeamConverge);
             }
-            else if ((driveUrl.ToString().Contains("[fullconverge]") && !GeneralSettings.SyncClientDetectionOptions.HasFlag(SyncClientDetection.SyncClientOverrideOptions.FullConvergeCheck)) || (driveUrl.ToString().Contains("[sharepointsites]") && !GeneralSettings.SyncClientDetectionOptions.HasFlag(SyncClientDetection.SyncClientOverrideOptions.SharepointSiteCheck)))
+            else if ((driveUrl.ToString().Contains("[fullconverge]") && !GeneralSettings.SyncClientDetectionOptions.HasFlag(LANLALOR.CDM.Models.SyncClientDetection.SyncClientOverrideOptions.DoNotMapFullConverge)) || (driveUrl.ToString().Contains("[sharepointsites]") && !GeneralSettings.SyncClientDetectionOptions.HasFlag(LANLALOR.CDM.Models.SyncClientDetection.SyncClientOverrideOptions.DoNotMapSPSites)))
             {
                 // SPoint Sites
                 var spConverge = new MappingDataSPSites();
                 // When a URL carries both tokens, "[fullconverge]" wins.
-                var spType = driveUrl.ToString().Contains("[fullconverge]") ? DriveType.SPConvergeFull : DriveType.SPConverge;
-                if (spType == DriveType.SPConvergeFull) FullConvergeConvergeEnabled = true;
+                var spType = driveUrl.ToString().Contains("[fullconverge]") ? DriveType.SharePointFullConverge : DriveType.SharePointSiteConverge;
+                if (spType == DriveType.SharePointFullConverge) FullConvergeConvergeEnabled = true;
                 else SPSitesConvergeEnabled = true;
                 mdg = new MappingDataGeneric
                 {
@@ -504,18 +504,18 @@ namespace FENDAVIO.Helper
 
                 if (mdg.driveStatus == DriveStatus.ValidationIssue) return;
 
-                if (spType == DriveType.SPConvergeFull)
+                if (spType == DriveType.SharePointFullConverge)
                 {
                     if (MappingDataList.SPFullConverge == null) MappingDataList.SPFullConverge = new List<MappingDataSPSites>();
                     if (cacheMode != CacheRetrieval.Startup) MappingDataList.SPFullConverge.Add(spConverge);
                 }
-                else if (spType == DriveType.SPConverge)
+                else if (spType == DriveType.SharePointSiteConverge)
                 {
                     if (MappingDataList.SPSites == null) MappingDataList.SPSites = new List<MappingDataSPSites>();
                     if (cacheMode != CacheRetrieval.Startup) MappingDataList.SPSites.Add(spConverge);
                 }
             }
-            else if (!GeneralSettings.SyncClientDetectionOptions.HasFlag(SyncClientDetection.SyncClientOverrideOptions.GenericCheck))
+            else if (!GeneralSettings.SyncClientDetectionOptions.HasFlag(LANLALOR.CDM.Models.SyncClientDetection.SyncClientOverrideOptions.DoNotMapSharePointStatic))
             {
                 var mySite = new MappingDataSPStatic();
                 var path = driveUrl.AbsolutePath.TrimEnd('/')?.ToLowerInvariant();
@@ -530,7 +530,7 @@ namespace FENDAVIO.Helper
                     driveLetter = driveLetter,
                     driveRoot = _root,
                     isCustomDrive = _isCustomDrive,
-                    driveType = DriveType.SPStatic,
+                    driveType = DriveType.SharePointStatic,
                     AuthCheckUrl = mySite.driveUrl,
                     MSEnpoint = AzureEndpoints.SharePointEndpoint,
                     isConverged = false,
@@ -571,7 +571,7 @@ namespace FENDAVIO.Helper
                 // Except for the discovered personal-storage drive, every recorded line writes the
                 // scheme and host of its auth check URL to "BaseHost", so the last such line wins.
                 // The key must already exist, because OpenSubKey returns null when it does not.
-                if (!mdg.driveType.Equals(DriveType.ODMaster))
+                if (!mdg.driveType.Equals(DriveType.MyOneDrive))
                 {
                     var MyBase = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Default);
                     var ExpUserkey = MyBase.OpenSubKey(@"SOFTWARE\IAM Cloud\CloudDriveMapper", true);
@@ -634,11 +634,11 @@ namespace FENDAVIO.Helper
                 
                 if (!mdg.isConverged) MappingDataList.AllMappings.Insert(0,mdg);
                 // Insert Full Converge last in the list
-                else if (mdg.driveType == DriveType.SPConvergeFull) MappingDataList.AllMappings.Add(mdg);
+                else if (mdg.driveType == DriveType.SharePointFullConverge) MappingDataList.AllMappings.Add(mdg);
                 // Insert SharePoint Sites if there is a Full Converge
-                else if (mdg.driveType == DriveType.SPConverge)
+                else if (mdg.driveType == DriveType.SharePointSiteConverge)
                 {
-                    var fullConverge = MappingDataList.AllMappings.FirstOrDefault(m => m.driveType == DriveType.SPConvergeFull);
+                    var fullConverge = MappingDataList.AllMappings.FirstOrDefault(m => m.driveType == DriveType.SharePointFullConverge);
                     if (fullConverge == null) MappingDataList.AllMappings.Add(mdg);
                     else
                     {
@@ -647,7 +647,7 @@ namespace FENDAVIO.Helper
                     }
                 }
                 // Insert MSTeams after the last unconverged drive
-                else if (mdg.driveType == DriveType.MSTeams)
+                else if (mdg.driveType == DriveType.MSTeamConverge)
                 {
                     //MS Team Converge
                     var unmappedSite = MappingDataList.AllMappings.LastOrDefault(m => !m.isConverged);
@@ -660,7 +660,7 @@ namespace FENDAVIO.Helper
                         MappingDataList.AllMappings.Insert(indexOfLast+1, mdg);
                     }
                 }
-                else if (mdg.driveType == DriveType.FCShortcuts)
+                else if (mdg.driveType == DriveType.ShortcutConverge)
                 {
                     var unmappedSite = MappingDataList.AllMappings.LastOrDefault(m => !m.isConverged);
                     if (unmappedSite == null) MappingDataList.AllMappings.Insert(0, mdg);
@@ -691,7 +691,7 @@ namespace FENDAVIO.Helper
                 log.Entry(39373, EventLogEntryType.Warning, false);
                 if (!AdvanceKeyPopupShown)
                 {
-                    App.ShowBubble(Language.Resource.Bubble1, NotificationTypes.AuthFailure, ToolTipIcon.Warning,
+                    App.ShowBubble(Language.Resource.Bubble1, NotificationTypes.Authentication, ToolTipIcon.Warning,
                         new Uri("https://support.telmemex.com/support/solutions/articles/12000055246-running-cloud-drive-mapper-for-the-first-time-granting-azure-ad-permissions"), neverToExpire: true);
                     AdvanceKeyPopupShown = true;
                 }
@@ -742,7 +742,7 @@ namespace FENDAVIO.Helper
                                     // The stored DriveType number is cast straight to
                                     // Model.DriveMapType, so the numbering of the two enums must
                                     // match.
-                                    customDrives.Add(new Model.CustomListViewData(rawDrive.driveLetter, rawDrive.site, rawDrive.library, rawDrive.friendlyName, new Uri(rawDrive.webUrl), siteid: rawDrive.siteid, libraryid: rawDrive.libraryid, DriveMapType: (Model.DriveMapType)rawDrive.DriveType));
+                                    customDrives.Add(new Model.CustomListViewData(rawDrive.driveLetter, rawDrive.site, rawDrive.library, rawDrive.friendlyName, new Uri(rawDrive.webUrl), siteId: rawDrive.siteid, libraryId: rawDrive.libraryid, driveType: (Model.DriveMapType)rawDrive.DriveType));
                                 }
                                 log.Entry(39439, EventLogEntryType.Information, true, $"{customDrives.Count()}");
                                 return customDrives;
@@ -763,9 +763,9 @@ namespace FENDAVIO.Helper
         /// <summary>
         /// Reads a site cache file. The file is ignored when its username or assembly version
         /// differs from the current one. When the local file gives nothing, the cloud-stored copy
-        /// is tried, and it is written locally if updateLocalFromOd is true.
+        /// is tried unless onlyInRamCache is set, and it is written locally if updateLocalFromOd is true.
         /// </summary>
-        internal static CacheResponse getMyCache(string path, bool updateLocalFromOd = true)
+        internal static CacheResponse getMyCache(string path, bool updateLocalFromOd = true, bool onlyInRamCache = false)
         {
             var myCache = new List<SPSite>();
             try
@@ -837,7 +837,7 @@ namespace FENDAVIO.Helper
             }
 
             // An empty but valid local cache also falls through to the cloud copy.
-            if (myCache.Count() == 0)
+            if (myCache.Count() == 0 && !onlyInRamCache)
             {
                 log.Entry(39452, EventLogEntryType.Information, true);
                 //ConvergeCache Get

@@ -2,7 +2,6 @@ using System;
 using FENDAVIO.Helper;
 using FENDAVIO;
 using System.Management.Automation;
-using FENDAVIO.Common.Helpers;
 using System.Timers;
 using System.Web;
 using System.Diagnostics;
@@ -12,7 +11,6 @@ using System.Windows.Interop;
 
 using System.ServiceProcess;
 using LANLALOR.CDM.Models;
-using LANLALOR.CDM.BLL;
 using System.Threading;
 
 namespace FENDAVIO.Helper

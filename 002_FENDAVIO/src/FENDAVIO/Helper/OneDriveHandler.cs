@@ -14,8 +14,6 @@ using LANLALOR.CDM.Models;
 using FENDAVIO.Extensions;
 using FENDAVIO.Language;
 using FENDAVIO.Model;
-using CustomList = LANLALOR.CDM.Models.CustomList;
-using ItemReference = LANLALOR.CDM.Models.ItemReference;
 using DriveType = LANLALOR.CDM.Models.DriveType;
 using Logger;
 using Microsoft.Win32;
@@ -149,7 +147,7 @@ namespace FENDAVIO.Helper
             return InitialDomain;
         }
 
-        internal static ODRootInfo ODDiscovery(Uri currentUri, CacheRetrieval cacheRetrieval)
+        internal static ODRootInfo ODDiscovery(Uri currentUri, CacheRetrieval cacheRetrieval = CacheRetrieval.Default)
         {
             //https://learn.microsoft.com/en-us/graph/api/driveitem-get?view=graph-rest-1.0&tabs=http
 
@@ -318,7 +316,7 @@ namespace FENDAVIO.Helper
                     return convergeResponse;
                 }
 
-                if (cacheMode == CacheRetrieval.UseCacheOnly)
+                if (cacheMode == CacheRetrieval.CacheOnly)
                 {
                     // For cache only version, do not rebuild cache if it does not exist...
                     convergeResponse.ResponseType = DiscoveryResponseType.NoShortcuts;
@@ -329,7 +327,7 @@ namespace FENDAVIO.Helper
                     EventLogEntryType.Information, true, null);
             }
 
-            if (cacheMode != CacheRetrieval.UseCacheOnly)
+            if (cacheMode != CacheRetrieval.CacheOnly)
             {
                 Messages.CurrentMsg = Resource.MessagesCurrentMsg7;
 
@@ -638,7 +636,7 @@ namespace FENDAVIO.Helper
         {
             // When AlwaysCache is set, no cloud copy is read; save and discovery return early
             // under the same flag.
-            if (FlagsHelper.IsSet(MasterSettings.AlwaysCache, GeneralSettings.MasterOptions))
+            if (FlagsHelper.IsSet(MasterSettings.DoNotCacheInOD, GeneralSettings.MasterOptions))
                 return null;
 
             //https://docs.microsoft.com/en-us/onedrive/developer/rest-api/api/files_get_content?view=odsp-graph-online
@@ -813,7 +811,7 @@ namespace FENDAVIO.Helper
 
         internal static void SaveCustomDrives(FENDAVIO.Model.CustomListResponses listModel)
         {
-            if (FlagsHelper.IsSet(MasterSettings.AlwaysCache, GeneralSettings.MasterOptions))
+            if (FlagsHelper.IsSet(MasterSettings.DoNotCacheInOD, GeneralSettings.MasterOptions))
                 return;
 
             try
@@ -829,7 +827,7 @@ namespace FENDAVIO.Helper
 
         private static async Task<CacheResponse> getMyCache(string path)
         {
-            if (FlagsHelper.IsSet(MasterSettings.AlwaysCache, GeneralSettings.MasterOptions) ||
+            if (FlagsHelper.IsSet(MasterSettings.DoNotCacheInOD, GeneralSettings.MasterOptions) ||
                 GeneralSettings.PreCacheClearDown)
                 return null;
 
@@ -976,7 +974,7 @@ namespace FENDAVIO.Helper
         }
         internal static CacheResponse MyCacheDiscovery(string path)
         {
-            if (FlagsHelper.IsSet(MasterSettings.AlwaysCache, GeneralSettings.MasterOptions))
+            if (FlagsHelper.IsSet(MasterSettings.DoNotCacheInOD, GeneralSettings.MasterOptions))
                 return null;
 
             List<SPSite> sites = new List<SPSite>();
@@ -1045,7 +1043,7 @@ namespace FENDAVIO.Helper
         }
         internal static async Task SaveMyCacheOD(SPSitesResponse listModel, string path)
         {
-            if (FlagsHelper.IsSet(MasterSettings.AlwaysCache, GeneralSettings.MasterOptions))
+            if (FlagsHelper.IsSet(MasterSettings.DoNotCacheInOD, GeneralSettings.MasterOptions))
             {
                 return;
             }

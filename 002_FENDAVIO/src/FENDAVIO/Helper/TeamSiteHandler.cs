@@ -347,7 +347,7 @@ namespace FENDAVIO.Helper
 
             // With UseCacheOnly and no usable cache, nothing is built and the response reports
             // Rebuilt with Teams null.
-            if (cacheMode != CacheRetrieval.UseCacheOnly)
+            if (cacheMode != CacheRetrieval.CacheOnly)
             {
                 string msg = Messages.CurrentMsg;
                 Messages.CurrentMsg = Language.Resource.MessagesCurrentMsg7;

@@ -111,7 +111,7 @@ namespace FENDAVIO.Helper.Licence
                 {
                     log.Entry(39531, EventLogEntryType.Error);
 
-                    App.Stop(Resource.stop_1043, Models.NotificationTypes.ERROR, 00, 00, true); //"Error encountered while trying to retrieve cached drives. Exiting application."
+                    App.Stop(Resource.stop_1043, Models.NotificationTypes.Error, 00, 00, true); //"Error encountered while trying to retrieve cached drives. Exiting application."
                     throw new Exception();
                 }
             }
@@ -143,7 +143,7 @@ namespace FENDAVIO.Helper.Licence
                 //Raise exception, no drives provided
                 log.Entry(39237, EventLogEntryType.Error);
 
-                App.Stop(Resource.stop_1044, Models.NotificationTypes.ERROR, 00, 00, true); //"No drives found in cache or from launch options. Exiting application."
+                App.Stop(Resource.stop_1044, Models.NotificationTypes.Error, 00, 00, true); //"No drives found in cache or from launch options. Exiting application."
                 throw new Exception();
             }
 

@@ -424,9 +424,9 @@ namespace FENDAVIO.Helper.MSAL
                     // Skipped stages are signalled by throwing an exception with a fixed message,
                     // which the default case then matches by text, so these message strings must
                     // stay as they are.
-                    if (authStage == "IWA" && FlagsHelper.IsSet(MasterSettings.SKIPIWA, GeneralSettings.MasterOptions)) //checking to see if we should skip the iwa check
+                    if (authStage == "IWA" && FlagsHelper.IsSet(MasterSettings.NoIWAAuth, GeneralSettings.MasterOptions)) //checking to see if we should skip the iwa check
                         throw new Exception("SkippingIWA");
-                    if (authStage == "Interactive Never/SilentUI Refresh" && FlagsHelper.IsSet(MasterSettings.NOSILENTAUTH, GeneralSettings.MasterOptions)) //checking to see if we should skip the silent auth check
+                    if (authStage == "Interactive Never/SilentUI Refresh" && FlagsHelper.IsSet(MasterSettings.NoSilentAuth, GeneralSettings.MasterOptions)) //checking to see if we should skip the silent auth check
                         throw new Exception("NoSilentAuth");
 
                     authResult = await authFunctions[authStage]();
@@ -498,7 +498,7 @@ namespace FENDAVIO.Helper.MSAL
                                     }
                                     else
                                     {
-                                        if ((authStage == "IWA" && FlagsHelper.IsSet(MasterSettings.SKIPIWA, GeneralSettings.MasterOptions)) || ex.Message == "SkippingIWA" || ex.Message == "NoSilentAuth")
+                                        if ((authStage == "IWA" && FlagsHelper.IsSet(MasterSettings.NoIWAAuth, GeneralSettings.MasterOptions)) || ex.Message == "SkippingIWA" || ex.Message == "NoSilentAuth")
                                         {
                                             if (ex.Message == "SkippingIWA") logger.Entry(39589, System.Diagnostics.EventLogEntryType.Warning, true);
                                             else logger.Entry(39590, System.Diagnostics.EventLogEntryType.Warning, true, $" {ex.Message}");

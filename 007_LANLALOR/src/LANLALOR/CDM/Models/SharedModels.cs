@@ -29,14 +29,25 @@ namespace LANLALOR.CDM.Models
         GenericNetwork,
         CustomPreperation,
         ShortcutConverge,
-        Blocked
+        Blocked,
+        IntunedWindowsSettings,
+        FSDrive,
+        SPDocLibrary,
+        SPFileOrFolder,
+        SPFileOrFolderSmall,
+        SharepointShortcut,
+        SubSite,
+        Xdrive,
+        OneDriveLibShortcuts
     }
 
     public enum DrivePermission
     {
         Valid,
         NoCookieAvailable,
-        BlockedBrowseDirectory
+        BlockedBrowseDirectory,
+        None,
+        NotApplicable
     }
 
     public enum DriveStatus
@@ -45,7 +56,15 @@ namespace LANLALOR.CDM.Models
         Sanitised,
         Blocked,
         Unprocessed,
-        NotForMap
+        NotForMap,
+        Online,
+        Offline,
+        Pending,
+        Failed,
+        ValidationIssue,
+        BuildList,
+        Restricted,
+        Undefined
     }
     /// <summary>
     /// Values are powers of two so several notification kinds can be combined in one field.
@@ -59,6 +78,10 @@ namespace LANLALOR.CDM.Models
         Information = 8,
         Authentication = 16,
         LicenceKeyNotPresent = 32,
+        Update = 64,
+        Trial = 128,
+        Unmap = 256,
+        SILENT_ERROR = 512,
     };
 
     public enum UserLogStatuses
@@ -85,14 +108,32 @@ namespace LANLALOR.CDM.Models
         CacheOnly,
         WithoutCache,
         Quickest,
-        Canary
+        Canary,
+        Startup,
+        CheckLocal,
+        AllDrives,
+        SpDoAll,
+        CacheFirst,
+        Auto,
+        ADWithSRVFallback,
+        Default,
+        ForceNewAccessAndCache,
+        RebuildCache,
+        UseCacheDoNotRebuild
     }
 
     public enum DiscoveryResponseType
     {
         FullFromCache,
         Partial,
-        Full
+        Full,
+        CacheHit,
+        Rebuilt,
+        CacheBuildInProgress,
+        UseCacheByDefault,
+        DiscoverUsingCache,
+        NoShortcuts,
+        Fallback
     }
 
     /// <summary>
@@ -168,7 +209,10 @@ namespace LANLALOR.CDM.Models
         /// Hex values continue the doubling sequence: 0x1000000 is 16777216, twice 8388608.
         /// </summary>
         EnableCustomCoAuth = 0x1000000,
-        AllowCustomDrive = 0x2000000
+        AllowCustomDrive = 0x2000000,
+        ShellRestart = 0x4000000,
+        EnableManageMyDrives = 0x8000000,
+        DisableWindowsLogonAccountTimeout = 0x10000000
     };
 
     [Flags]
@@ -189,11 +233,15 @@ namespace LANLALOR.CDM.Models
         FullConverge_ShowArchiveTeams = 2048,
         FullConverge_ShowCommunicationSiteWithoutMembership = 4096,
         SPConverge_ShowCommunicationSiteWithoutMembership = 8192,
+        ListConvergeExludeMSTeams = 16384,
+        ListConvergeExludeSharepointSites = 32768,
+        TeamMembership = 65536,
     };
 
     [Flags]
     public enum CustomDriveSettings
     {
+        None = 0,
         AllowConverged = 1,
         AllowManual = 2,
         AllowSelection = 4,

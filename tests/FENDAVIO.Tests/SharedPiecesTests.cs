@@ -1,0 +1,133 @@
+using System;
+using System.Diagnostics;
+using System.Drawing;
+using System.IO;
+using System.Text;
+using FENDAVIO.Extensions;
+using FENDAVIO.Helper;
+using LANLALOR.CDM.Models;
+using Logger;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace FENDAVIO.Tests
+{
+    public class FlagsHelperTests
+    {
+        [Fact]
+        public void MasterSettingsAreReadSetAndClearedBitByBit()
+        {
+            var master = MasterSettings.NoIWAAuth | MasterSettings.AllowCustomDrive;
+            Assert.True(MasterSettings.AllowCustomDrive.IsSet(master));
+            Assert.False(MasterSettings.VerboseLogging.IsSet(master));
+            // Any shared bit counts, as the notification mask is read.
+            Assert.True((MasterSettings.VerboseLogging | MasterSettings.NoIWAAuth).IsSet(master));
+
+            FlagsHelper.Set(MasterSettings.VerboseLogging, ref master);
+            FlagsHelper.Unset(MasterSettings.NoIWAAuth, ref master);
+            Assert.Equal(MasterSettings.VerboseLogging | MasterSettings.AllowCustomDrive, master);
+        }
+
+        [Fact]
+        public void NewFlagMembersTakeFreeBits()
+        {
+            Assert.Equal(0, (int)(MasterSettings.ShellRestart & (MasterSettings)0x3FFFFFF));
+            Assert.False(NotificationTypes.Mandatory.IsSet(NotificationTypes.Update | NotificationTypes.Trial | NotificationTypes.Unmap | NotificationTypes.SILENT_ERROR));
+            Assert.Equal(0, (int)CustomDriveSettings.None);
+        }
+    }
+
+    public class StringExtensionsTests
+    {
+        [Fact]
+        public void SanitiseForFolderTurnsForbiddenCharactersIntoSpaces()
+        {
+            Assert.Equal("Sales  Q1 Q2 ", "Sales: Q1/Q2?".SanitiseForFolder());
+            Assert.Equal("a b", "a\tb".SanitiseForFolder());
+            Assert.Null(((string)null).SanitiseForFolder());
+        }
+
+        [Fact]
+        public void TruncateLongStringCutsToTheTooltipLimit()
+        {
+            string text = new string('x', 70);
+            Assert.Equal(63, text.TruncateLongString(63).Length);
+            Assert.Equal("short", "short".TruncateLongString(63));
+        }
+
+        [Fact]
+        public void ToEncodedStringReadsUtf8AndBom()
+        {
+            var bytes = new UTF8Encoding(true).GetPreamble();
+            var text = Encoding.UTF8.GetBytes("{\"name\":\"Ünïcode\"}");
+            var stream = new MemoryStream();
+            stream.Write(bytes, 0, bytes.Length);
+            stream.Write(text, 0, text.Length);
+            stream.Position = 0;
+            Assert.Equal("{\"name\":\"Ünïcode\"}", stream.ToEncodedString());
+        }
+    }
+
+    public class EventLoggerTests : IDisposable
+    {
+        readonly string dir = Path.Combine(Path.GetTempPath(), "fendavio-log-" + Guid.NewGuid().ToString("N"));
+        readonly EventLogger log = new EventLogger(LogSource.CloudDriveMapper);
+
+        public EventLoggerTests()
+        {
+            Directory.CreateDirectory(dir);
+            GeneralSettings.WriteLogToEventLog = false;
+        }
+
+        public void Dispose()
+        {
+            GeneralSettings.Verbose = false;
+            GeneralSettings.WriteLogToFile = null;
+            Directory.Delete(dir, true);
+        }
+
+        string LogFile => Path.Combine(dir, "CDMLog-" + DateTime.Now.ToString("M_d_yyyy") + ".txt");
+
+        [Fact]
+        public void VerboseEntriesNeedVerboseLoggingReadAtEachEntry()
+        {
+            // The logger exists before the settings are read, as the program's static loggers do.
+            GeneralSettings.WriteLogToFile = Path.Combine(dir, "CDMLog-%DATE%.txt");
+            GeneralSettings.Verbose = false;
+            log.Entry(39001, EventLogEntryType.Information, wait: true, details: "hidden");
+            log.Entry(30001, EventLogEntryType.Error, details: "shown");
+            GeneralSettings.Verbose = true;
+            log.Entry(39002, EventLogEntryType.Information, true, "verbose");
+
+            string text = File.ReadAllText(LogFile);
+            Assert.DoesNotContain("hidden", text);
+            Assert.Contains(",Error,30001,shown", text);
+            Assert.Contains(",Information,39002,verbose", text);
+        }
+
+        [Fact]
+        public void NoFileWhenFileLoggingIsOff()
+        {
+            GeneralSettings.Verbose = true;
+            GeneralSettings.WriteLogToFile = "false";
+            log.Entry(30002, EventLogEntryType.Error, details: "x");
+            CdmLogger.Log.Entry(30003, EventLogEntryType.Error, false, "y");
+            Assert.Empty(Directory.GetFiles(dir));
+        }
+    }
+
+    public class ResourceTests
+    {
+        [Fact]
+        public void TrayIconsAndTextsLoad()
+        {
+            for (int i = 0; i <= 10; i++)
+                Assert.IsType<Icon>(Properties.Resources.ResourceManager.GetObject($"_{i}"));
+            Assert.NotNull(Properties.Resources.ERROR);
+            Assert.NotNull(Properties.Resources._signOut);
+            Assert.False(string.IsNullOrEmpty(Language.Resource.stop_1049));
+            Assert.NotNull(typeof(Properties.Resources).Assembly.GetManifestResourceStream("FENDAVIO.images.teamsicon128.ico"));
+        }
+    }
+}
