@@ -129,5 +129,22 @@ namespace FENDAVIO.Tests
             Assert.False(string.IsNullOrEmpty(Language.Resource.stop_1049));
             Assert.NotNull(typeof(Properties.Resources).Assembly.GetManifestResourceStream("FENDAVIO.images.teamsicon128.ico"));
         }
+
+        [Fact]
+        public void LanguageMenuCultureSwitchesTheTexts()
+        {
+            var saved = System.Threading.Thread.CurrentThread.CurrentUICulture;
+            try
+            {
+                System.Threading.Thread.CurrentThread.CurrentUICulture = new System.Globalization.CultureInfo("de-DE");
+                Assert.Equal("Beenden", Language.Resource.Menue_Exit);
+                // A text the language does not hold comes from the neutral (en-GB) one.
+                Assert.Equal("Cloud Drive Mapper", Language.Resource.About_ProductName);
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentUICulture = saved;
+            }
+        }
     }
 }

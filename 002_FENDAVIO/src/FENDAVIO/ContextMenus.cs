@@ -122,7 +122,7 @@ namespace FENDAVIO
                 }
 
                 // Offers "disable future" when the user status is not Disabled, the values are
-                // per-user and the DisableLogging bit is set, or whenever the status is explicitly
+                // per-user and the VerboseLogging bit is set, or whenever the status is explicitly
                 // Enabled.
                 if ((UserDetails.UserLogStatus != UserLogStatuses.Disabed && !isHKLM && FlagsHelper.IsSet(MasterSettings.VerboseLogging, GeneralSettings.MasterOptions))
                 || UserDetails.UserLogStatus == UserLogStatuses.Enabled)
@@ -134,7 +134,7 @@ namespace FENDAVIO
                         {
                             var key = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\TelmeMex\CloudDriveMapper", RegistryKeyPermissionCheck.ReadWriteSubTree);
                             var master = GeneralSettings.MasterOptions;
-                            // Clearing the DisableLogging bit is what this item does. The enable
+                            // Clearing the VerboseLogging bit is what this item does. The enable
                             // branch below sets the same bit instead.
                             FlagsHelper.Unset(MasterSettings.VerboseLogging, ref master);
                             // The flags are stored as a decimal string of their int value, so

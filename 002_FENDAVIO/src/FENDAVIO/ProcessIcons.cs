@@ -161,7 +161,7 @@ namespace FENDAVIO
             ChangeIcons.Enabled = true;
         }
         /// <summary>
-        /// Shows nothing for an empty message. A ForceShow type ignores the DisableNotifications
+        /// Shows nothing for an empty message. A Mandatory type ignores the DisableNotifications
         /// mask.
         /// </summary>
         public void ShowBalloon(string message, LANLALOR.CDM.Models.NotificationTypes notificationType, string title, ToolTipIcon BubbleType, Uri href = null)

@@ -45,7 +45,7 @@ namespace FENDAVIO.Helper
                     permission = SharePointHandler.SPCookiePermissionCheck(drive.AuthCheckUrl, domainCookies, 0);
                     break;
                 // File system drives and deep links have no site cookie to check, so they report
-                // NotApplicable rather than Permitted.
+                // NotApplicable rather than Valid.
                 case DriveType.FSDrive:
                     permission = DrivePermission.NotApplicable;
                     break;

@@ -634,7 +634,7 @@ namespace FENDAVIO.Helper
 
         private static async Task<FENDAVIO.Model.CustomListResponse[]> getCustomDrives()
         {
-            // When AlwaysCache is set, no cloud copy is read; save and discovery return early
+            // When DoNotCacheInOD is set, no cloud copy is read; save and discovery return early
             // under the same flag.
             if (FlagsHelper.IsSet(MasterSettings.DoNotCacheInOD, GeneralSettings.MasterOptions))
                 return null;
@@ -1066,7 +1066,7 @@ namespace FENDAVIO.Helper
 
             try
             {
-                // Unlike the other cloud helpers, the delete is not skipped under AlwaysCache.
+                // Unlike the other cloud helpers, the delete is not skipped under DoNotCacheInOD.
                 await deleteMyCache(path);
             }
             catch (Exception ex)
