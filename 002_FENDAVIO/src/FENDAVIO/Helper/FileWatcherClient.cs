@@ -9,7 +9,7 @@ using LANLALOR.CDM.Models;
 using LANLALOR.CDM.Models.RPC.FileWatcher;
 using Newtonsoft.Json.Linq;
 
-namespace FENDAVIO.Helper.RPC
+namespace FENDAVIO.Helper
 {
     /// <summary>
     /// Client of the CDMFileWatcher service: asks it to watch each mapped drive (AddWatch) and
