@@ -211,6 +211,7 @@ namespace FENDAVIO.Helper.MSAL
                 {
                     //Identify all cookies that match this cookie container
                     string spurl = cookieContainer.Key;
+                    CookieHandler.WriteCookiesToDisk(cookieContainer.Value, new Uri(spurl));
                     // Cookie keys are matched by prefix against the full check URL. Every matching
                     // drive is marked successful before its cookies are verified, and once one
                     // drive on a key passes, the rest are not checked.
