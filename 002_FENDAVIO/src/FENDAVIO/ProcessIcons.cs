@@ -161,14 +161,14 @@ namespace FENDAVIO
             ChangeIcons.Enabled = true;
         }
         /// <summary>
-        /// Shows nothing for an empty message. A ForceShow type ignores the DisableNotifications
+        /// Shows nothing for an empty message. A Mandatory type ignores the DisableNotifications
         /// mask.
         /// </summary>
         public void ShowBalloon(string message, LANLALOR.CDM.Models.NotificationTypes notificationType, string title, ToolTipIcon BubbleType, Uri href = null)
         {
             ni.Visible = true;
             if (!string.IsNullOrEmpty(message))
-                if (notificationType == LANLALOR.CDM.Models.NotificationTypes.ForceShow || !notificationType.IsSet(LANLALOR.CDM.Models.GeneralSettings.DisableNotifications))
+                if (notificationType == LANLALOR.CDM.Models.NotificationTypes.Mandatory || !notificationType.IsSet(LANLALOR.CDM.Models.GeneralSettings.DisableNotifications))
                 {
                     // Each call with a link adds another click handler. Only ni_urlClick removes
                     // one.
@@ -238,7 +238,7 @@ namespace FENDAVIO
                 ni.Icon = Resources.ERROR;
                 // A false showBalloonTip suppresses only this one error balloon and is reset to
                 // true right after.
-                if (showBalloonTip && (notificationType == LANLALOR.CDM.Models.NotificationTypes.ForceShow || !notificationType.IsSet(LANLALOR.CDM.Models.GeneralSettings.DisableNotifications)))
+                if (showBalloonTip && (notificationType == LANLALOR.CDM.Models.NotificationTypes.Mandatory || !notificationType.IsSet(LANLALOR.CDM.Models.GeneralSettings.DisableNotifications)))
                     ni.ShowBalloonTip(1500, Resource.About_ProductName, string.IsNullOrEmpty(msg) ? "Error" : msg, ToolTipIcon.Error);
                 showBalloonTip = true;
                 // kindOfForm picks what a click on the error balloon opens: 1 sign-in, 2 drive
@@ -466,7 +466,7 @@ namespace FENDAVIO
                     {
                         ni.Text = ("CDM - " + driveDetailsMsg).TruncateLongString(63);
 
-                        if (LANLALOR.CDM.Models.Balloon.notificationType == LANLALOR.CDM.Models.NotificationTypes.ForceShow || !LANLALOR.CDM.Models.Balloon.notificationType.IsSet(LANLALOR.CDM.Models.GeneralSettings.DisableNotifications))
+                        if (LANLALOR.CDM.Models.Balloon.notificationType == LANLALOR.CDM.Models.NotificationTypes.Mandatory || !LANLALOR.CDM.Models.Balloon.notificationType.IsSet(LANLALOR.CDM.Models.GeneralSettings.DisableNotifications))
                             if (get_ni_details && PreviousDriveCount != allMappings && PreviousDriveCount != 0)
                             {
                                 ni.ShowBalloonTip(1500, Resource.About_ProductName, driveDetailsMsg, ToolTipIcon.Info);
