@@ -24,7 +24,7 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using static FENDAVIO.Helper.FlagsHelper;
-using static WELTERIACloud.Network.NetworkDrive;
+using static TelmeMex.Network.NetworkDrive;
 using DriveType = LANLALOR.CDM.Models.DriveType;
 
 namespace FENDAVIO
@@ -111,7 +111,7 @@ namespace FENDAVIO
                         {
                             if (disk.DriveType == System.IO.DriveType.Fixed || disk.DriveType == System.IO.DriveType.NoRootDirectory)
                             {
-                                var drive = WELTERIACloud.Network.NetworkDrive.VDGetDriveMapping(disk.Name[0]);
+                                var drive = TelmeMex.Network.NetworkDrive.VDGetDriveMapping(disk.Name[0]);
 
                                 if (drive.StartsWith(GeneralSettings.convergedPath, StringComparison.InvariantCultureIgnoreCase))
                                 {
@@ -130,7 +130,7 @@ namespace FENDAVIO
                                 // mark it in an other list for Unmapping as ALL other mapped drives were discovered through LANLALOR Data or the Network
                                 if (result == 0)
                                 {
-                                    var drive = WELTERIACloud.Network.NetworkDrive.VDGetDriveMapping(disk.Name[0]);
+                                    var drive = TelmeMex.Network.NetworkDrive.VDGetDriveMapping(disk.Name[0]);
                                     NetworkDriveList.Items.Add(new FENDAVIO.Model.ListViewData(disk.Name, drive, FriendlyNameForDriveType(DriveType.GenericNetwork), DriveType.GenericNetwork));
                                 }
                             }
@@ -1802,7 +1802,7 @@ namespace FENDAVIO
             if (lvc != null)
             {
                 bool isConverged = (lvc.Type == DriveType.GenericConverge ? true : false);
-                var networkDrive = new WELTERIACloud.Network.NetworkDrive() { LocalDrive = lvc.Drive, DriveLabel = null };
+                var networkDrive = new TelmeMex.Network.NetworkDrive() { LocalDrive = lvc.Drive, DriveLabel = null };
                 networkDrive.UnMapDrive(isConverged, false, false, false);
             }
             MappedDrives(ShowMappedDriveType.Orphaned);

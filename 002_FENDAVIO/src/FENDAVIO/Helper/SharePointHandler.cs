@@ -23,7 +23,7 @@ namespace FENDAVIO.Helper
 
         /// <summary>Modes that must not answer from a cache file.</summary>
         private static bool UseCache(CacheRetrieval cacheMode) =>
-            cacheMode != CacheRetrieval.SkipCache && cacheMode != CacheRetrieval.ForceNewAccessAndCache && cacheMode != CacheRetrieval.RebuildCache;
+            cacheMode != CacheRetrieval.WithoutCache && cacheMode != CacheRetrieval.ForceNewAccessAndCache && cacheMode != CacheRetrieval.RebuildCache;
 
         /// <summary>
         /// The sites of a converged drive: SharePoint sites only for SPConverge, sites and Teams
@@ -41,7 +41,7 @@ namespace FENDAVIO.Helper
                 return null;
             }
 
-            string path = spType == DriveType.SPConverge ? GeneralSettings.mySPConvergeConfigPath : GeneralSettings.myFullConvergeConfigPath;
+            string path = spType == DriveType.SharePointSiteConverge ? GeneralSettings.mySPConvergeConfigPath : GeneralSettings.myFullConvergeConfigPath;
             SPConvergeDiscoveryResponse resp = new SPConvergeDiscoveryResponse();
             if (UseCache(cacheMode))
             {
@@ -53,7 +53,7 @@ namespace FENDAVIO.Helper
                     resp.RebuildCache = cache.RebuildRequired;
                     return resp;
                 }
-                if (cacheMode == CacheRetrieval.UseCacheOnly) return resp;
+                if (cacheMode == CacheRetrieval.CacheOnly) return resp;
             }
 
             List<SPSite> allSites = await GetAllSPSites(auth.AuthUrl, cacheMode);
@@ -65,7 +65,7 @@ namespace FENDAVIO.Helper
             bool showArchived = FlagsHelper.IsSet(ListConvergeSettings.FullConverge_ShowArchiveTeams, GeneralSettings.ListConvergeOptions);
             bool onlyTeams = FlagsHelper.IsSet(ListConvergeSettings.FullConverge_ShowOnlyTeams, GeneralSettings.ListConvergeOptions);
             resp.Sites = allSites.Where(s => s.webTemplate != "TEAMCHANNEL"
-                && (spType == DriveType.SPConverge ? !s.IsTeam : (!onlyTeams || s.IsTeam))
+                && (spType == DriveType.SharePointSiteConverge ? !s.IsTeam : (!onlyTeams || s.IsTeam))
                 && !(s.IsTeam && (s.MSTeamInfo?.isArchived ?? false) && !showArchived)).ToList();
             resp.ResponseType = DiscoveryResponseType.Rebuilt;
             await OneDriveHandler.SaveMyCacheOD(MappingHandler.SaveMyCacheLocal(resp.Sites, path), path);
@@ -144,7 +144,7 @@ namespace FENDAVIO.Helper
             {
                 SPSite cached = MappingHandler.getMyCacheSBNLocal(siteUrl, GeneralSettings.mySPSiteByNameConfigPath);
                 if (cached != null) return cached;
-                if (cacheMode == CacheRetrieval.UseCacheOnly) return null;
+                if (cacheMode == CacheRetrieval.CacheOnly) return null;
             }
 
             AuthenticationHeaderValue auth = new AuthenticationHeaderValue("Bearer", UserDetails.AzureAccessToken);
@@ -220,7 +220,7 @@ namespace FENDAVIO.Helper
             {
                 HttpStatusCode status = HttpUtility.SendHttpRequestRetry(url, null, HttpMethod.Get, false, null, jar).GetAwaiter().GetResult().StatusCode;
                 log.Entry(33333, EventLogEntryType.Information, true, $"Cookie check {url}: {status}");
-                if (status == HttpStatusCode.OK) return DrivePermission.Permitted;
+                if (status == HttpStatusCode.OK) return DrivePermission.Valid;
                 if (status == HttpStatusCode.Unauthorized || ((int)status >= 300 && (int)status < 400)) return DrivePermission.NoCookieAvailable;
                 return DrivePermission.BlockedBrowseDirectory;
             }
