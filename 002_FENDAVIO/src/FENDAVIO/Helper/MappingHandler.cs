@@ -570,11 +570,10 @@ namespace FENDAVIO.Helper
             {
                 // Except for the discovered personal-storage drive, every recorded line writes the
                 // scheme and host of its auth check URL to "BaseHost", so the last such line wins.
-                // The key must already exist, because OpenSubKey returns null when it does not.
                 if (!mdg.driveType.Equals(DriveType.MyOneDrive))
                 {
                     var MyBase = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Default);
-                    var ExpUserkey = MyBase.OpenSubKey(@"SOFTWARE\IAM Cloud\CloudDriveMapper", true);
+                    var ExpUserkey = MyBase.CreateSubKey(@"SOFTWARE\IAM Cloud\CloudDriveMapper", true);
                     ExpUserkey.SetValue("BaseHost", $"{mdg.AuthCheckUrl.Scheme}://{mdg.AuthCheckUrl.Host}");
                 }
                 // Add to master list
