@@ -51,7 +51,16 @@ namespace ShellHost
             user.Tick += (s, e) => { foreach (Form f in Application.OpenForms.Cast<Form>().ToList()) { Console.WriteLine("(closed a message box)"); f.Close(); } };
             user.Start();
             Console.WriteLine("clicked: " + label);
-            toClick.PerformClick();
+            try
+            {
+                toClick.PerformClick();
+            }
+            catch (Exception e)
+            {
+                // Explorer survives an extension's failure; the host reports it instead.
+                Console.WriteLine("the entry failed: " + e.GetType().Name + ": " + e.Message);
+                return 1;
+            }
             user.Stop();
             return 0;
         }
