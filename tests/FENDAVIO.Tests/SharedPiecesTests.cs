@@ -32,7 +32,8 @@ namespace FENDAVIO.Tests
         [Fact]
         public void NewFlagMembersTakeFreeBits()
         {
-            Assert.Equal(0, (int)(MasterSettings.ShellRestart & (MasterSettings)0x3FFFFFF));
+            var added = MasterSettings.ShellRestart | MasterSettings.EnableManageMyDrives | MasterSettings.DisableWindowsLogonAccountTimeout;
+            Assert.Equal(0, (int)(added & (MasterSettings)0x3FFFFFF));
             Assert.False(NotificationTypes.Mandatory.IsSet(NotificationTypes.Update | NotificationTypes.Trial | NotificationTypes.Unmap | NotificationTypes.SILENT_ERROR));
             Assert.Equal(0, (int)CustomDriveSettings.None);
         }
