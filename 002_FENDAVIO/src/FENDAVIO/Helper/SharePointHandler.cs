@@ -205,7 +205,7 @@ namespace FENDAVIO.Helper
 
         /// <summary>
         /// Opens url with the drive's FedAuth and rtFa cookies, without following redirects: 200
-        /// is Permitted, a redirect (to sign-in) or 401 means the cookies are not taken, anything
+        /// is Valid, a redirect (to sign-in) or 401 means the cookies are not taken, anything
         /// else (403, 404, …) blocks browsing. A failed connection is tried again up to
         /// MsalAuthManager.MaxRetryCount times.
         /// </summary>

@@ -1,0 +1,172 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using FENDAVIO.Helper;
+using LANLALOR.CDM.Models;
+using Xunit;
+using DriveType = LANLALOR.CDM.Models.DriveType;
+
+namespace FENDAVIO.Tests
+{
+    /// <summary>Graph and SharePoint answers served on 127.0.0.1, with the endpoints pointed at the server.</summary>
+    public class DiscoveryTests : IDisposable
+    {
+        readonly string dir = Path.Combine(Path.GetTempPath(), "fendavio-discovery-" + Guid.NewGuid().ToString("N"));
+        readonly Guid driveId = Guid.NewGuid();
+
+        public DiscoveryTests()
+        {
+            GeneralSettings.HttpMaxRetries = 3;
+            GeneralSettings.ConcurrentHttpRequests = 2;
+            GeneralSettings.ConcurrentHttpRequestDelayInMs = 1;
+            GeneralSettings.MasterOptions = MasterSettings.DoNotCacheInOD; // no cloud copies of the caches
+            GeneralSettings.ListConvergeOptions = 0;
+            GeneralSettings.CacheRebuildLimitInMin = 60;
+            GeneralSettings.mySPSitesConfigPath = Path.Combine(dir, "sites.json");
+            GeneralSettings.myFullConvergeConfigPath = Path.Combine(dir, "full.json");
+            GeneralSettings.mySPConvergeConfigPath = Path.Combine(dir, "spconverge.json");
+            GeneralSettings.mySPSiteByNameConfigPath = Path.Combine(dir, "byname.json");
+            UserDetails.Username = "ann@contoso.com";
+            UserDetails.AzureAccessToken = "graph-token";
+        }
+
+        public void Dispose()
+        {
+            if (Directory.Exists(dir)) Directory.Delete(dir, true);
+            UserDetails.DriveAuthentications.Clear();
+        }
+
+        [Fact]
+        public void SendHttpRequestRetryRetriesOnlyThrottlingAndServerErrors()
+        {
+            int busy = 0;
+            using (var server = new LocalServer((r, b) =>
+                r.Url.AbsolutePath == "/busy" ? (++busy < 3 ? 503 : 200, "ok")
+                : r.Url.AbsolutePath == "/missing" ? (404, "none") : (500, "broken")))
+            {
+                var ok = HttpUtility.SendHttpRequestRetry(server.Root, "busy", HttpMethod.Get).Result;
+                Assert.Equal(HttpStatusCode.OK, ok.StatusCode);
+                Assert.Equal("ok", ok.Contents);
+                Assert.Equal(3, busy);
+
+                Assert.Equal(HttpStatusCode.NotFound, HttpUtility.SendHttpRequestRetry(server.Root, "missing", HttpMethod.Get).Result.StatusCode);
+                Assert.Equal(HttpStatusCode.InternalServerError, HttpUtility.SendHttpRequestRetry(server.Root, "/broken", HttpMethod.Get).Result.StatusCode);
+                Assert.Equal(1, server.Requests.Count(p => p == "/missing"));
+                Assert.Equal(3, server.Requests.Count(p => p == "/broken"));
+            }
+            Assert.ThrowsAny<Exception>(() => HttpUtility.SendHttpRequestRetry(new Uri($"http://127.0.0.1:{LocalServer.FreePort()}/"), null, HttpMethod.Get).GetAwaiter().GetResult());
+        }
+
+        static string Row(string title, string path, string template, string groupId) =>
+            "{\"Cells\":[" + string.Join(",", new[] { ("Title", title), ("Path", path), ("WebTemplate", template), ("SiteId", "s-" + title), ("WebId", "w-" + title), ("GroupId", groupId) }
+                .Select(c => $"{{\"Key\":\"{c.Item1}\",\"Value\":\"{c.Item2}\",\"ValueType\":\"Edm.String\"}}")) + "]}";
+
+        [Fact]
+        public void ConvergeAllParsesTheSearchAndJoinsTeamsThenAnswersFromItsCache()
+        {
+            using (var server = new LocalServer((r, b) =>
+            {
+                string path = r.Url.AbsolutePath;
+                if (path == "/_api/search/query")
+                    return (200, "{\"PrimaryQueryResult\":{\"RelevantResults\":{\"RowCount\":4,\"TotalRows\":4,\"Table\":{\"Rows\":["
+                        + Row("Intranet", "https://contoso.sharepoint.com/sites/intranet", "SITEPAGEPUBLISHING", "00000000-0000-0000-0000-000000000000") + ","
+                        + Row("Sales", "https://contoso.sharepoint.com/sites/sales", "GROUP", "11111111-1111-1111-1111-111111111111") + ","
+                        + Row("Sales-Private", "https://contoso.sharepoint.com/sites/sales-private", "TEAMCHANNEL", "11111111-1111-1111-1111-111111111111") + ","
+                        + Row("Old", "https://contoso.sharepoint.com/sites/old", "GROUP", "22222222-2222-2222-2222-222222222222") + "]}}}}");
+                if (path == "/v1.0/me/JoinedTeams")
+                    return (200, "{\"value\":[{\"id\":\"11111111-1111-1111-1111-111111111111\",\"displayName\":\"Sales\",\"isArchived\":false},{\"id\":\"22222222-2222-2222-2222-222222222222\",\"displayName\":\"Old\",\"isArchived\":true}]}");
+                if (path.EndsWith("/channels")) return (200, "{\"value\":[]}");
+                return (404, "{}");
+            }))
+            {
+                AzureEndpoints.GraphEndpoint = server.Root;
+                UserDetails.DriveAuthentications[driveId] = new AuthenticationResult { AuthUrl = server.Root, Cookies = new SharepointCookieContainer { SharepointFedAuth = "f", SharepointRtFa = "r" } };
+
+                var full = SharePointHandler.ConvergeAll(CacheRetrieval.RebuildCache, driveId, DriveType.SharePointFullConverge).Result;
+                Assert.Equal(DiscoveryResponseType.Rebuilt, full.ResponseType);
+                Assert.Equal(new[] { "Intranet", "Sales" }, full.Sites.Select(s => s.displayName));
+                var sales = full.Sites[1];
+                Assert.True(sales.IsTeam && sales.MSTeamInfo.isJoined);
+                Assert.Equal("contoso.sharepoint.com,s-Sales,w-Sales", sales.id);
+
+                var sitesOnly = SharePointHandler.ConvergeAll(CacheRetrieval.RebuildCache, driveId, DriveType.SharePointSiteConverge).Result;
+                Assert.Equal(new[] { "Intranet" }, sitesOnly.Sites.Select(s => s.displayName));
+
+                int searches = server.Requests.Count(p => p.StartsWith("/_api/search/query"));
+                var cached = SharePointHandler.ConvergeAll(CacheRetrieval.Default, driveId, DriveType.SharePointFullConverge).Result;
+                Assert.Equal(DiscoveryResponseType.CacheHit, cached.ResponseType);
+                Assert.Equal(new[] { "Intranet", "Sales" }, cached.Sites.Select(s => s.displayName));
+                Assert.Equal(searches, server.Requests.Count(p => p.StartsWith("/_api/search/query")));
+            }
+        }
+
+        [Fact]
+        public void ConvergeAllWithoutSignInOrWithAFailingSearch()
+        {
+            using (var server = new LocalServer((r, b) => (403, "{}")))
+            {
+                AzureEndpoints.GraphEndpoint = server.Root;
+                Assert.Null(SharePointHandler.ConvergeAll(CacheRetrieval.RebuildCache, driveId, DriveType.SharePointFullConverge).Result);
+                UserDetails.DriveAuthentications[driveId] = new AuthenticationResult { AuthUrl = server.Root };
+                var failed = SharePointHandler.ConvergeAll(CacheRetrieval.RebuildCache, driveId, DriveType.SharePointFullConverge).Result;
+                Assert.Equal(DiscoveryResponseType.Fallback, failed.ResponseType);
+                Assert.Empty(failed.Sites);
+            }
+        }
+
+        [Fact]
+        public void SiteByPathFindsTheSiteAndTheLibraryOfADeepLink()
+        {
+            using (var server = new LocalServer((r, b) =>
+            {
+                string path = Uri.UnescapeDataString(r.Url.AbsolutePath);
+                if (path == "/v1.0/sites/contoso.sharepoint.com:/sites/x")
+                    return (200, "{\"id\":\"contoso.sharepoint.com,s1,w1\",\"displayName\":\"X\",\"name\":\"x\",\"webUrl\":\"https://contoso.sharepoint.com/sites/x\"}");
+                if (path == "/v1.0/sites/contoso.sharepoint.com,s1,w1/drives")
+                    return (200, "{\"value\":[{\"id\":\"d1\",\"name\":\"Documents\",\"webUrl\":\"https://contoso.sharepoint.com/sites/x/Shared%20Documents\",\"driveType\":\"documentLibrary\"},"
+                        + "{\"id\":\"d2\",\"name\":\"Documents 2\",\"webUrl\":\"https://contoso.sharepoint.com/sites/x/Shared%20Documents2\",\"driveType\":\"documentLibrary\"}]}");
+                return (404, "{}");
+            }))
+            {
+                AzureEndpoints.GraphEndpoint = server.Root;
+                var url = new Uri("https://contoso.sharepoint.com/sites/x/Shared%20Documents/Folder%20A");
+
+                var site = SharePointHandler.SPSiteByPathDiscovery(url, CacheRetrieval.WithoutCache);
+                Assert.Equal("contoso.sharepoint.com,s1,w1", site.id);
+                Assert.Equal(new[] { "d1", "d2" }, site.doclibs.Select(d => d.id));
+                Assert.Contains("/v1.0/sites/contoso.sharepoint.com:/sites/x/Shared Documents/Folder A", server.Requests);
+
+                int asked = server.Requests.Count;
+                Assert.Equal("contoso.sharepoint.com,s1,w1", SharePointHandler.SPSiteByPathDiscovery(url, CacheRetrieval.Default).id);
+                Assert.Equal(asked, server.Requests.Count);
+
+                var deep = SharePointHandler.SPSiteByPathDiscovery(url, CacheRetrieval.WithoutCache, true);
+                var lib = Assert.Single(deep.doclibs);
+                Assert.Equal("d1", lib.id);
+                Assert.Equal(":/Folder A:", lib.deepLinkPath);
+
+                Assert.Null(SharePointHandler.SPSiteByPathDiscovery(new Uri("https://elsewhere.example/sites/y"), CacheRetrieval.WithoutCache));
+            }
+        }
+
+        [Fact]
+        public void CookiePermissionCheckSendsTheCookiesAndReadsTheAnswer()
+        {
+            using (var server = new LocalServer((r, b) =>
+                r.Cookies["FedAuth"]?.Value != "f" || r.Cookies["rtFa"]?.Value != "r" ? (401, "")
+                : r.Url.AbsolutePath == "/ok" ? (200, "") : r.Url.AbsolutePath == "/signin" ? (302, "") : (403, "")))
+            {
+                var cookies = new SharepointCookieContainer { SharepointFedAuth = "f", SharepointRtFa = "r" };
+                Assert.Equal(DrivePermission.Valid, SharePointHandler.SPCookiePermissionCheck(new Uri(server.Root, "ok"), cookies, 0));
+                Assert.Equal(DrivePermission.NoCookieAvailable, SharePointHandler.SPCookiePermissionCheck(new Uri(server.Root, "signin"), cookies, 0));
+                Assert.Equal(DrivePermission.BlockedBrowseDirectory, SharePointHandler.SPCookiePermissionCheck(new Uri(server.Root, "private"), cookies, 0));
+                Assert.Equal(DrivePermission.NoCookieAvailable, SharePointHandler.SPCookiePermissionCheck(new Uri(server.Root, "ok"), new SharepointCookieContainer { SharepointFedAuth = "x", SharepointRtFa = "y" }, 0));
+                int asked = server.Requests.Count;
+                Assert.Equal(DrivePermission.NoCookieAvailable, SharePointHandler.SPCookiePermissionCheck(new Uri(server.Root, "ok"), new SharepointCookieContainer(), 0));
+                Assert.Equal(asked, server.Requests.Count);
+            }
+        }
+    }
+}
