@@ -59,7 +59,38 @@ namespace FENDAVIO.Tests
             File.WriteAllText("S:/plan.docx", "x");
 
             Assert.Equal("Open folder in SharePoint Online", Assert.Single(Entries(@"S:\Plans")).Text);
-            Assert.Equal("Preview file in SharePoint Online", Assert.Single(Entries(@"S:\plan.docx")).Text);
+        }
+
+        [Fact]
+        public void APreviewAsksGraphForTheItemBehindTheDrivesAddress()
+        {
+            Map("S", DriveType.ExternalOneDrive);
+            File.WriteAllText("S:/plan.docx", "x");
+            GeneralSettings.HttpMaxRetries = 1;
+            GeneralSettings.ConcurrentHttpRequests = 1;
+            UserDetails.AzureAccessToken = "graph-token";
+            using (var graph = new LocalServer((r, b) => (200, "{\"webUrl\":\"https://contoso.sharepoint.com/:w:/r/plan\"}")))
+            {
+                AzureEndpoints.GraphEndpoint = graph.Root;
+                var preview = Assert.Single(Entries(@"S:\plan.docx"));
+                Assert.Equal("Preview file in SharePoint Online", preview.Text);
+
+                Click(preview);
+
+                // u! + base64url of "https://contoso.sharepoint.com/sites/finance/shared documents/plan.docx"
+                string shareId = "u!" + Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("https://contoso.sharepoint.com/sites/finance/shared documents/plan.docx")).TrimEnd('=').Replace('/', '_').Replace('+', '-');
+                Assert.Equal("/v1.0/shares/" + shareId + "/driveItem", Assert.Single(graph.Requests));
+            }
+        }
+
+        // The extension may end with a message box; the user's part is to close it.
+        static void Click(ToolStripItem item)
+        {
+            var user = new System.Windows.Forms.Timer { Interval = 500 };
+            user.Tick += (s, e) => Application.OpenForms.Cast<Form>().ToList().ForEach(f => f.Close());
+            user.Start();
+            item.PerformClick();
+            user.Stop();
         }
 
         [Fact]
@@ -72,12 +103,7 @@ namespace FENDAVIO.Tests
             Assert.Equal("Cloudify", cloudify.Text);
             Assert.True(cloudify.Enabled);
 
-            // The extension ends with a message box; the user's part is to close it.
-            var user = new System.Windows.Forms.Timer { Interval = 500 };
-            user.Tick += (s, e) => Application.OpenForms.Cast<Form>().ToList().ForEach(f => f.Close());
-            user.Start();
-            cloudify.PerformClick();
-            user.Stop();
+            Click(cloudify);
 
             string target = @"O:\" + name;
             for (int i = 0; i < 50 && !File.Exists(target); i++) Thread.Sleep(100);
