@@ -8,9 +8,11 @@ using System.Text.RegularExpressions;
 using FENDAVIO.Helper;
 using FENDAVIO.Helper.MSAL;
 using LANLALOR.CDM.Models;
+using LANLALOR.CDM.Models.SyncClientDetection;
 using Logger;
 using Newtonsoft.Json;
 using TelmeMex.Network;
+using DriveType = LANLALOR.CDM.Models.DriveType;
 
 namespace FENDAVIO
 {
@@ -72,6 +74,7 @@ namespace FENDAVIO
 
                     UserDetails.driveCount = MappingDataList.AllMappings.Count(m => m.successfullyMapped);
                     WriteCoAuthMappings();
+                    if (allDrives) PrepareFolderRedirection();
                     return allMapped;
                 }
                 catch (Exception ex)
@@ -119,6 +122,46 @@ namespace FENDAVIO
             if (mdg.successfullyMapped && mdg.addToQuickAccess)
                 QuickAccess.AddFolderToQuickAccess(mdg.driveLetter + @":\", mdg.driveLabel, IconHandler.lanlalorIconPath, default);
             return mdg.successfullyMapped;
+        }
+
+        /// <summary>
+        /// Queues the known folders the administrator redirects (FolderRedirectionSettings) into
+        /// the user's OneDrive drive, or into the local sync folder when the sync client was found
+        /// and is to be used; Main2 applies them with FolderRedirection.Action.
+        /// </summary>
+        private static void PrepareFolderRedirection()
+        {
+            var options = GeneralSettings.FolderRedirectionOptions;
+            var sync = GeneralSettings.SyncClientDetectionOptions;
+            if (UserDetails.FolderRedirectionEnabled || options == 0 || sync.HasFlag(SyncClientOverrideOptions.NoFolderRedirection)) return;
+            string basePath = sync.HasFlag(SyncClientOverrideOptions.FolderRedirectionToLocal)
+                ? GeneralSettings.SyncClientDetails?.LocalPath
+                : MappingDataList.AllMappings.FirstOrDefault(m => m.driveType == DriveType.MyOneDrive && m.successfullyMapped)?.driveLetter + ":";
+            if (string.IsNullOrEmpty(basePath) || basePath == ":") return;
+
+            string Name(FolderRedirectionSettings flag, string folder) => options.HasFlag(flag) ? folder : null;
+            UserDetails.FolderRedirectionDocumentsToRoot = options.HasFlag(FolderRedirectionSettings.FolderRedirectionDocumentsToRoot);
+            UserDetails.FolderRedirectionDocuments = UserDetails.FolderRedirectionDocumentsToRoot ? "Documents" : Name(FolderRedirectionSettings.FolderRedirectionDocuments, "Documents");
+            UserDetails.FolderRedirectionDesktop = Name(FolderRedirectionSettings.FolderRedirectionDesktop, "Desktop");
+            UserDetails.FolderRedirectionPictures = Name(FolderRedirectionSettings.FolderRedirectionPictures, "Pictures");
+            UserDetails.FolderRedirectionVideos = Name(FolderRedirectionSettings.FolderRedirectionVideos, "Videos");
+            UserDetails.FolderRedirectionMusic = Name(FolderRedirectionSettings.FolderRedirectionMusic, "Music");
+            UserDetails.FolderRedirectionFavorites = Name(FolderRedirectionSettings.FolderRedirectionFavorites, "Favorites");
+            UserDetails.FolderRedirectionDownloads = Name(FolderRedirectionSettings.FolderRedirectionDownloads, "Downloads");
+            UserDetails.FolderRedirectionRoot = basePath;
+            UserDetails.FolderRedirectionEnabled = true;
+            try
+            {
+                bool queued = FolderRedirection.RedirectDocuments(basePath) | FolderRedirection.RedirectDesktop(basePath)
+                    | FolderRedirection.RedirectPictures(basePath) | FolderRedirection.RedirectVideos(basePath)
+                    | FolderRedirection.RedirectMusic(basePath) | FolderRedirection.RedirectFavorites(basePath)
+                    | FolderRedirection.RedirectDownloads(basePath);
+                UserDetails.RedirApplied = queued;
+            }
+            catch (Exception ex)
+            {
+                log.Entry(39820, EventLogEntryType.Error, false, $" {basePath}: {ex.Message}");
+            }
         }
 
         /// <summary>
