@@ -20,6 +20,8 @@ namespace FENDAVIO.Helper
 {
     class Installer
     {
+        internal const string ProgramFilesLocation = @"C:\Program Files\Contoso\Cloud Drive Mapper";
+
         /// <summary>
         /// Installs the running executable and launches the installed copy; it ends by terminating
         /// the current process, so nothing after the call ever runs.
@@ -31,7 +33,7 @@ namespace FENDAVIO.Helper
             
             string tempFileLocation = FENDAVIO.Extensions.AssemblyAccessor.AssemblyLocation;
             string tempFileName = FENDAVIO.Extensions.AssemblyAccessor.AssemblyName;
-            string programFilesLocation = @"C:\Program Files\Contoso\Cloud Drive Mapper";
+            string programFilesLocation = ProgramFilesLocation;
 
             try {
                 Process cmd = new Process();
