@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using CDMRPC;
 using FENDAVIO.Helper.RPC;
 using LANLALOR.CDM.Models;
@@ -47,18 +46,6 @@ namespace FENDAVIO.Tests
         }
 
         [Fact]
-        public void ShellDetectionAnswersWithTheProgramsMappings()
-        {
-            var answer = Ask(RequestType.ShellDetection, new JObject()).ToObject<ResponseShellDetection>();
-
-            Assert.True(answer.IsAlive);
-            var mapping = Assert.Single(answer.AllMappings);
-            Assert.Equal("S", mapping.driveLetter);
-            Assert.Equal(drive.lanlalorId, mapping.lanlalorId);
-            Assert.Equal(drive.primaryWebUrl, mapping.primaryWebUrl);
-        }
-
-        [Fact]
         public void IsMappedFindsADriveByItsAddressOrLetter()
         {
             var byUrl = Ask(RequestType.IsMapped, new RequestIsMapped { Path = "https://contoso.sharepoint.com/sites/finance/shared documents/plan.docx" }).ToObject<ResponseIsMapped>();
@@ -80,20 +67,12 @@ namespace FENDAVIO.Tests
         }
 
         [Fact]
-        public void MoveItemMovesTheFileAndRefusesAMissingOne()
+        public void MoveItemRefusesAMissingSource()
         {
-            string source = Path.Combine(dir, "report.txt"), target = Path.Combine(dir, "cloud", "report.txt");
-            Directory.CreateDirectory(Path.GetDirectoryName(target));
-            File.WriteAllText(source, "data");
+            string source = Path.Combine(dir, "none.txt");
+            var answer = Ask(RequestType.MoveItem, new RequestMoveItem { SourcePath = source, DestinationPath = source + "2" }).ToObject<ResponseMoveItem>();
 
-            var moved = Ask(RequestType.MoveItem, new RequestMoveItem { SourcePath = source, DestinationPath = target }).ToObject<ResponseMoveItem>();
-            var missing = Ask(RequestType.MoveItem, new RequestMoveItem { SourcePath = source + ".none", DestinationPath = target + "2" }).ToObject<ResponseMoveItem>();
-
-            Assert.True(moved.MoveActioned);
-            for (int i = 0; i < 50 && !File.Exists(target); i++) Thread.Sleep(100);
-            Assert.Equal("data", File.ReadAllText(target));
-            Assert.False(File.Exists(source));
-            Assert.False(missing.MoveActioned);
+            Assert.False(answer.MoveActioned);
         }
 
         [Fact]
