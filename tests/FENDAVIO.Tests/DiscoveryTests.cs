@@ -168,5 +168,41 @@ namespace FENDAVIO.Tests
                 Assert.Equal(asked, server.Requests.Count);
             }
         }
+
+        [Fact]
+        public void ShortcutsAreFoundThroughSearchAndKeptWhenTheirSiteLetsTheCookiesIn()
+        {
+            LocalServer server = null;
+            string Item(string id, string siteUrl) =>
+                $"{{\"id\":\"{id}\",\"driveItem\":{{\"id\":\"d{id}\",\"name\":\"Link {id}\",\"remoteItem\":{{\"id\":\"r{id}\",\"parentReference\":{{\"driveId\":\"drv{id}\"}},\"sharepointIds\":{{\"siteId\":\"site{id}\",\"siteUrl\":\"{siteUrl}\"}}}}}}}}";
+            using (server = new LocalServer((r, b) =>
+            {
+                string path = r.Url.AbsolutePath;
+                if (path == "/v1.0/search/query" && b.Contains("AddToOneDrive.MountPoint"))
+                    return (200, "{\"value\":[{\"hitsContainers\":[{\"total\":3,\"moreResultsAvailable\":false,\"hits\":["
+                        + "{\"resource\":{\"fields\":{\"title\":\"A\",\"uniqueid\":\"{1}\"}}},{\"resource\":{\"fields\":{\"title\":\"Own\",\"uniqueid\":\"{2}\"}}},{\"resource\":{\"fields\":{\"title\":\"Closed\",\"uniqueid\":\"{3}\"}}}]}]}]}");
+                if (path == "/v1.0/me/drive/list/items/1") return (200, Item("1", server.Root + "sites/a"));
+                if (path == "/v1.0/me/drive/list/items/2") return (200, Item("2", "https://contoso-my.sharepoint.com/personal/ann"));
+                if (path == "/v1.0/me/drive/list/items/3") return (200, Item("3", server.Root + "sites/closed"));
+                if (path.StartsWith("/v1.0/sites/site")) return (200, "{\"id\":\"lib\",\"name\":\"Documents\",\"webUrl\":\"" + server.Root + "sites/x/Shared%20Documents\"}");
+                if (path == "/sites/a" && r.Cookies["FedAuth"]?.Value == "f") return (200, "");
+                return (403, "{}");
+            }))
+            {
+                AzureEndpoints.GraphEndpoint = server.Root;
+                GeneralSettings.myShortcutConfigPath = Path.Combine(dir, "shortcuts.json");
+                UserDetails.RootInfo = new ODRootInfo { sharepointIds = new SharepointIds { siteUrl = "https://contoso-my.sharepoint.com/personal/ann" } };
+                UserDetails.DriveAuthentications[driveId] = new AuthenticationResult { AuthUrl = server.Root, Cookies = new SharepointCookieContainer { SharepointFedAuth = "f", SharepointRtFa = "r" } };
+
+                var found = OneDriveHandler.ShortcutConvergeDiscovery(CacheRetrieval.ForceNewAccessAndCache, driveId);
+                Assert.Equal(DiscoveryResponseType.DiscoverUsingCache, found.ResponseType);
+                var site = Assert.Single(found.shortcuts);
+                Assert.Equal(("site1", "Link 1", "Link 1"), (site.id, site.name, site.doclibs[0].name));
+
+                var cached = OneDriveHandler.ShortcutConvergeDiscovery(CacheRetrieval.Default, driveId);
+                Assert.Equal(DiscoveryResponseType.UseCacheByDefault, cached.ResponseType);
+                Assert.Equal("site1", Assert.Single(cached.shortcuts).id);
+            }
+        }
     }
 }

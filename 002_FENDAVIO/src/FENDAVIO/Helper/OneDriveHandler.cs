@@ -428,9 +428,9 @@ namespace FENDAVIO.Helper
                                 Uri currentUri = new(site.webUrl);
                                 DrivePermission perm = 
                                     SharePointHandler.SPCookiePermissionCheck(currentUri, driveAuth.Cookies, 0);
-                                // Any result other than None skips the site, so only shortcuts
-                                // whose check returns None are kept.
-                                if (perm != DrivePermission.None)
+                                // Any result other than Valid skips the site, so only shortcuts
+                                // whose check returns Valid are kept.
+                                if (perm != DrivePermission.Valid)
                                 {
                                     log.Entry(39748,
                                        EventLogEntryType.Warning,

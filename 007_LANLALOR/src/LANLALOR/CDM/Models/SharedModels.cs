@@ -46,7 +46,6 @@ namespace LANLALOR.CDM.Models
         Valid,
         NoCookieAvailable,
         BlockedBrowseDirectory,
-        None,
         NotApplicable
     }
 
