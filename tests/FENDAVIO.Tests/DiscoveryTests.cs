@@ -204,5 +204,37 @@ namespace FENDAVIO.Tests
                 Assert.Equal("site1", Assert.Single(cached.shortcuts).id);
             }
         }
+
+        [Fact]
+        public void TeamsComeWithTheirChannelLibrariesAndPrivateChannelSites()
+        {
+            const string team = "11111111-1111-1111-1111-111111111111";
+            string Folder(string drive) => $"{{\"webUrl\":\"https://contoso.sharepoint.com/sites/sales/{drive}\",\"parentReference\":{{\"driveId\":\"{drive}\",\"driveType\":\"documentLibrary\"}}}}";
+            using (var server = new LocalServer((r, b) =>
+            {
+                string path = r.Url.AbsolutePath;
+                if (path == "/_api/search/query")
+                    return (200, "{\"PrimaryQueryResult\":{\"RelevantResults\":{\"RowCount\":1,\"TotalRows\":1,\"Table\":{\"Rows\":[" + Row("Sales", "https://contoso.sharepoint.com/sites/sales", "GROUP", team) + "]}}}}");
+                if (path == "/v1.0/me/JoinedTeams") return (200, $"{{\"value\":[{{\"id\":\"{team}\",\"displayName\":\"Sales\",\"isArchived\":false}}]}}");
+                if (path == $"/v1.0/teams/{team}/channels")
+                    return (200, "{\"value\":[{\"id\":\"c1\",\"displayName\":\"General\",\"membershipType\":\"standard\"},{\"id\":\"c2\",\"displayName\":\"Board\",\"membershipType\":\"private\"},{\"id\":\"c3\",\"displayName\":\"Hidden\",\"membershipType\":\"private\"}]}");
+                if (path.StartsWith($"/v1.0/teams/{team}/channels/c")) return (200, Folder("drive-" + path.Split('/')[5]));
+                if (path == "/v1.0/drives/drive-c2") return (200, "{\"sharePointIds\":{\"siteId\":\"s2\",\"siteUrl\":\"https://contoso.sharepoint.com/sites/sales-board\",\"webId\":\"w2\"}}");
+                return (403, "{}");
+            }))
+            {
+                AzureEndpoints.GraphEndpoint = server.Root;
+                GeneralSettings.myMSTeamsConfigPath = Path.Combine(dir, "teams.json");
+                UserDetails.DriveAuthentications[driveId] = new AuthenticationResult { AuthUrl = server.Root, Cookies = new SharepointCookieContainer { SharepointFedAuth = "f", SharepointRtFa = "r" } };
+
+                var found = TeamSiteHandler.MSTeamConvergeDiscovery(CacheRetrieval.RebuildCache, driveId);
+                Assert.Equal(DiscoveryResponseType.Rebuilt, found.ResponseType);
+                var channels = Assert.Single(found.Teams).MSTeamInfo.channels;
+                Assert.Equal(new[] { "General", "Board" }, channels.Select(c => c.name));
+                Assert.Equal(("drive-c1", false), (channels[0].id, channels[0].isPrivate));
+                Assert.Equal(("contoso.sharepoint.com,s2,w2", true), (channels[1].nonStandardChannelSPSiteId, channels[1].isPrivate));
+                Assert.True(File.Exists(GeneralSettings.myMSTeamsConfigPath));
+            }
+        }
     }
 }
