@@ -5,8 +5,11 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Threading;
+using System.Collections.Generic;
 using FENDAVIO.Helper;
 using FENDAVIO.Helper.MSAL;
+using FENDAVIO.Extensions;
 using LANLALOR.CDM.Models;
 using LANLALOR.CDM.Models.SyncClientDetection;
 using Logger;
@@ -92,36 +95,70 @@ namespace FENDAVIO
 
         /// <summary>
         /// Hands the drive's sign-in cookies to WinINet (the WebClient redirector sends them), then
-        /// maps the letter; converged drives become a virtual drive on their local folder.
+        /// maps the letter. Converged and folder drives are a virtual drive on a local folder that
+        /// holds a folder shortcut per site; folder drives on one letter share it.
         /// </summary>
         private static bool MapDrive(MappingDataGeneric mdg)
         {
-            string share;
-            if (mdg.isConverged)
+            if (mdg.primaryWebUrl != null && UserDetails.DriveAuthentications.TryGetValue(mdg.lanlalorId, out AuthenticationResult auth) && auth?.Cookies != null)
             {
-                share = Path.Combine(GeneralSettings.convergedPath, mdg.driveLetter);
-                Directory.CreateDirectory(share);
-            }
-            else
-            {
-                share = NetworkDrive.RemotePath(mdg.primaryWebUrl?.ToString());
-                if (UserDetails.DriveAuthentications.TryGetValue(mdg.lanlalorId, out AuthenticationResult auth) && auth?.Cookies != null)
-                {
-                    string site = $"{mdg.primaryWebUrl.Scheme}://{mdg.primaryWebUrl.Host}";
-                    InternetSetCookieEx(site, "FedAuth", auth.Cookies.SharepointFedAuth, INTERNET_COOKIE_HTTPONLY, IntPtr.Zero);
-                    InternetSetCookieEx(site, "rtFa", auth.Cookies.SharepointRtFa, INTERNET_COOKIE_HTTPONLY, IntPtr.Zero);
-                }
+                string site = $"{mdg.primaryWebUrl.Scheme}://{mdg.primaryWebUrl.Host}";
+                InternetSetCookieEx(site, "FedAuth", auth.Cookies.SharepointFedAuth, INTERNET_COOKIE_HTTPONLY, IntPtr.Zero);
+                InternetSetCookieEx(site, "rtFa", auth.Cookies.SharepointRtFa, INTERNET_COOKIE_HTTPONLY, IntPtr.Zero);
             }
 
+            bool isVirtual = mdg.isConverged || mdg.createAsFolder;
+            string share = isVirtual ? Path.Combine(GeneralSettings.convergedPath, mdg.driveLetter) : NetworkDrive.RemotePath(mdg.primaryWebUrl?.ToString());
+            if (isVirtual) Directory.CreateDirectory(share);
+
             var drive = new NetworkDrive { LocalDrive = mdg.driveLetter, DriveLabel = mdg.driveLabel, ShareName = share };
-            int result = drive.MapDrive(mdg.isConverged);
+            int result = isVirtual && Directory.Exists(mdg.driveLetter + @":\") ? 0 : drive.MapDrive(isVirtual);
             mdg.successfullyMapped = result == 0;
             log.Entry(mdg.successfullyMapped ? 39812 : 39813, mdg.successfullyMapped ? EventLogEntryType.Information : EventLogEntryType.Error,
                 mdg.successfullyMapped, $" {mdg.driveLetter}: {share} ({result})");
 
+            if (mdg.successfullyMapped && isVirtual) PopulateFolder(mdg, share);
             if (mdg.successfullyMapped && mdg.addToQuickAccess)
                 QuickAccess.AddFolderToQuickAccess(mdg.driveLetter + @":\", mdg.driveLabel, IconHandler.lanlalorIconPath, default);
             return mdg.successfullyMapped;
+        }
+
+        /// <summary>
+        /// Puts a folder shortcut per discovered site (a folder drive: its own site) into the
+        /// drive's folder, opening the site through the WebDAV redirector.
+        /// </summary>
+        private static void PopulateFolder(MappingDataGeneric mdg, string folder)
+        {
+            var sites = !mdg.isConverged
+                ? new[] { new SPSite { lanlalorFriendlyName = mdg.driveLabel, webUrl = mdg.primaryWebUrl?.ToString() } }
+                : MappingDataList.MSTeams.Where(t => t.lanlalorId == mdg.lanlalorId).SelectMany(t => t.teams ?? new List<SPSite>())
+                    .Concat(MappingDataList.Shortcuts.Where(t => t.lanlalorId == mdg.lanlalorId).SelectMany(t => t.sites ?? new List<SPSite>()))
+                    .Concat(MappingDataList.SPSites.Concat(MappingDataList.SPFullConverge).Where(t => t.lanlalorId == mdg.lanlalorId).SelectMany(t => t.sites ?? new List<SPSite>()))
+                    .ToArray();
+            string icon = mdg.driveType == DriveType.MSTeamConverge ? IconHandler.teamsIconPath : IconHandler.spoIconPath;
+
+            // Shell32 needs a single-threaded apartment.
+            var worker = new Thread(() =>
+            {
+                foreach (var site in sites)
+                {
+                    string name = site.lanlalorFriendlyName ?? site.displayName ?? site.name;
+                    if (string.IsNullOrEmpty(name) || !Uri.TryCreate(site.webUrl, UriKind.Absolute, out Uri url)) continue;
+                    try
+                    {
+                        if (ShortcutHelper.CheckFolderForShouldMap(url, mdg.driveLetter, folder, name))
+                            QuickAccess.CreateFolderShortcut((folder + "\\" + name.SanitiseForFolder()).Trim(), NetworkDrive.RemotePath(site.webUrl), icon);
+                        site.successfullyMapped = true;
+                    }
+                    catch (Exception ex)
+                    {
+                        log.Entry(39821, EventLogEntryType.Warning, false, $" {mdg.driveLetter}: {name}: {ex.Message}");
+                    }
+                }
+            });
+            worker.SetApartmentState(ApartmentState.STA);
+            worker.Start();
+            worker.Join();
         }
 
         /// <summary>

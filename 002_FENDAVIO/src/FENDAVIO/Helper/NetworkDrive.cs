@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
 using FENDAVIO.Extensions;
@@ -78,8 +79,8 @@ namespace TelmeMex.Network
         }
 
         /// <summary>
-        /// Removes what MapDrive made: the drive's folder entry (createAsFolder), its Quick
-        /// Access shortcut, then the letter itself.
+        /// Removes what was mapped: the drive's folder (createAsFolder), its Quick Access
+        /// shortcut, then the letter itself.
         /// </summary>
         public void UnMapDrive(bool isConverged, bool createAsFolder, bool addToQuickAccess, bool force)
         {
@@ -91,8 +92,13 @@ namespace TelmeMex.Network
             if (addToQuickAccess && !string.IsNullOrEmpty(DriveLabel))
                 QuickAccess.RemoveFolderFromQuickAccess(DriveLabel);
 
-            if (isConverged)
-                DefineDosDevice(DDD_REMOVE_DEFINITION, Device, null);
+            // Folder drives share their letter: it goes with the last folder.
+            if (isConverged || createAsFolder)
+            {
+                string root = Device + @"\";
+                if (!createAsFolder || !Directory.Exists(root) || !Directory.EnumerateFileSystemEntries(root).Any())
+                    DefineDosDevice(DDD_REMOVE_DEFINITION, Device, null);
+            }
             else
             {
                 WNetCancelConnection2(Device, 0, force);

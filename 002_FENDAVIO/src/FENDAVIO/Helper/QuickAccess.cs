@@ -123,65 +123,7 @@ namespace FENDAVIO.Helper
                         shouldFolderBeCreated = true;
                     }
 
-                    if (shouldFolderBeCreated)
-                    {
-                        //Create the target folder
-                        try
-                        {
-                            DirectoryInfo createdFolder = Directory.CreateDirectory(targetPath);
-                            createdFolder.Refresh();
-                        }
-                        catch (Exception) { }
-
-                        string desktopIni = targetPath + "\\desktop.ini";
-
-                        string linkPath = targetPath + "\\target.lnk";
-
-                        // target.lnk must exist before the shell can return a ShellLinkObject for
-                        // it, so an empty file is written first.
-                        File.WriteAllBytes(linkPath, new byte[0]);
-
-                        Shell32.Shell shell = new Shell32.Shell();
-                        Shell32.Folder folder = shell.NameSpace(targetPath);
-                        Shell32.FolderItem folderItem = folder.Items().Item("target.lnk");
-                        Shell32.ShellLinkObject link = folderItem.GetLink;
-
-                        //Set the folder to be a system folder so that it will be automatically styled as a shortcut
-                        DirectoryInfo dir = new DirectoryInfo(targetPath);
-                        // The System attribute makes Explorer read desktop.ini, and the CLSID2
-                        // entry then shows the folder as a shortcut to target.lnk.
-                        dir.Attributes |= FileAttributes.System;
-
-                        //Delete the old desktop.ini
-                        if (File.Exists(desktopIni)) File.Delete(desktopIni);
-
-                        File.Create(desktopIni).Dispose();
-
-                        //Write the contents out for the shortcut
-                        using (StreamWriter sw = new StreamWriter(desktopIni, false))
-                        {
-                            // CLSID2 and Flags=2 mark this as a folder shortcut, so opening it
-                            // opens the link target.
-                            sw.Write("[.ShellClassInfo]\nCLSID2={0AFACED1-E828-11D1-9187-B532F1E9575D}\nFlags=2");
-                        }
-
-                        FileInfo iniAttribute = new FileInfo(desktopIni);
-
-                        //Set the folder as read-only - this has to come after creation of desktop.ini
-                        dir.Attributes |= FileAttributes.ReadOnly;
-
-                        link.Path = targetFolder;
-
-                        if (iconPath != null)
-                            link.SetIconLocation(iconPath, 0);
-
-                        // The description is stamped with the local time of creation, so each
-                        // rebuild gives a new description.
-                        link.Description = $"{Resource.ConvergeDriveDescription} - {DateTime.Now}";
-
-                        //Save the link
-                        link.Save();
-                    }
+                    if (shouldFolderBeCreated) CreateFolderShortcut(targetPath, targetFolder, iconPath);
 
                 }
                 catch (Exception)
@@ -226,6 +168,70 @@ namespace FENDAVIO.Helper
             }
             dirInfo.Attributes &= ~FileAttributes.ReadOnly;
             dirInfo.Delete(true);
+        }
+
+        /// <summary>
+        /// Makes targetPath a folder shortcut (desktop.ini and target.lnk) that opens targetFolder.
+        /// Shell32 needs an STA thread.
+        /// </summary>
+        internal static void CreateFolderShortcut(string targetPath, string targetFolder, string iconPath)
+        {
+            //Create the target folder
+            try
+            {
+                DirectoryInfo createdFolder = Directory.CreateDirectory(targetPath);
+                createdFolder.Refresh();
+            }
+            catch (Exception) { }
+
+            string desktopIni = targetPath + "\\desktop.ini";
+
+            string linkPath = targetPath + "\\target.lnk";
+
+            // target.lnk must exist before the shell can return a ShellLinkObject for
+            // it, so an empty file is written first.
+            File.WriteAllBytes(linkPath, new byte[0]);
+
+            Shell32.Shell shell = new Shell32.Shell();
+            Shell32.Folder folder = shell.NameSpace(targetPath);
+            Shell32.FolderItem folderItem = folder.Items().Item("target.lnk");
+            Shell32.ShellLinkObject link = folderItem.GetLink;
+
+            //Set the folder to be a system folder so that it will be automatically styled as a shortcut
+            DirectoryInfo dir = new DirectoryInfo(targetPath);
+            // The System attribute makes Explorer read desktop.ini, and the CLSID2
+            // entry then shows the folder as a shortcut to target.lnk.
+            dir.Attributes |= FileAttributes.System;
+
+            //Delete the old desktop.ini
+            if (File.Exists(desktopIni)) File.Delete(desktopIni);
+
+            File.Create(desktopIni).Dispose();
+
+            //Write the contents out for the shortcut
+            using (StreamWriter sw = new StreamWriter(desktopIni, false))
+            {
+                // CLSID2 and Flags=2 mark this as a folder shortcut, so opening it
+                // opens the link target.
+                sw.Write("[.ShellClassInfo]\nCLSID2={0AFACED1-E828-11D1-9187-B532F1E9575D}\nFlags=2");
+            }
+
+            FileInfo iniAttribute = new FileInfo(desktopIni);
+
+            //Set the folder as read-only - this has to come after creation of desktop.ini
+            dir.Attributes |= FileAttributes.ReadOnly;
+
+            link.Path = targetFolder;
+
+            if (iconPath != null)
+                link.SetIconLocation(iconPath, 0);
+
+            // The description is stamped with the local time of creation, so each
+            // rebuild gives a new description.
+            link.Description = $"{Resource.ConvergeDriveDescription} - {DateTime.Now}";
+
+            //Save the link
+            link.Save();
         }
 
         /// <summary>
