@@ -67,6 +67,15 @@ namespace FENDAVIO.Tests
         }
 
         [Fact]
+        public void UnmapOfAnAddressNoDriveHoldsTouchesNoLetter()
+        {
+            var answer = Ask(RequestType.Unmap, new RequestUnMap { Path = "https://contoso.sharepoint.com/sites/hr" }).ToObject<ResponseUnMap>();
+
+            Assert.False(answer.UnmapSuccessful);
+            Assert.Null(answer.DriveLetter);
+        }
+
+        [Fact]
         public void MoveItemRefusesAMissingSource()
         {
             string source = Path.Combine(dir, "none.txt");

@@ -202,13 +202,13 @@ namespace FENDAVIO
         }
 
         /// <summary>
-        /// Writes the letter and web address of each mapped drive where the Office add-ins read
-        /// them (CoAuthMappings), so a document saved on the drive can be reopened online.
+        /// Writes the letter and web address of each drive mapped onto one site where the Office
+        /// add-ins read them (CoAuthMappings), so a document saved on it can be reopened online.
         /// </summary>
         internal static void WriteCoAuthMappings()
         {
             var config = new CoAuthConfig();
-            foreach (var m in MappingDataList.AllMappings.Where(m => m.successfullyMapped && !m.isConverged && m.primaryWebUrl != null && !string.IsNullOrEmpty(m.driveLetter)))
+            foreach (var m in MappingDataList.AllMappings.Where(m => m.successfullyMapped && !m.isConverged && !m.createAsFolder && m.primaryWebUrl != null && !string.IsNullOrEmpty(m.driveLetter)))
                 config.MappingItems.Add(new CoAuthItem(char.ToUpperInvariant(m.driveLetter[0]), m.primaryWebUrl.ToString()));
 
             try

@@ -135,14 +135,16 @@ namespace FENDAVIO.Helper.RPC
         /// </summary>
         private static MappingDataGeneric FindMapping(string path, string driveLetter = null)
         {
-            if (string.IsNullOrEmpty(driveLetter) && !string.IsNullOrEmpty(path) && (path.Length == 1 || path[1] == ':'))
-                driveLetter = path.Substring(0, 1);
+            if (string.IsNullOrEmpty(driveLetter)) driveLetter = DriveOf(path);
             if (!string.IsNullOrEmpty(driveLetter))
                 return MappingDataList.AllMappings.FirstOrDefault(m => string.Equals(m.driveLetter, driveLetter.TrimEnd(':', '\\'), StringComparison.OrdinalIgnoreCase));
             if (string.IsNullOrEmpty(path)) return null;
             return MappingDataList.AllMappings.FirstOrDefault(m => m.primaryWebUrl != null
                 && path.TrimEnd('/').StartsWith(m.primaryWebUrl.ToString().TrimEnd('/'), StringComparison.OrdinalIgnoreCase));
         }
+
+        private static string DriveOf(string path) =>
+            !string.IsNullOrEmpty(path) && (path.Length == 1 || path[1] == ':') ? path.Substring(0, 1) : null;
 
         private static ResponseIsMapped IsMapped(RequestIsMapped req)
         {
@@ -180,7 +182,7 @@ namespace FENDAVIO.Helper.RPC
         private static ResponseUnMap UnMap(RequestUnMap req)
         {
             var m = FindMapping(req.Path);
-            string letter = m?.driveLetter ?? req.Path?.Substring(0, 1);
+            string letter = m?.driveLetter ?? DriveOf(req.Path);
             try
             {
                 if (m != null)
@@ -204,7 +206,7 @@ namespace FENDAVIO.Helper.RPC
             var m = FindMapping(req.Path);
             string target = req.Path;
             // An address under a mapped drive opens the same place on the drive.
-            if (m?.primaryWebUrl != null && !(req.Path.Length > 1 && req.Path[1] == ':'))
+            if (m?.primaryWebUrl != null && DriveOf(req.Path) == null)
                 target = m.driveLetter + @":\" + Uri.UnescapeDataString(req.Path.Substring(m.primaryWebUrl.ToString().TrimEnd('/').Length)).Trim('/').Replace('/', '\\');
             try
             {
