@@ -75,7 +75,8 @@ namespace FENDAVIO.Helper.MSAL.Custom
                 {
                     if (code != null || !uri.ToString().StartsWith(redirectUri.ToString(), StringComparison.OrdinalIgnoreCase)) return false;
                     code = uri;
-                    form.BeginInvoke((Action)NextSite);
+                    // A refused sign-in (error=… in the redirect) goes back to MSAL at once.
+                    form.BeginInvoke(uri.Query.Contains("error=") ? () => Finish(null) : (Action)NextSite);
                     return true;
                 }, async uri =>
                 {
