@@ -1,4 +1,11 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using FENDAVIO.Helper.MSAL.Custom;
+using Microsoft.Identity.Client;
 using FENDAVIO.Helper;
 using LANLALOR.CDM.Models;
 using Xunit;
@@ -61,6 +68,69 @@ namespace FENDAVIO.Tests
             Assert.Null(CDMAuthHandler.GetLogonFromCache().Key);
             GeneralSettings.MasterOptions = MasterSettings.DisableWindowsLogonAccountTimeout;
             Assert.Equal("ann@contoso.com", CDMAuthHandler.GetLogonFromCache().Key);
+        }
+    }
+
+    /// <summary>
+    /// The sign-in window's course (BrowserWebUiFactory) with a browser that plays the identity
+    /// provider: the redirect ends the sign-in, then each SharePoint host is visited for its cookies.
+    /// </summary>
+    public class SignInWindowTests
+    {
+        public SignInWindowTests() => GeneralSettings.AuthTimeout = 5000;
+
+        class ScriptedBrowser : BrowserWebUiFactory
+        {
+            public readonly List<Uri> Visited = new List<Uri>();
+            public string Answer;
+            Func<Uri, bool> navigating;
+            Action<Uri> completed;
+
+            public ScriptedBrowser(List<string> urls) : base(urls, "ann@contoso.com") { }
+
+            protected override Control CreateBrowser(Func<Uri, bool> navigating, Action<Uri> completed)
+            {
+                this.navigating = navigating;
+                this.completed = completed;
+                return new Control();
+            }
+
+            protected override void Navigate(Control browser, Uri uri)
+            {
+                Visited.Add(uri);
+                if (uri.Host == "login.example") { if (Answer != null) navigating(new Uri("https://app.example/connect2?" + Answer)); }
+                else completed(new Uri(uri, "_layouts/15/start.aspx"));
+            }
+
+            protected override Task<Dictionary<string, string>> GetCookiesAsync(Control browser, Uri uri) =>
+                Task.FromResult(new Dictionary<string, string> { { "FedAuth", "fa-" + uri.Host }, { "rtFa", "rt" }, { "CCSInfo", "ccs" } });
+        }
+
+        static Uri SignIn(ScriptedBrowser browser, bool silent) =>
+            browser.GetCustomWebUi(silent).AcquireAuthorizationCodeAsync(new Uri("https://login.example/authorize"), new Uri("https://app.example/connect2"), CancellationToken.None).GetAwaiter().GetResult();
+
+        [Fact]
+        public void SignInReturnsTheRedirectThenCollectsEachSitesCookies()
+        {
+            var browser = new ScriptedBrowser(new List<string> { "https://contoso.sharepoint.com/", "https://contoso-my.sharepoint.com/" }) { Answer = "code=abc" };
+            Assert.Equal("code=abc", SignIn(browser, false).Query.TrimStart('?'));
+            var cookies = browser.GetSharepointCookies();
+            Assert.Equal(new[] { "https://contoso.sharepoint.com/", "https://contoso-my.sharepoint.com/" }, cookies.Keys);
+            var tenant = cookies["https://contoso.sharepoint.com/"];
+            Assert.Equal(("fa-contoso.sharepoint.com", "rt", "ccs", "contoso.sharepoint.com"), (tenant.SharepointFedAuth, tenant.SharepointRtFa, tenant.SharepointCCSInfo, tenant.Domain.Host));
+        }
+
+        [Fact]
+        public void RefusedOrUnfinishedSilentSignIn()
+        {
+            var refused = new ScriptedBrowser(new List<string> { "https://contoso.sharepoint.com/" }) { Answer = "error=interaction_required" };
+            Assert.Contains("error=interaction_required", SignIn(refused, true).Query);
+            Assert.Single(refused.Visited);
+            Assert.Empty(refused.GetSharepointCookies());
+
+            GeneralSettings.AuthTimeout = 300;
+            var unfinished = new ScriptedBrowser(new List<string>());
+            Assert.Throws<MsalUiRequiredException>(() => SignIn(unfinished, true));
         }
     }
 }
