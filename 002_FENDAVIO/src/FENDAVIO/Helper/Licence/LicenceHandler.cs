@@ -21,7 +21,7 @@ namespace FENDAVIO.Helper.Licence
     internal class LicenceHandler
     {
         private static readonly EventLogger log = new EventLogger(LogSource.CloudDriveMapper);
-        internal static Uri LANLALORLicenceEndpoint = new Uri("https://sts.example/adfs/services/trust/2005/usernamemixed/?NonLANLALOR=true");
+        private static Uri LANLALORLicenceEndpoint = new Uri("https://sts.example/adfs/services/trust/2005/usernamemixed/?NonLANLALOR=true");
 
         internal static string[] DecryptLicence()
         {
