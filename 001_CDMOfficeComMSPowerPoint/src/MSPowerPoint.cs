@@ -112,7 +112,7 @@ namespace CDMOfficeComMSPowerPoint
                 string remotePath = _genericHelper.RemoteUrlGenerator(remoteUrl, doc.Path.Replace(driveLetter, ""), doc.Name);
                 string remoteKey = remotePath.ToLower();
 
-                OfficeDetails officeInfo = new(Application.Path + "\\POWERPNT.EXE", AppName.POWERPOINT);
+                OfficeDetails officeInfo = new(Application.Path + "\\POWERPNT.EXE", AppName.PowerPoint);
                 _log.Entry(22222, EventLogEntryType.Information, true, "filePath to load coauth: " + localPath + " with office version: " + officeInfo.Version + " build: " + officeInfo.Build);
 
                 // The cache is keyed by the lower-cased online address, so only one handover per
@@ -178,7 +178,7 @@ namespace CDMOfficeComMSPowerPoint
 
         private int TryStartInCoAuthMode(Uri uri, string appPath)
         {
-            OfficeDetails officeInfo = new(appPath, AppName.EXCEL);
+            OfficeDetails officeInfo = new(appPath, AppName.PowerPoint);
             // No process is started unless the registry check of the Office user name passes.
             if (!_coAuthRegistry.CompareOfficeUserNameWithCDM(officeInfo))
                 return 0;

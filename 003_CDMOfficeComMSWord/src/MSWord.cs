@@ -125,7 +125,7 @@ namespace CDMOfficeComMSWord
                 var newUrl = _genericHelper.RemoteUrlGenerator(remoteUrl, doc.Path.Replace(root, ""), doc.Name);
                 var remoteKey = newUrl.ToLower();
 
-                var officeInfo = new OfficeDetails(Application.Path + @"\WINWORD.EXE");
+                var officeInfo = new OfficeDetails(Application.Path + @"\WINWORD.EXE", AppName.Word);
                 _log.Entry(22222, System.Diagnostics.EventLogEntryType.Information, true, "filePath to load coauth: " + localPath + " with office version: " + officeInfo.Version + " build: " + officeInfo.Build);
 
                 var tryGetValue = docs.TryGetValue(remoteKey, out var cTest);

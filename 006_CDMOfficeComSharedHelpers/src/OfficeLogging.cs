@@ -85,5 +85,8 @@ namespace CDMOfficeComShared.Helpers
 	public enum LogSource
 	{
 		CloudDriveMapper = 0,
+		MSPowerPoint,
+		Plugin,
+		Excel,
 	}
 }
