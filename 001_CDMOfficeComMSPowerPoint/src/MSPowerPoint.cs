@@ -74,7 +74,7 @@ namespace CDMOfficeComMSPowerPoint
         {
             // Slashes are trimmed from both ends of the address before it is joined to the
             // relative path. A drive with no mapping, or an empty address, returns false.
-            remoteUrl = coAuthConfig!.MappingItems.FirstOrDefault(x => x.DriveLetter == driveLetter)?.RemoteUrl?.Trim('/')!;
+            remoteUrl = coAuthConfig?.MappingItems.FirstOrDefault(x => x.DriveLetter == driveLetter)?.RemoteUrl?.Trim('/')!;
             return !string.IsNullOrEmpty(remoteUrl);
         }
 

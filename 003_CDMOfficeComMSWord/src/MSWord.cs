@@ -94,7 +94,7 @@ namespace CDMOfficeComMSWord
         {
             // Slashes are trimmed from both ends before the URL is built. A missing drive letter
             // or a blank RemoteUrl counts as no mapping.
-            remoteUrl = coAuthConfig.MappingItems.FirstOrDefault(x => x.DriveLetter == driveLetter)?.RemoteUrl?.Trim(new[] { '/' });
+            remoteUrl = coAuthConfig?.MappingItems.FirstOrDefault(x => x.DriveLetter == driveLetter)?.RemoteUrl?.Trim(new[] { '/' });
             return !string.IsNullOrEmpty(remoteUrl);
         }
 
