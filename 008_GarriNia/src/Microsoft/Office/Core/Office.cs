@@ -113,4 +113,64 @@ namespace Microsoft.Office.Core
         void ActivateTab([In][MarshalAs(UnmanagedType.BStr)] string ControlID);
     }
 
+    /// <summary>
+    /// An Office task pane as the factory returns it. The slots before Visible, Height and
+    /// DockPositionRestrict are kept by gaps, so every member stays at its place in the vtable.
+    /// </summary>
+    [Guid("000C033B-0000-0000-C000-000000000046")]
+    [TypeIdentifier]
+    [ComImport]
+    public interface _CustomTaskPane
+    {
+        [SpecialName]
+        void _VtblGap1_3();
+
+        bool Visible
+        {
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            get;
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            set;
+        }
+
+        object ContentControl
+        {
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            [return: MarshalAs(UnmanagedType.IDispatch)]
+            get;
+        }
+
+        [SpecialName]
+        void _VtblGap2_2();
+
+        int Width
+        {
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            get;
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            set;
+        }
+
+        MsoCTPDockPosition DockPosition
+        {
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            get;
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            set;
+        }
+
+        [SpecialName]
+        void _VtblGap3_2();
+
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        void Delete();
+    }
+
+    [Guid("000C033B-0000-0000-C000-000000000046")]
+    [TypeIdentifier]
+    [ComImport]
+    public interface CustomTaskPane : _CustomTaskPane
+    {
+    }
+
 }
