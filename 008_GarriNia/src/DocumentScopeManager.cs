@@ -415,7 +415,7 @@ public static class DocumentScopeManager
             ? comObject.UnderlyingObject
             : document;
 
-        nint unknownPointer = nint.Zero;
+        nint unknownPointer = IntPtr.Zero;
 
         try
         {
@@ -430,7 +430,7 @@ public static class DocumentScopeManager
         }
         finally
         {
-            if (unknownPointer != nint.Zero)
+            if (unknownPointer != IntPtr.Zero)
             {
                 Marshal.Release(unknownPointer);
             }

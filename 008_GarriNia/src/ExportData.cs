@@ -215,10 +215,10 @@ namespace GarriNia
             // Without an invoice date the current time is used, and a blank purpose becomes null.
             var exportData = s2industries.ZUGFeRD.InvoiceDescriptor.CreateInvoice(invoiceNumber, (DateTime)(_invoiceData.InvoiceDate ?? DateTime.Now), currencyCode, string.IsNullOrWhiteSpace(_invoiceData.PurposeOfUse) ? null : _invoiceData.PurposeOfUse);
 
-            exportData.Type = _invoiceData.InvoiceTypeCode;                                                         // Rechnungsart (Invoice type code) BT-3
+            exportData.Type = (s2industries.ZUGFeRD.InvoiceType)_invoiceData.InvoiceTypeCode;                                                         // Rechnungsart (Invoice type code) BT-3
             // The name is the enum member name of the type code. For a value that has no member
             // name it is null.
-            exportData.Name = Enum.GetName(_invoiceData.InvoiceTypeCode);                                          // Bezeichnung der Rechnungsart (Name of the invoice type code)
+            exportData.Name = Enum.GetName(typeof(InvoiceTypeCode), _invoiceData.InvoiceTypeCode);                                          // Bezeichnung der Rechnungsart (Name of the invoice type code)
             exportData.BusinessProcess = "urn:fdc:peppol.eu:2017:poacc:billing:01:1.0";               // zum Profil "PEPPOL" muss also der Geschäftsprozess gesetzt werden: https://docs.peppol.eu/poacc/billing/3.0/rules/ubl-peppol/BUSINESS-PROCESS/
 
             if (!string.IsNullOrWhiteSpace(_invoiceData.PurchaseOrderReference))  // Bestellnummer des Käufers (Purchase order number) BT-13
@@ -382,7 +382,7 @@ namespace GarriNia
             // The entered code is passed to the library unchanged, and the switch chooses only the
             // description and the extra data.
             var paymentMeansTypeCode = _invoiceData.PaymentMeansTypeCode;
-            var zugferdPaymentMeansTypeCode = _invoiceData.PaymentMeansTypeCode;
+            var zugferdPaymentMeansTypeCode = (s2industries.ZUGFeRD.PaymentMeansTypeCodes)_invoiceData.PaymentMeansTypeCode;
             switch (paymentMeansTypeCode)  // Vorerst keine Gutschriften berücksichtigt.
             {
                 // Fall 1: Klassische Überweisung

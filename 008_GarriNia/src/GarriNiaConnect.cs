@@ -12,6 +12,7 @@ using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Threading;
 using GarriNia.Port;
+using License = GarriNia.Port.License;
 using GarriNia.Properties;
 using GarriNia.UI;
 
@@ -505,12 +506,12 @@ namespace GarriNia
 
         public void OnExportClick(IRibbonControl control)
         {
-            _ribbonController?.HandleOnExportClicked(control.Id, xRechnungExport: false);
+            _ribbonController?.HandleOnExportClicked(control.Id, isXRechnung: false);
         }
 
         public void OnXExportClick(IRibbonControl control)
         {
-            _ribbonController?.HandleOnExportClicked(control.Id, xRechnungExport: true);
+            _ribbonController?.HandleOnExportClicked(control.Id, isXRechnung: true);
         }
 
         public void OnAboutClick(IRibbonControl control)

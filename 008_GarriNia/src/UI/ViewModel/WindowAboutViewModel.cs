@@ -82,7 +82,7 @@ namespace GarriNia.UI.ViewModel
 
         private void ExecuteCancel(object parameter)
         {
-            if (parameter is Window window)
+            if (parameter is System.Windows.Window window)
             {
                 window.Close();
             }
