@@ -1,0 +1,113 @@
+using System;
+using System.Linq;
+using NetOffice.OfficeApi;
+using NetOffice.WordApi;
+using Xunit;
+
+namespace GarriNia.Tests
+{
+    public class DocumentDataTests
+    {
+        static int PartsIn(Document doc, string ns) => ((NativeDocument)doc.UnderlyingObject).CustomXMLParts.SelectByNamespace(ns).Count;
+
+        [Fact]
+        public void DataSetsRoundTripThroughTheDocumentsCustomXml()
+        {
+            var doc = Sample.NewDocument();
+
+            var misc = new MiscDataService();
+            misc.MiscData.IntroText = "Vielen Dank für Ihren Auftrag.";
+            misc.MiscData.RoundAmount = 0.05m;
+            misc.SaveMiscData(doc);
+            misc.SaveMiscData(doc);
+            Assert.Equal(1, PartsIn(doc, "urn:garrinia:misc-data"));
+
+            var lines = new LineItemsDataService();
+            lines.LoadLineItemsData(doc);
+            lines._LineItems.LineItems.Add(Sample.Item("1", "Beratung", 2m, 80m, 19m));
+            lines.SaveLineItemsData(doc);
+
+            var invoice = new InvoiceDataService();
+            invoice._InvoiceData.InvoiceNumber = "RE-7";
+            invoice._InvoiceData.LeitwegID = "04011000-1234512345-07";
+            invoice.SaveInvoiceData(doc);
+
+            var advances = new AdvancedPaymentDataService();
+            advances.AdvancedPaymentData.AdvancedPayments.Add(new AdvancedPaymentItem { Name = "AR-1", PaymentAmount = 50m });
+            advances.SaveAdvancedPaymentData(doc);
+
+            var misc2 = new MiscDataService();
+            misc2.LoadMiscData(doc);
+            Assert.Equal("Vielen Dank für Ihren Auftrag.", misc2.MiscData.IntroText);
+            Assert.Equal(0.05m, misc2.MiscData.RoundAmount);
+
+            var lines2 = new LineItemsDataService();
+            lines2.LoadLineItemsData(doc);
+            var item = Assert.Single(lines2._LineItems.LineItems);
+            Assert.Equal(160m, item.LineTotal);
+
+            var invoice2 = new InvoiceDataService();
+            invoice2.LoadInvoiceData(doc);
+            Assert.Equal("RE-7", invoice2._InvoiceData.InvoiceNumber);
+            // Loading goes through the setters, so the stored Leitweg-ID is checked again.
+            Assert.True(invoice2._InvoiceData.IsLeitwegIDInvalid);
+
+            var advances2 = new AdvancedPaymentDataService();
+            bool raised = false;
+            advances2.DataLoaded += () => raised = true;
+            advances2.LoadAdvancedPaymentData(doc);
+            Assert.True(raised);
+            Assert.Equal(50m, Assert.Single(advances2.AdvancedPaymentData.AdvancedPayments).PaymentAmount);
+        }
+
+        [Fact]
+        public void NothingStoredKeepsDefaults()
+        {
+            var doc = Sample.NewDocument();
+            var lines = new LineItemsDataService();
+            Assert.Null(lines._LineItems);
+            lines.LoadLineItemsData(doc);
+            Assert.True(lines.IsLoaded);
+            Assert.Empty(lines._LineItems.LineItems);
+
+            var misc = new MiscDataService();
+            misc.MiscData.EndingText = "Bleibt";
+            misc.LoadMiscData(doc);
+            Assert.Equal("Bleibt", misc.MiscData.EndingText);
+        }
+
+        [Fact]
+        public void FillsTheTemplatesContentControlsAndTables()
+        {
+            var doc = Sample.FromTemplate();
+            var invoice = Sample.Invoice();
+            var company = Sample.Company();
+
+            WordContentControlHelper.FillContentControls(doc, invoice);
+            WordContentControlHelper.FillContentControls(doc, company);
+            Assert.Equal("Stadt Musterhausen", doc.SelectContentControlsByTag("BuyerName")[1].Range.Text);
+            Assert.Equal("Muster Bau GmbH", doc.SelectContentControlsByTag("SellerName")[1].Range.Text);
+
+            WordContentControlHelper.FillTextTemplates(doc, new MiscData(), "SalutationText", "IntroText", "EndingText");
+            Assert.StartsWith("Sehr geehrte Damen und Herren", doc.SelectContentControlsByTag("SalutationText")[1].Range.Text);
+
+            WordContentControlHelper.FillReferenceBlock(doc, invoice, "ReferenceBlock");
+            Assert.Contains("B-77", TableAfter(doc, "ReferenceBlock").Range.Text);
+
+            var items = new InvoiceLineItems();
+            items.LineItems.Add(Sample.Item("1", "Beratung", 10m, 100m, 19m));
+            WordContentControlHelper.FillSummaryBlock(doc, items, new AdditionalChargesData(), new AdvancedPaymentData(), new MiscData { PrePaidAmount = 100m }, "SummaryAnchor");
+            string summary = TableAfter(doc, "SummaryAnchor").Range.Text;
+            Assert.Contains("1.000,00 €", summary);
+            Assert.Contains("1.190,00 €", summary);
+            Assert.Contains("1.090,00 €", summary);
+        }
+
+        static Table TableAfter(Document doc, string tag)
+        {
+            int end = doc.SelectContentControlsByTag(tag)[1].Range.End;
+            var tables = doc.Tables;
+            return Enumerable.Range(1, tables.Count).Select(i => tables[i]).First(t => t.Range.Start >= end);
+        }
+    }
+}
