@@ -91,8 +91,15 @@ namespace GarriNia.Tests
             WordContentControlHelper.FillTextTemplates(doc, new MiscData(), "SalutationText", "IntroText", "EndingText");
             Assert.StartsWith("Sehr geehrte Damen und Herren", doc.SelectContentControlsByTag("SalutationText")[1].Range.Text);
 
+            WordContentControlHelper.FillDetails(doc, company, invoice, "detailsBlock");
             WordContentControlHelper.FillReferenceBlock(doc, invoice, "ReferenceBlock");
+            WordContentControlHelper.FillPaymentDetails(doc, company, invoice, "PaymentDetails");
+            WordContentControlHelper.FillFooterControls(doc, company, "FooterTax", "FooterReg", "FooterPaymentdetails");
+            Assert.Contains("Erika Muster", TableAfter(doc, "detailsBlock").Range.Text);
             Assert.Contains("B-77", TableAfter(doc, "ReferenceBlock").Range.Text);
+            Assert.Contains("Zahlung per Überweisung", doc.SelectContentControlsByTag("PaymentDetails")[1].Range.Text);
+            Assert.Contains("IBAN: DE89370400440532013000", doc.SelectContentControlsByTag("FooterPaymentdetails")[1].Range.Text);
+            Assert.Contains("USt.-ID DE136469985", doc.SelectContentControlsByTag("FooterReg")[1].Range.Text);
 
             var items = new InvoiceLineItems();
             items.LineItems.Add(Sample.Item("1", "Beratung", 10m, 100m, 19m));
