@@ -49,7 +49,8 @@ internal static class CiiWriter
                 Agreement(d),
                 R("ApplicableHeaderTradeDelivery",
                     Opt(d.ShipTo, p => TradeParty("ShipToTradeParty", p, null, null, null)),
-                    OptV(d.ActualDeliveryDate, v => R("ActualDeliverySupplyChainEvent", R("OccurrenceDateTime", Date(v))))),
+                    OptV(d.ActualDeliveryDate, v => R("ActualDeliverySupplyChainEvent", R("OccurrenceDateTime", Date(v)))),
+                    Opt(d.DespatchAdviceReferencedDocument?.ID, v => R("DespatchAdviceReferencedDocument", R("IssuerAssignedID", v)))),
                 Settlement(d, cur)));
         new XDocument(new XDeclaration("1.0", "utf-8", null), root).Save(stream);
     }
@@ -117,7 +118,7 @@ internal static class CiiWriter
 
     private static XElement LineItem(TradeLineItem i, string cur) => R("IncludedSupplyChainTradeLineItem",
         R("AssociatedDocumentLineDocument", R("LineID", i.LineID)),
-        R("SpecifiedTradeProduct", Opt(i.Description, v => R("Description", v)), R("Name", i.Name)),
+        R("SpecifiedTradeProduct", R("Name", i.Name), Opt(i.Description, v => R("Description", v))),
         R("SpecifiedLineTradeAgreement",
             OptV(i.GrossUnitPrice, v => R("GrossPriceProductTradePrice", Amount("ChargeAmount", v))),
             R("NetPriceProductTradePrice", Amount("ChargeAmount", i.NetUnitPrice ?? 0m),
