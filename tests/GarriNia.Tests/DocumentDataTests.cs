@@ -110,6 +110,17 @@ namespace GarriNia.Tests
             Assert.Contains("1.090,00 €", summary);
         }
 
+        [Fact]
+        public void OnlyMarkedDocumentsAreInvoices()
+        {
+            var doc = Sample.NewDocument();
+            Assert.False(GarriNiaDocumentHelper.IsGarriNiaDocument(doc));
+            var marker = doc.Variables.Add("GarriNia_Document", "Brief");
+            Assert.False(GarriNiaDocumentHelper.IsGarriNiaDocument(doc));
+            marker.Value = "GarriNia_Invoice";
+            Assert.True(GarriNiaDocumentHelper.IsGarriNiaDocument(doc));
+        }
+
         static Table TableAfter(Document doc, string tag)
         {
             int end = doc.SelectContentControlsByTag(tag)[1].Range.End;
