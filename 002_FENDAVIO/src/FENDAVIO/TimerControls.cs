@@ -40,10 +40,10 @@ namespace FENDAVIO
         private static extern int WNetGetConnection(string localName, StringBuilder remoteName, ref int length);
 
         /// <summary>
-        /// Connects every prepared (Online) drive that is not connected: all of them when
-        /// allDrives is set, otherwise (the session tick) those that were connected and have
-        /// dropped. force first renews the sign-in. Returns false when a drive failed, so the
-        /// caller can try again with force.
+        /// Renews the cookies of every prepared (Online) drive and connects those not connected:
+        /// all of them when allDrives is set, otherwise (the session tick) those that were
+        /// connected and have dropped. force first renews the sign-in. Returns false when a drive
+        /// failed, so the caller can try again with force.
         /// </summary>
         public static bool SessionHandler(bool force = false, bool afterDrivePrep = false, bool allDrives = false)
         {
@@ -60,11 +60,11 @@ namespace FENDAVIO
                     foreach (var mdg in MappingDataList.AllMappings.ToList())
                     {
                         if (mdg.driveStatus != DriveStatus.Online || string.IsNullOrEmpty(mdg.driveLetter)) continue;
-                        bool present = Directory.Exists(mdg.driveLetter + @":\");
-                        if (mdg.successfullyMapped && present) continue;
-                        if (!mdg.successfullyMapped && !allDrives) continue;
                         try
                         {
+                            SetCookies(mdg);
+                            bool present = Directory.Exists(mdg.driveLetter + @":\");
+                            if ((mdg.successfullyMapped && present) || (!mdg.successfullyMapped && !allDrives)) continue;
                             if (!MapDrive(mdg)) allMapped = false;
                         }
                         catch (Exception ex)
@@ -94,19 +94,23 @@ namespace FENDAVIO
         }
 
         /// <summary>
-        /// Hands the drive's sign-in cookies to WinINet (the WebClient redirector sends them), then
-        /// maps the letter. Converged and folder drives are a virtual drive on a local folder that
+        /// Hands the drive's current sign-in cookies to WinINet, whose cookies the WebClient
+        /// redirector sends with each request to the site.
+        /// </summary>
+        private static void SetCookies(MappingDataGeneric mdg)
+        {
+            if (mdg.primaryWebUrl == null || !UserDetails.DriveAuthentications.TryGetValue(mdg.lanlalorId, out AuthenticationResult auth) || auth?.Cookies == null) return;
+            string site = $"{mdg.primaryWebUrl.Scheme}://{mdg.primaryWebUrl.Host}";
+            InternetSetCookieEx(site, "FedAuth", auth.Cookies.SharepointFedAuth, INTERNET_COOKIE_HTTPONLY, IntPtr.Zero);
+            InternetSetCookieEx(site, "rtFa", auth.Cookies.SharepointRtFa, INTERNET_COOKIE_HTTPONLY, IntPtr.Zero);
+        }
+
+        /// <summary>
+        /// Maps the letter. Converged and folder drives are a virtual drive on a local folder that
         /// holds a folder shortcut per site; folder drives on one letter share it.
         /// </summary>
         private static bool MapDrive(MappingDataGeneric mdg)
         {
-            if (mdg.primaryWebUrl != null && UserDetails.DriveAuthentications.TryGetValue(mdg.lanlalorId, out AuthenticationResult auth) && auth?.Cookies != null)
-            {
-                string site = $"{mdg.primaryWebUrl.Scheme}://{mdg.primaryWebUrl.Host}";
-                InternetSetCookieEx(site, "FedAuth", auth.Cookies.SharepointFedAuth, INTERNET_COOKIE_HTTPONLY, IntPtr.Zero);
-                InternetSetCookieEx(site, "rtFa", auth.Cookies.SharepointRtFa, INTERNET_COOKIE_HTTPONLY, IntPtr.Zero);
-            }
-
             bool isVirtual = mdg.isConverged || mdg.createAsFolder;
             string share = isVirtual ? Path.Combine(GeneralSettings.convergedPath, mdg.driveLetter) : NetworkDrive.RemotePath(mdg.primaryWebUrl?.ToString());
             if (isVirtual) Directory.CreateDirectory(share);
