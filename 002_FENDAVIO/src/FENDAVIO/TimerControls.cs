@@ -232,7 +232,7 @@ namespace FENDAVIO
         /// </summary>
         public static void driveListRebuild(bool initialRebuild)
         {
-            if (MappingHandler.MapAllIsInProcess || MappingHandler.DriveRebuildIsInProcess || UserDetails.RawMappedDrives == null) return;
+            if (MappingHandler.DriveRebuildIsInProcess || UserDetails.RawMappedDrives == null) return;
             MappingHandler.DriveRebuildIsInProcess = true;
             try
             {
