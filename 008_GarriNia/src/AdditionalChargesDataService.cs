@@ -46,7 +46,6 @@ namespace GarriNia
             }
 
             IsLoaded = true;
-            DataLoaded?.Invoke();
         }
     }
 }

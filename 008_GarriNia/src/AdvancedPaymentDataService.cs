@@ -47,7 +47,6 @@ namespace GarriNia
             }
 
             IsLoaded = true;
-            DataLoaded?.Invoke();
         }
     }
 }

@@ -53,10 +53,7 @@ namespace GarriNia.Tests
             Assert.True(invoice2._InvoiceData.IsLeitwegIDInvalid);
 
             var advances2 = new AdvancedPaymentDataService();
-            bool raised = false;
-            advances2.DataLoaded += () => raised = true;
             advances2.LoadAdvancedPaymentData(doc);
-            Assert.True(raised);
             Assert.Equal(50m, Assert.Single(advances2.AdvancedPaymentData.AdvancedPayments).PaymentAmount);
         }
 
