@@ -275,7 +275,7 @@ namespace LANLALOR.CDM.ShellExtension {
             }
 
             // Only the lookup table decides between preview and download. An unlisted extension
-            // gives File.
+            // gives DownloadFile.
             if (IsPreviewExtension()) {
                 return SelectedItemType.PreviewFile;
             } else {
