@@ -61,11 +61,13 @@ namespace FENDAVIO
             GeneralSettings.RelayPortStart = ReadInt("RelayPortStart", 5000);
             GeneralSettings.RelayEXEFilePath = ReadValue("RelayEXEFilePath");
             GeneralSettings.UseWebView2 = ReadBool("UseWebView2");
-            GeneralSettings.Verbose = ReadBool("verbose");
+            // The tray's "future logging" items keep their choice in the VerboseLogging bit.
+            GeneralSettings.Verbose = ReadBool("verbose") || GeneralSettings.MasterOptions.HasFlag(MasterSettings.VerboseLogging);
             GeneralSettings.WriteLogToFile = ReadValue("WriteLogToFile");
             GeneralSettings.IncludeAuthInfoInLogs = ReadBool("IncludeAuthInfoInLogs");
             GeneralSettings.LoginUrlSuffix = ReadValue("LoginUrlSuffix") ?? GeneralSettings.LoginUrlSuffix;
-            GeneralSettings.PreCacheClearDown = GeneralSettings.MasterOptions.HasFlag(MasterSettings.PreCacheClearDown);
+            // A Refresh from the tray sets PreCacheClearDown (with IsRefresh) before this run; it stays.
+            GeneralSettings.PreCacheClearDown = GeneralSettings.IsRefresh || GeneralSettings.MasterOptions.HasFlag(MasterSettings.PreCacheClearDown);
 
             // "H,I,J" or "HIJ": the letters the licence's drives are given in turn.
             var letters = ReadValue("SequentialDriveLetters");
