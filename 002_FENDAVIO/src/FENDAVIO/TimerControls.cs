@@ -82,7 +82,7 @@ namespace FENDAVIO
                 }
                 catch (Exception ex)
                 {
-                    log.Entry(39811, EventLogEntryType.Error, false, $" {ex.Message}");
+                    log.Entry(39826, EventLogEntryType.Error, false, $" {ex.Message}");
                     return false;
                 }
             }
@@ -118,7 +118,7 @@ namespace FENDAVIO
             var drive = new NetworkDrive { LocalDrive = mdg.driveLetter, DriveLabel = mdg.driveLabel, ShareName = share };
             int result = isVirtual && Directory.Exists(mdg.driveLetter + @":\") ? 0 : drive.MapDrive(isVirtual);
             mdg.successfullyMapped = result == 0;
-            log.Entry(mdg.successfullyMapped ? 39812 : 39813, mdg.successfullyMapped ? EventLogEntryType.Information : EventLogEntryType.Error,
+            log.Entry(mdg.successfullyMapped ? 39827 : 39813, mdg.successfullyMapped ? EventLogEntryType.Information : EventLogEntryType.Error,
                 mdg.successfullyMapped, $" {mdg.driveLetter}: {share} ({result})");
 
             if (mdg.successfullyMapped && isVirtual) PopulateFolder(mdg, share);

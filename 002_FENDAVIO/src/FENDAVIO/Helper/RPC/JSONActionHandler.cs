@@ -51,7 +51,7 @@ namespace FENDAVIO.Helper.RPC
                 catch (Exception ex)
                 {
                     pipe?.Dispose();
-                    log.Entry(39801, EventLogEntryType.Error, false, ex.Message);
+                    log.Entry(39822, EventLogEntryType.Error, false, ex.Message);
                     Thread.Sleep(1000);
                 }
             }
@@ -79,7 +79,7 @@ namespace FENDAVIO.Helper.RPC
                 }
                 catch (Exception ex)
                 {
-                    log.Entry(39802, EventLogEntryType.Warning, true, ex.Message);
+                    log.Entry(39823, EventLogEntryType.Warning, true, ex.Message);
                 }
             }
         }
@@ -89,7 +89,7 @@ namespace FENDAVIO.Helper.RPC
         /// </summary>
         internal static JObject Answer(JSONRequest request)
         {
-            log.Entry(39803, EventLogEntryType.Information, true, $" {request.RequestType}");
+            log.Entry(39824, EventLogEntryType.Information, true, $" {request.RequestType}");
             var body = request.RequestBody ?? new JObject();
             object answer;
             switch (request.RequestType)
@@ -283,7 +283,7 @@ namespace FENDAVIO.Helper.RPC
                 }
                 catch (Exception ex)
                 {
-                    log.Entry(39804, EventLogEntryType.Error, false, $" {req.SourcePath}: {ex.Message}");
+                    log.Entry(39825, EventLogEntryType.Error, false, $" {req.SourcePath}: {ex.Message}");
                 }
             });
             return new ResponseMoveItem(true);
