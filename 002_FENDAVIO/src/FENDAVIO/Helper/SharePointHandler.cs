@@ -213,12 +213,9 @@ namespace FENDAVIO.Helper
         {
             if (string.IsNullOrEmpty(cookies?.SharepointFedAuth) || string.IsNullOrEmpty(cookies.SharepointRtFa))
                 return DrivePermission.NoCookieAvailable;
-            CookieContainer jar = new CookieContainer();
-            jar.Add(url, new Cookie("FedAuth", cookies.SharepointFedAuth));
-            jar.Add(url, new Cookie("rtFa", cookies.SharepointRtFa));
             try
             {
-                HttpStatusCode status = HttpUtility.SendHttpRequestRetry(url, null, HttpMethod.Get, false, null, jar).GetAwaiter().GetResult().StatusCode;
+                HttpStatusCode status = HttpUtility.SendHttpRequestRetry(url, null, HttpMethod.Get, false, null, CookieJar(url, cookies)).GetAwaiter().GetResult().StatusCode;
                 log.Entry(33333, EventLogEntryType.Information, true, $"Cookie check {url}: {status}");
                 if (status == HttpStatusCode.OK) return DrivePermission.Valid;
                 if (status == HttpStatusCode.Unauthorized || ((int)status >= 300 && (int)status < 400)) return DrivePermission.NoCookieAvailable;
@@ -236,13 +233,16 @@ namespace FENDAVIO.Helper
         {
             AuthenticationResult auth = UserDetails.DriveAuthentications?.Values.FirstOrDefault(a => a?.AuthUrl != null && a.AuthUrl.Host.Equals(root.Host, StringComparison.OrdinalIgnoreCase));
             header = string.IsNullOrEmpty(auth?.SPOAuthToken?.SPOToken) ? null : new AuthenticationHeaderValue("Bearer", auth.SPOAuthToken.SPOToken);
-            cookies = null;
-            if (!string.IsNullOrEmpty(auth?.Cookies?.SharepointFedAuth))
-            {
-                cookies = new CookieContainer();
-                cookies.Add(root, new Cookie("FedAuth", auth.Cookies.SharepointFedAuth));
-                cookies.Add(root, new Cookie("rtFa", auth.Cookies.SharepointRtFa ?? ""));
-            }
+            cookies = string.IsNullOrEmpty(auth?.Cookies?.SharepointFedAuth) ? null : CookieJar(root, auth.Cookies);
+        }
+
+        /// <summary>The FedAuth and rtFa cookies of a sign-in, to send to uri.</summary>
+        private static CookieContainer CookieJar(Uri uri, SharepointCookieContainer cookies)
+        {
+            CookieContainer jar = new CookieContainer();
+            jar.Add(uri, new Cookie("FedAuth", cookies.SharepointFedAuth));
+            jar.Add(uri, new Cookie("rtFa", cookies.SharepointRtFa ?? ""));
+            return jar;
         }
 
         private static SharePointQuery ToQuery(SharepointSearchResultRow row)
