@@ -32,7 +32,7 @@ namespace FENDAVIO.Tests
         [Fact]
         public void NewFlagMembersTakeFreeBits()
         {
-            var added = MasterSettings.ShellRestart | MasterSettings.EnableManageMyDrives | MasterSettings.DisableWindowsLogonAccountTimeout;
+            var added = MasterSettings.EnableManageMyDrives | MasterSettings.DisableWindowsLogonAccountTimeout;
             Assert.Equal(0, (int)(added & (MasterSettings)0x3FFFFFF));
             Assert.False(NotificationTypes.Mandatory.IsSet(NotificationTypes.Update | NotificationTypes.Trial | NotificationTypes.Unmap | NotificationTypes.SILENT_ERROR));
             Assert.Equal(0, (int)CustomDriveSettings.None);

@@ -391,13 +391,13 @@ namespace FENDAVIO
                 RegistryKey key = localKey.CreateSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Shell Extensions\Blocked");
 
                 // Explorer is restarted only when the blocked-extension value has to change. A
-                // missing value with ShellRestart set gets an empty value written. An empty value
-                // with ShellRestart cleared gets deleted. Any other value is left as it is, so
+                // missing value with DisableModernSharing set gets an empty value written. An empty value
+                // with DisableModernSharing cleared gets deleted. Any other value is left as it is, so
                 // Explorer is not restarted on every start.
                 string data = (string)key.GetValue("{e2bf9676-5f8f-435c-97eb-11607a5bedf7}");
                 if (data == null)
                 {
-                    if (FlagsHelper.IsSet(MasterSettings.ShellRestart, GeneralSettings.MasterOptions))
+                    if (FlagsHelper.IsSet(MasterSettings.DisableModernSharing, GeneralSettings.MasterOptions))
                     {
                         key.SetValue("{e2bf9676-5f8f-435c-97eb-11607a5bedf7}", "");
                         using (var session = new RestartManagerSession())
@@ -411,7 +411,7 @@ namespace FENDAVIO
                 }
                 else if (data == "")
                 {
-                    if (!FlagsHelper.IsSet(MasterSettings.ShellRestart, GeneralSettings.MasterOptions))
+                    if (!FlagsHelper.IsSet(MasterSettings.DisableModernSharing, GeneralSettings.MasterOptions))
                     {
                         key.DeleteValue("{e2bf9676-5f8f-435c-97eb-11607a5bedf7}");
                         using (var session = new RestartManagerSession())

@@ -209,7 +209,6 @@ namespace LANLALOR.CDM.Models
         /// </summary>
         EnableCustomCoAuth = 0x1000000,
         AllowCustomDrive = 0x2000000,
-        ShellRestart = 0x4000000,
         EnableManageMyDrives = 0x8000000,
         DisableWindowsLogonAccountTimeout = 0x10000000
     };
