@@ -21,18 +21,26 @@ namespace CDMRPC
         public JSONResponse TriggerRequest(JSONRequest request, int timeoutMs)
         {
             request.Id = Guid.NewGuid().ToString();
-            using (var pipe = new NamedPipeClientStream(".", JSONActionNames.Namespace, PipeDirection.InOut))
+            return Exchange(JSONActionNames.Namespace, request, new JSONResponse(), timeoutMs);
+        }
+
+        /// <summary>
+        /// Sends request (its Id already set) on pipeName and reads the reply into response, with
+        /// the timeouts and the Id check of TriggerRequest.
+        /// </summary>
+        public static T Exchange<T>(string pipeName, Request request, T response, int timeoutMs) where T : Response
+        {
+            using (var pipe = new NamedPipeClientStream(".", pipeName, PipeDirection.InOut))
             {
                 pipe.Connect(timeoutMs);
                 var writer = new BinaryWriter(pipe, Encoding.UTF8, true);
                 request.WriteTo(writer);
                 writer.Flush();
 
-                var response = new JSONResponse();
                 Task reading = Task.Run(() => response.ReadFrom(new BinaryReader(pipe, Encoding.UTF8, true)));
                 if (Task.WaitAny(new[] { reading }, timeoutMs) < 0)
                 {
-                    throw new TimeoutException("No response on pipe " + JSONActionNames.Namespace + " within " + timeoutMs + " ms");
+                    throw new TimeoutException("No response on pipe " + pipeName + " within " + timeoutMs + " ms");
                 }
                 reading.GetAwaiter().GetResult();
                 if (response.Id != request.Id)

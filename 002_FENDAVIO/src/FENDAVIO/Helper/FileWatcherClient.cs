@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
-using System.IO.Pipes;
 using System.Linq;
-using System.Text;
 using System.Threading;
 using LANLALOR.CDM.Models;
 using LANLALOR.CDM.Models.RPC.FileWatcher;
@@ -26,21 +23,8 @@ namespace FENDAVIO.Helper
         /// <summary>The service's pipe: its namespace without the kernel-object prefix.</summary>
         internal static string PipeName => ActionNames.Namespace.Substring(ActionNames.Namespace.IndexOf('\\') + 1);
 
-        internal static Response Send(LANLALOR.CDM.Models.RPC.FileWatcher.RequestType type, object body, int timeoutMs = 2000)
-        {
-            using (var pipe = new NamedPipeClientStream(".", PipeName, PipeDirection.InOut))
-            {
-                pipe.Connect(timeoutMs);
-                var request = new Request { Id = Guid.NewGuid().ToString(), RequestType = type, RequestBody = JObject.FromObject(body) };
-                var writer = new BinaryWriter(pipe, Encoding.UTF8, true);
-                request.WriteTo(writer);
-                writer.Flush();
-                var response = new Response();
-                response.ReadFrom(new BinaryReader(pipe, Encoding.UTF8, true));
-                if (response.Id != request.Id) throw new InvalidDataException("Reply to another request");
-                return response;
-            }
-        }
+        internal static Response Send(LANLALOR.CDM.Models.RPC.FileWatcher.RequestType type, object body, int timeoutMs = 2000) =>
+            CDMRPC.JSONActionTrigger.Exchange(PipeName, new Request { Id = Guid.NewGuid().ToString(), RequestType = type, RequestBody = JObject.FromObject(body) }, new Response(), timeoutMs);
 
         public bool Start(Action onFileCreated, int delayMs)
         {
