@@ -50,6 +50,25 @@ namespace FENDAVIO.Tests
         }
 
         [Fact]
+        public void ProcessRegistryKeepsARefreshsClearDownAndTheFutureLoggingBit()
+        {
+            Set(Registry.CurrentUser, "MasterSettings", $"{(int)MasterSettings.VerboseLogging}");
+            Set(Registry.CurrentUser, "AzureAppId", "app-1");
+            GeneralSettings.IsRefresh = true;
+            try
+            {
+                StartupSettings.ProcessRegistry();
+                Assert.True(GeneralSettings.PreCacheClearDown);
+                Assert.True(GeneralSettings.Verbose);
+            }
+            finally
+            {
+                GeneralSettings.IsRefresh = false;
+                GeneralSettings.Verbose = false;
+            }
+        }
+
+        [Fact]
         public void ProcessParametersReadsTheSwitches()
         {
             Set(Registry.CurrentUser, "MasterSettings", "4096");
