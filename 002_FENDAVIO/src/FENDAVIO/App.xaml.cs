@@ -1,8 +1,6 @@
 using System;
-using System.IO;
 using System.Windows;
 using System.Windows.Forms;
-using FENDAVIO.Extensions;
 using FENDAVIO.Helper;
 using LANLALOR.CDM.Models;
 
@@ -42,12 +40,6 @@ namespace FENDAVIO
         {
             base.OnStartup(e);
             Args = e.Args;
-            // Started from elsewhere than the installed copy: offer to install (or update) it
-            // before the mutex is taken, so the installed copy it starts can run.
-            string installed = Path.Combine(Installer.ProgramFilesLocation, AssemblyAccessor.AssemblyName);
-            if (!string.Equals(AssemblyAccessor.AssemblyLocation, installed, StringComparison.OrdinalIgnoreCase)
-                && (File.Exists(installed) ? new Install(true) : new Install()).ShowDialog() == true)
-                Installer.Install();
             // Program's mutex is created owned; a second instance cannot take it and ends here.
             if (!Program.mutex.WaitOne(TimeSpan.Zero, true))
             {

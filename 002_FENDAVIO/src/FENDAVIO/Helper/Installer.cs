@@ -20,8 +20,6 @@ namespace FENDAVIO.Helper
 {
     class Installer
     {
-        internal const string ProgramFilesLocation = @"C:\Program Files\Contoso\Cloud Drive Mapper";
-
         /// <summary>
         /// Installs the running executable and launches the installed copy; it ends by terminating
         /// the current process, so nothing after the call ever runs.
@@ -33,7 +31,7 @@ namespace FENDAVIO.Helper
             
             string tempFileLocation = FENDAVIO.Extensions.AssemblyAccessor.AssemblyLocation;
             string tempFileName = FENDAVIO.Extensions.AssemblyAccessor.AssemblyName;
-            string programFilesLocation = ProgramFilesLocation;
+            string programFilesLocation = @"C:\Program Files\Contoso\Cloud Drive Mapper";
 
             try {
                 Process cmd = new Process();
