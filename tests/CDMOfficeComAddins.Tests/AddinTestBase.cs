@@ -15,6 +15,8 @@ namespace CDMOfficeComAddins.Tests
     /// Sets up what an add-in reads: a mapping of the root '/' (drive letters have no root under
     /// Mono), the signed-in user and Office's identity, and two recent-files entries of which the
     /// first names the test document. The stand-in Office programs lie in the test's own folder.
+    /// A test that starts a handover waits for its end (the entry leaving the MRU), so that no
+    /// add-in thread reaches into the next test's settings.
     /// </summary>
     public abstract class AddinTestBase : IDisposable
     {

@@ -78,6 +78,7 @@ namespace CDMOfficeComAddins.Tests
 
             Assert.Null(Started(1000));
             app.Workbooks.Open(Online + "book.xlsx");
+            Assert.True(WaitUntil(() => Mru().Length == 1));
         }
     }
 }

@@ -36,6 +36,7 @@ namespace CDMOfficeComAddins.Tests
             pres.Save();
 
             Assert.Equal(Online + "deck.pptx", Started()[0]);
+            Assert.True(WaitUntil(() => Mru().Length == 1));
         }
 
         [Fact]

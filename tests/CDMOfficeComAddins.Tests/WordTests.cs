@@ -50,7 +50,8 @@ namespace CDMOfficeComAddins.Tests
 
             doc.SaveAs(Report);
             Assert.Equal(Online + "report.docx", Started()[1]);
-            Assert.Equal(0, app.Documents.Count);
+            // Word closes the local copy once the program has been started.
+            Assert.True(WaitUntil(() => app.Documents.Count == 0));
         }
 
         [Fact]
@@ -92,6 +93,7 @@ namespace CDMOfficeComAddins.Tests
             Assert.Null(Started(1000));
             Assert.Equal(1, app.Documents.Count);
             app.Documents.Open(Online + "report.docx");
+            Assert.True(WaitUntil(() => Mru().Length == 1));
         }
 
         [Fact]

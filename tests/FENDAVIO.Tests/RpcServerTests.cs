@@ -39,10 +39,10 @@ namespace FENDAVIO.Tests
             Directory.Delete(dir, true);
         }
 
-        internal static JObject Ask(RequestType type, object body = null)
+        internal static JObject Ask(RequestType type, object body = null, int timeoutMs = 5000)
         {
             var request = new JSONRequest { RequestType = type, RequestBody = body == null ? null : JObject.FromObject(body) };
-            return new JSONActionTrigger().TriggerRequest(request, 5000).ResponseBody;
+            return new JSONActionTrigger().TriggerRequest(request, timeoutMs).ResponseBody;
         }
 
         [Fact]

@@ -5,6 +5,7 @@ using System.Threading;
 using System.Windows.Forms;
 using FENDAVIO.Helper.RPC;
 using LANLALOR.CDM.Models;
+using LANLALOR.CDM.Models.RPC;
 using LANLALOR.CDM.ShellExtension;
 using Xunit;
 using DriveType = LANLALOR.CDM.Models.DriveType;
@@ -22,6 +23,12 @@ namespace FENDAVIO.Tests
         public ShellExtensionRpcTests()
         {
             new JSONActionHandler().Start();
+            // Explorer and the tray program are two processes; here the extension's calls, their
+            // reads and 002's replies share one thread pool, which must not make them wait for
+            // threads beyond the extension's 1.5 s. The first answer (listener up, code compiled)
+            // is waited for here.
+            ThreadPool.SetMinThreads(Math.Max(8, Environment.ProcessorCount), 8);
+            RpcServerTests.Ask(RequestType.ShellDetection, null, 30000);
             Directory.CreateDirectory(folder);
             Directory.CreateDirectory("S:");
             Directory.CreateDirectory("O:");
@@ -76,6 +83,7 @@ namespace FENDAVIO.Tests
                 Assert.Equal("Preview file in SharePoint Online", preview.Text);
 
                 Click(preview);
+                WaitUntil(() => { lock (graph.Requests) return graph.Requests.Count > 0; });
 
                 // u! + base64url of "https://contoso.sharepoint.com/sites/finance/shared documents/plan.docx"
                 string shareId = "u!" + Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("https://contoso.sharepoint.com/sites/finance/shared documents/plan.docx")).TrimEnd('=').Replace('/', '_').Replace('+', '-');
@@ -106,9 +114,15 @@ namespace FENDAVIO.Tests
             Click(cloudify);
 
             string target = @"O:\" + name;
-            for (int i = 0; i < 50 && !File.Exists(target); i++) Thread.Sleep(100);
+            WaitUntil(() => File.Exists(target) && !File.Exists(source));
             Assert.Equal("data", File.ReadAllText(target));
             Assert.False(File.Exists(source));
+        }
+
+        // 002 moves the item and asks Graph on its own threads.
+        static void WaitUntil(Func<bool> condition)
+        {
+            for (int i = 0; i < 200 && !condition(); i++) Thread.Sleep(50);
         }
 
         [Fact]
