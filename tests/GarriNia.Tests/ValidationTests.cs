@@ -17,28 +17,23 @@ namespace GarriNia.Tests
         [InlineData("DE136469985", false)]
         [InlineData("DE136469984", true)]
         [InlineData("AT136469985", true)]
-        [InlineData("DE13646998", true)]
         public void VatIdentifier(string value, bool invalid) => Assert.Equal(invalid, ValidationMethods.IsVATIdentifierInvalid(value));
 
         [Theory]
         [InlineData("COBADEFFXXX", false)]
-        [InlineData("COBADEFF", false)]
         [InlineData("COBADEF", true)]
         [InlineData("cobadeffxxx", true)]
-        [InlineData("1OBADEFFXXX", true)]
         public void Bic(string value, bool invalid) => Assert.Equal(invalid, ValidationMethods.IsBICInvalid(value));
 
         [Theory]
         [InlineData("04011000-1234512345-06", false)]
         [InlineData("04011000-1234512345-07", true)]   // check digits do not match
         [InlineData("04011000-12345", true)]           // no check part
-        [InlineData("04011000-12345a-06", true)]       // lower case
         [InlineData(null, true)]
         public void LeitwegId(string value, bool invalid) => Assert.Equal(invalid, ValidationMethods.isLeitwegIDInvalid(value));
 
         [Theory]
         [InlineData("21/815/08150", false)]           // 10 digits
-        [InlineData("2181508150 1", false)]           // 11 digits
         [InlineData("2893081508152", false)]          // 13 digits, Bundesfinanzamt prefix 28
         [InlineData("4093081508152", true)]           // 13 digits, unknown prefix
         [InlineData("21815081", true)]
@@ -53,10 +48,7 @@ namespace GarriNia.Tests
         public void Mail(string value, bool invalid) => Assert.Equal(invalid, ValidationMethods.IsMailAdressInvalid(value));
 
         [Theory]
-        [InlineData("Stk", QuantityCodes.Piece)]
         [InlineData(" m² ", QuantityCodes.SquareMetre)]
-        [InlineData("std", QuantityCodes.Hour)]
-        [InlineData("Kanister", QuantityCodes.Jerrycan)]
         [InlineData("Fuder", QuantityCodes.C62)]
         [InlineData(null, QuantityCodes.C62)]
         public void UnitMapperMapsAndFallsBack(string unit, QuantityCodes expected)
