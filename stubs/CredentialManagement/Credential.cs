@@ -11,11 +11,10 @@ namespace CredentialManagement
     public enum PersistanceType
     {
         Session = 1,
-        LocalComputer = 2,
-        Enterprise = 3
+        LocalComputer = 2
     }
 
-    public class Credential : IDisposable
+    public class Credential
     {
         private const int CRED_TYPE_GENERIC = 1;
         private static readonly bool windows = Environment.OSVersion.Platform == PlatformID.Win32NT;
@@ -86,11 +85,6 @@ namespace CredentialManagement
         {
             if (!windows) lock (processStore) return processStore.Remove(Target);
             return CredDelete(Target, CRED_TYPE_GENERIC, 0);
-        }
-
-        public void Dispose()
-        {
-            Password = null;
         }
 
         [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]

@@ -49,14 +49,6 @@ namespace SharpShell.Attributes
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public class COMServerAssociationAttribute : Attribute
     {
-        public COMServerAssociationAttribute(AssociationType associationType, params string[] associations)
-        {
-            AssociationType = associationType;
-            Associations = associations;
-        }
-
-        public AssociationType AssociationType { get; }
-
-        public IEnumerable<string> Associations { get; }
+        public COMServerAssociationAttribute(AssociationType associationType) { }
     }
 }

@@ -1,10 +1,6 @@
 // Stand-in for NetOffice's ExcelApi.dll: the Excel objects, events and add-in base the Excel add-in
 // (004) uses. Excel is not here; a host opens, creates and saves workbooks through Workbooks.Open,
 // Workbooks.Add and Workbook.SaveAs, which raise the events Excel would raise.
-using System;
-using System.Collections;
-using System.Collections.Generic;
-
 namespace NetOffice.ExcelApi
 {
     public delegate void Application_WorkbookOpenEventHandler(Workbook wb);
@@ -38,50 +34,31 @@ namespace NetOffice.ExcelApi
     }
 
     /// <summary>The workbooks open in one Application.</summary>
-    public partial class Workbooks : COMObject, IEnumerable
+    public partial class Workbooks : OfficeDocuments<Workbook>
     {
         private readonly Application application;
-        internal readonly List<Workbook> Items = new List<Workbook>();
 
         internal Workbooks(Application application) => this.application = application;
-
-        public int Count { get { lock (Items) return Items.Count; } }
 
         /// <summary>Opens a file or an https address and raises WorkbookOpenEvent.</summary>
         public Workbook Open(string fileName)
         {
-            var wb = new Workbook(application, fileName) { Saved = true };
-            lock (Items) Items.Add(wb);
+            var wb = Insert(new Workbook(application, fileName) { Saved = true });
             application.RaiseOpen(wb);
             return wb;
         }
 
         /// <summary>Creates a new, never saved workbook.</summary>
-        public Workbook Add()
-        {
-            Workbook wb;
-            lock (Items) Items.Add(wb = new Workbook(application, "Book" + (Items.Count + 1)));
-            return wb;
-        }
-
-        public IEnumerator GetEnumerator() { lock (Items) return Items.ToArray().GetEnumerator(); }
+        public Workbook Add() => Insert(new Workbook(application, "Book" + (Count + 1)));
     }
 
-    public partial class Workbook : COMObject
+    public partial class Workbook : OfficeDocument
     {
         private volatile bool saved;
 
-        internal Workbook(Application application, string fullName)
-        {
-            Application = application;
-            SetName(fullName);
-        }
+        internal Workbook(Application application, string fullName) : base(application.Workbooks.Items, fullName) => Application = application;
 
         public Application Application { get; }
-
-        /// <summary>The folder, or the https address of the folder for an online workbook.</summary>
-        public string Path { get; private set; }
-        public string Name { get; private set; }
         public bool Saved { get => saved; set => saved = value; }
 
         /// <summary>Saves under a new name as the Save As dialog does: WorkbookBeforeSaveEvent first.</summary>
@@ -90,16 +67,6 @@ namespace NetOffice.ExcelApi
             if (Application.RaiseBeforeSave(this, true)) return;
             SetName(fileName);
             Saved = true;
-        }
-
-        /// <summary>Removes the workbook from its Application's Workbooks.</summary>
-        public void Close() { lock (Application.Workbooks.Items) Application.Workbooks.Items.Remove(this); }
-
-        private void SetName(string fullName)
-        {
-            int cut = fullName.LastIndexOfAny(new[] { '/', '\\' });
-            Path = fullName.Substring(0, Math.Max(cut, 0));
-            Name = fullName.Substring(cut + 1);
         }
     }
 }

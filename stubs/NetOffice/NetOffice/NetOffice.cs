@@ -15,11 +15,11 @@ namespace NetOffice
 
 namespace NetOffice.Tools
 {
-    public enum LoadBehavior { DoNotLoad = 0, DoNotLoadManual = 1, LoadAtStartupManual = 2, LoadAtStartup = 3, LoadOnDemandManual = 8, LoadOnDemand = 9, LoadOnce = 16 }
+    public enum LoadBehavior { LoadAtStartup = 3 }
 
-    public enum ext_ConnectMode { ext_cm_AfterStartup = 0, ext_cm_Startup = 1, ext_cm_External = 2, ext_cm_CommandLine = 3, ext_cm_Solution = 4, ext_cm_UISetup = 5 }
+    public enum ext_ConnectMode { ext_cm_AfterStartup = 0 }
 
-    public enum ext_DisconnectMode { ext_dm_HostShutdown = 0, ext_dm_UserClosed = 1, ext_dm_UISetupComplete = 2, ext_dm_SolutionClosed = 3 }
+    public enum ext_DisconnectMode { }
 
     public delegate void OnConnectionEventHandler(object application, ext_ConnectMode connectMode, object addInInst, ref Array custom);
 

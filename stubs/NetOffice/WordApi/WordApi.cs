@@ -2,8 +2,6 @@
 // (003) uses. Word is not here; a host opens, creates and saves documents through Documents.Open,
 // Documents.Add, Document.SaveAs and Document.Save, which raise the events Word would raise.
 using System;
-using System.Collections;
-using System.Collections.Generic;
 
 namespace NetOffice.WordApi
 {
@@ -46,52 +44,36 @@ namespace NetOffice.WordApi
     }
 
     /// <summary>The documents open in one Application.</summary>
-    public partial class Documents : COMObject, IEnumerable
+    public partial class Documents : OfficeDocuments<Document>
     {
         private readonly Application application;
-        internal readonly List<Document> Items = new List<Document>();
 
         internal Documents(Application application) => this.application = application;
-
-        public int Count { get { lock (Items) return Items.Count; } }
 
         /// <summary>Opens a file or an https address and raises DocumentOpenEvent.</summary>
         public Document Open(string fileName)
         {
-            var doc = new Document(application, fileName) { Saved = true };
-            lock (Items) Items.Add(doc);
+            var doc = Insert(new Document(application, fileName) { Saved = true });
             application.RaiseOpen(doc);
             return doc;
         }
 
         /// <summary>Creates a new, never saved document.</summary>
-        public Document Add()
-        {
-            Document doc;
-            lock (Items) Items.Add(doc = new Document(application, "Document" + (Items.Count + 1)));
-            return doc;
-        }
-
-        public IEnumerator GetEnumerator() { lock (Items) return Items.ToArray().GetEnumerator(); }
+        public Document Add() => Insert(new Document(application, "Document" + (Count + 1)));
     }
 
-    public partial class Document : COMObject
+    public partial class Document : OfficeDocument
     {
         private static readonly Random Rsids = new Random();
         private volatile bool saved;
 
-        internal Document(Application application, string fullName)
+        internal Document(Application application, string fullName) : base(application.Documents.Items, fullName)
         {
             Application = application;
             lock (Rsids) CurrentRsid = Rsids.Next(1, int.MaxValue);
-            SetName(fullName);
         }
 
         public Application Application { get; }
-
-        /// <summary>The folder, or the https address of the folder for an online document.</summary>
-        public string Path { get; private set; }
-        public string Name { get; private set; }
         public bool Saved { get => saved; set => saved = value; }
 
         /// <summary>The random number that marks this editing session's changes.</summary>
@@ -117,16 +99,6 @@ namespace NetOffice.WordApi
                 Saved = true;
             }
             finally { Application.BackgroundSavingStatus--; }
-        }
-
-        /// <summary>Removes the document from its Application's Documents.</summary>
-        public void Close() { lock (Application.Documents.Items) Application.Documents.Items.Remove(this); }
-
-        private void SetName(string fullName)
-        {
-            int cut = fullName.LastIndexOfAny(new[] { '/', '\\' });
-            Path = fullName.Substring(0, Math.Max(cut, 0));
-            Name = fullName.Substring(cut + 1);
         }
     }
 }

@@ -2,12 +2,12 @@
 // uses, with Word's values.
 namespace NetOffice.WordApi.Enums
 {
-    public enum WdSaveOptions { wdDoNotSaveChanges = 0, wdPromptToSaveChanges = -2, wdSaveChanges = -1 }
+    public enum WdSaveOptions { wdDoNotSaveChanges = 0 }
     public enum WdColorIndex { wdAuto = 0, wdGray50 = 15 }
     public enum WdParagraphAlignment { wdAlignParagraphLeft = 0, wdAlignParagraphCenter = 1, wdAlignParagraphRight = 2 }
     public enum WdUnits { wdCharacter = 1, wdCell = 12 }
     public enum WdContentControlType { wdContentControlRichText = 0, wdContentControlText = 1 }
-    public enum WdContentControlAppearance { wdContentControlBoundingBox = 0, wdContentControlTags = 1, wdContentControlHidden = 2 }
+    public enum WdContentControlAppearance { wdContentControlBoundingBox = 0, wdContentControlHidden = 2 }
     public enum WdBorderType { wdBorderBottom = -3 }
     public enum WdLineStyle { wdLineStyleNone = 0, wdLineStyleSingle = 1 }
     public enum WdAutoFitBehavior { wdAutoFitFixed = 0 }

@@ -163,9 +163,6 @@ namespace NetOffice.WordApi
         /// <summary>Writes the document's text as a PDF; hidden text only when Options.PrintHiddenText.</summary>
         public void ExportAsFixedFormat(string outputFileName, WdExportFormat exportFormat)
             => WordPdfExport.Write(outputFileName, Model.GetText(!Application.Options.PrintHiddenText));
-
-        /// <summary>For the host: the cursor enters a content control, as when the user clicks into it.</summary>
-        public void EnterContentControl(ContentControl contentControl) => ContentControlOnEnterEvent?.Invoke(contentControl);
     }
 
     public class Characters : COMObject
