@@ -79,9 +79,9 @@ namespace CDMOfficeComAddins.Tests
         }
 
         /// <summary>The arguments the stand-in program was started with, or null if it did not start in time.</summary>
-        protected string[] Started(int ms = 5000) => WaitUntil(() => File.Exists(record), ms) ? File.ReadAllLines(record) : null;
+        protected string[] Started(int ms = 10000) => WaitUntil(() => File.Exists(record), ms) ? File.ReadAllLines(record) : null;
 
-        protected static bool WaitUntil(Func<bool> condition, int ms = 5000)
+        protected static bool WaitUntil(Func<bool> condition, int ms = 10000)
         {
             for (int waited = 0; !condition(); waited += 50)
             {

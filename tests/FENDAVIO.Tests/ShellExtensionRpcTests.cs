@@ -26,9 +26,11 @@ namespace FENDAVIO.Tests
             // Explorer and the tray program are two processes; here the extension's calls, their
             // reads and 002's replies share one thread pool, which must not make them wait for
             // threads beyond the extension's 1.5 s. The first answer (listener up, code compiled)
-            // is waited for here.
+            // is waited for, and must come from this process: the pipe is a socket in $TMPDIR,
+            // which a second test run at the same time would share.
             ThreadPool.SetMinThreads(Math.Max(8, Environment.ProcessorCount), 8);
-            RpcServerTests.Ask(RequestType.ShellDetection, null, 30000);
+            var alive = RpcServerTests.Ask(RequestType.IsAlive, new RequestIsAlive(), 30000).ToObject<ResponseIsAlive>();
+            Assert.True(alive.PID == System.Diagnostics.Process.GetCurrentProcess().Id, "another process answers on the pipe: give each test run its own TMPDIR");
             Directory.CreateDirectory(folder);
             Directory.CreateDirectory("S:");
             Directory.CreateDirectory("O:");
