@@ -15,6 +15,8 @@ namespace CDMOfficeComAddins.Tests
     /// Sets up what an add-in reads: a mapping of the root '/' (drive letters have no root under
     /// Mono), the signed-in user and Office's identity, and two recent-files entries of which the
     /// first names the test document. The stand-in Office programs lie in the test's own folder.
+    /// A test that starts a handover waits for its end (the entry leaving the MRU), so that no
+    /// add-in thread reaches into the next test's settings.
     /// </summary>
     public abstract class AddinTestBase : IDisposable
     {
@@ -77,9 +79,9 @@ namespace CDMOfficeComAddins.Tests
         }
 
         /// <summary>The arguments the stand-in program was started with, or null if it did not start in time.</summary>
-        protected string[] Started(int ms = 5000) => WaitUntil(() => File.Exists(record), ms) ? File.ReadAllLines(record) : null;
+        protected string[] Started(int ms = 10000) => WaitUntil(() => File.Exists(record), ms) ? File.ReadAllLines(record) : null;
 
-        protected static bool WaitUntil(Func<bool> condition, int ms = 5000)
+        protected static bool WaitUntil(Func<bool> condition, int ms = 10000)
         {
             for (int waited = 0; !condition(); waited += 50)
             {

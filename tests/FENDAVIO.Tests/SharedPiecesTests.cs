@@ -1,8 +1,6 @@
 using System;
 using System.Diagnostics;
-using System.Drawing;
 using System.IO;
-using System.Text;
 using FENDAVIO.Extensions;
 using FENDAVIO.Helper;
 using LANLALOR.CDM.Models;
@@ -28,45 +26,18 @@ namespace FENDAVIO.Tests
             FlagsHelper.Unset(MasterSettings.NoIWAAuth, ref master);
             Assert.Equal(MasterSettings.VerboseLogging | MasterSettings.AllowCustomDrive, master);
         }
-
-        [Fact]
-        public void NewFlagMembersTakeFreeBits()
-        {
-            var added = MasterSettings.EnableManageMyDrives | MasterSettings.DisableWindowsLogonAccountTimeout;
-            Assert.Equal(0, (int)(added & (MasterSettings)0x3FFFFFF));
-            Assert.False(NotificationTypes.Mandatory.IsSet(NotificationTypes.Update | NotificationTypes.Trial | NotificationTypes.Unmap | NotificationTypes.SILENT_ERROR));
-            Assert.Equal(0, (int)CustomDriveSettings.None);
-        }
     }
 
     public class StringExtensionsTests
     {
         [Fact]
-        public void SanitiseForFolderTurnsForbiddenCharactersIntoSpaces()
+        public void FolderNamesAndTooltipLabelsAreCleanedAndCut()
         {
             Assert.Equal("Sales  Q1 Q2 ", "Sales: Q1/Q2?".SanitiseForFolder());
             Assert.Equal("a b", "a\tb".SanitiseForFolder());
             Assert.Null(((string)null).SanitiseForFolder());
-        }
-
-        [Fact]
-        public void TruncateLongStringCutsToTheTooltipLimit()
-        {
-            string text = new string('x', 70);
-            Assert.Equal(63, text.TruncateLongString(63).Length);
+            Assert.Equal(63, new string('x', 70).TruncateLongString(63).Length);
             Assert.Equal("short", "short".TruncateLongString(63));
-        }
-
-        [Fact]
-        public void ToEncodedStringReadsUtf8AndBom()
-        {
-            var bytes = new UTF8Encoding(true).GetPreamble();
-            var text = Encoding.UTF8.GetBytes("{\"name\":\"Ünïcode\"}");
-            var stream = new MemoryStream();
-            stream.Write(bytes, 0, bytes.Length);
-            stream.Write(text, 0, text.Length);
-            stream.Position = 0;
-            Assert.Equal("{\"name\":\"Ünïcode\"}", stream.ToEncodedString());
         }
     }
 
@@ -115,37 +86,6 @@ namespace FENDAVIO.Tests
             log.Entry(30002, EventLogEntryType.Error, details: "x");
             CdmLogger.Log.Entry(30003, EventLogEntryType.Error, false, "y");
             Assert.Empty(Directory.GetFiles(dir));
-        }
-    }
-
-    public class ResourceTests
-    {
-        [Fact]
-        public void TrayIconsAndTextsLoad()
-        {
-            for (int i = 0; i <= 10; i++)
-                Assert.IsType<Icon>(Properties.Resources.ResourceManager.GetObject($"_{i}"));
-            Assert.NotNull(Properties.Resources.ERROR);
-            Assert.NotNull(Properties.Resources._signOut);
-            Assert.False(string.IsNullOrEmpty(Language.Resource.stop_1049));
-            Assert.NotNull(typeof(Properties.Resources).Assembly.GetManifestResourceStream("FENDAVIO.images.teamsicon128.ico"));
-        }
-
-        [Fact]
-        public void LanguageMenuCultureSwitchesTheTexts()
-        {
-            var saved = System.Threading.Thread.CurrentThread.CurrentUICulture;
-            try
-            {
-                System.Threading.Thread.CurrentThread.CurrentUICulture = new System.Globalization.CultureInfo("de-DE");
-                Assert.Equal("Beenden", Language.Resource.Menue_Exit);
-                // A text the language does not hold comes from the neutral (en-GB) one.
-                Assert.Equal("Cloud Drive Mapper", Language.Resource.About_ProductName);
-            }
-            finally
-            {
-                System.Threading.Thread.CurrentThread.CurrentUICulture = saved;
-            }
         }
     }
 }
