@@ -59,7 +59,7 @@ namespace CredentialManagement
 
         public bool Save()
         {
-            if (!windows) lock (processStore) { processStore[Target] = new[] { Username, Password }; return true; }
+            if (!windows) lock (processStore) { processStore[Target] = new[] { Username, Password ?? string.Empty }; return true; }
             byte[] blob = Encoding.Unicode.GetBytes(Password ?? string.Empty);
             NativeCredential cred = new NativeCredential
             {

@@ -105,7 +105,8 @@ namespace FENDAVIO.Tests
         [Fact]
         public void ConvergeAllWithoutSignInOrWithAFailingSearch()
         {
-            using (var server = new LocalServer((r, b) => (403, "{}")))
+            int status = 403;
+            using (var server = new LocalServer((r, b) => (status, status == 200 ? "<html>Sign in</html>" : "{}")))
             {
                 AzureEndpoints.GraphEndpoint = server.Root;
                 Assert.Null(SharePointHandler.ConvergeAll(CacheRetrieval.RebuildCache, driveId, DriveType.SharePointFullConverge).Result);
@@ -113,6 +114,10 @@ namespace FENDAVIO.Tests
                 var failed = SharePointHandler.ConvergeAll(CacheRetrieval.RebuildCache, driveId, DriveType.SharePointFullConverge).Result;
                 Assert.Equal(DiscoveryResponseType.Fallback, failed.ResponseType);
                 Assert.Empty(failed.Sites);
+
+                // A sign-in page instead of the search's JSON fails the search too.
+                status = 200;
+                Assert.Equal(DiscoveryResponseType.Fallback, SharePointHandler.ConvergeAll(CacheRetrieval.RebuildCache, driveId, DriveType.SharePointFullConverge).Result.ResponseType);
             }
         }
 

@@ -28,6 +28,8 @@ namespace FENDAVIO.Tests
         public RpcServerTests()
         {
             new JSONActionHandler().Start();
+            GeneralSettings.IsLicenced = true;
+            GeneralSettings.IsBlocked = false;
             MappingDataList.AllMappings.Clear();
             MappingDataList.AllMappings.Add(drive);
             Directory.CreateDirectory(dir);
@@ -36,6 +38,7 @@ namespace FENDAVIO.Tests
         public void Dispose()
         {
             MappingDataList.AllMappings.Clear();
+            GeneralSettings.IsLicenced = GeneralSettings.IsBlocked = false;
             Directory.Delete(dir, true);
         }
 
@@ -94,12 +97,19 @@ namespace FENDAVIO.Tests
         }
 
         [Fact]
-        public void MapReportsFailureWhereWindowsCannotMap()
+        public void MapAndUnmapAreRefusedWhileTheRunIsNotLicensed()
         {
-            var answer = Ask(RequestType.Map, new RequestMap { DriveLetter = "T", Path = "https://contoso.sharepoint.com/sites/hr", FriendlyName = "HR" }).ToObject<ResponseMap>();
+            GeneralSettings.IsLicenced = false;
+            var map = Ask(RequestType.Map, new RequestMap { DriveLetter = "T", Path = "https://contoso.sharepoint.com/sites/hr", FriendlyName = "HR" }).ToObject<ResponseMap>();
+            GeneralSettings.IsLicenced = true;
+            GeneralSettings.IsBlocked = true;
+            var unmap = Ask(RequestType.Unmap, new RequestUnMap { Path = "S:" }).ToObject<ResponseUnMap>();
 
-            Assert.False(answer.MapSuccessful);
-            Assert.False(string.IsNullOrEmpty(answer.Message));
+            Assert.False(map.MapSuccessful);
+            Assert.Equal("You are not licensed.", map.Message);
+            Assert.False(unmap.UnmapSuccessful);
+            Assert.Equal("You are not licensed.", unmap.Message);
+            Assert.True(drive.successfullyMapped);
         }
     }
 }

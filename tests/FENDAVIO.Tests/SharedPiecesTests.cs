@@ -45,6 +45,7 @@ namespace FENDAVIO.Tests
     {
         readonly string dir = Path.Combine(Path.GetTempPath(), "fendavio-log-" + Guid.NewGuid().ToString("N"));
         readonly EventLogger log = new EventLogger(LogSource.CloudDriveMapper);
+        readonly bool writeLogToEventLog = GeneralSettings.WriteLogToEventLog;
 
         public EventLoggerTests()
         {
@@ -56,6 +57,7 @@ namespace FENDAVIO.Tests
         {
             GeneralSettings.Verbose = false;
             GeneralSettings.WriteLogToFile = null;
+            GeneralSettings.WriteLogToEventLog = writeLogToEventLog;
             Directory.Delete(dir, true);
         }
 
@@ -83,8 +85,18 @@ namespace FENDAVIO.Tests
         {
             GeneralSettings.Verbose = true;
             GeneralSettings.WriteLogToFile = "false";
-            log.Entry(30002, EventLogEntryType.Error, details: "x");
-            CdmLogger.Log.Entry(30003, EventLogEntryType.Error, false, "y");
+            // A logger that took "false" for a path would write the file "false" here.
+            string cwd = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = dir;
+            try
+            {
+                log.Entry(30002, EventLogEntryType.Error, details: "x");
+                CdmLogger.Log.Entry(30003, EventLogEntryType.Error, false, "y");
+            }
+            finally
+            {
+                Environment.CurrentDirectory = cwd;
+            }
             Assert.Empty(Directory.GetFiles(dir));
         }
     }

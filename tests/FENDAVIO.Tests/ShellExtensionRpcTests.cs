@@ -19,6 +19,7 @@ namespace FENDAVIO.Tests
     public class ShellExtensionRpcTests : IDisposable
     {
         readonly string folder = Path.Combine(Path.GetTempPath(), "cdm-ext-" + Guid.NewGuid().ToString("N"));
+        string cloudified;
 
         public ShellExtensionRpcTests()
         {
@@ -43,6 +44,7 @@ namespace FENDAVIO.Tests
             Directory.Delete(folder, true);
             Directory.Delete("S:", true);
             Directory.Delete("O:", true);
+            if (cloudified != null) File.Delete(cloudified);
         }
 
         static void Map(string letter, DriveType type) => MappingDataList.AllMappings.Add(new MappingDataGeneric
@@ -115,7 +117,7 @@ namespace FENDAVIO.Tests
 
             Click(cloudify);
 
-            string target = @"O:\" + name;
+            string target = cloudified = @"O:\" + name;
             WaitUntil(() => File.Exists(target) && !File.Exists(source));
             Assert.Equal("data", File.ReadAllText(target));
             Assert.False(File.Exists(source));

@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using FENDAVIO.Helper.Licence;
 using LANLALOR.CDM.Models;
 using Microsoft.Identity.Client;
 using Microsoft.Win32;
@@ -32,7 +34,7 @@ namespace FENDAVIO.Tests
         {
             Set(Registry.CurrentUser, "MasterSettings", "4096");
             Set(Registry.LocalMachine, "MasterSettings", "1");
-            Set(Registry.LocalMachine, "SequentialDriveLetters", "h,i");
+            Set(Registry.LocalMachine, "SequentialDriveLetters", "H,i");
             Set(Registry.CurrentUser, "AzureAppId", "app-1");
             Set(Registry.CurrentUser, "BrowserExtensionSettings", "1");
             Set(Registry.LocalMachine, "AuthUIPromptType", "forcelogin");
@@ -41,7 +43,7 @@ namespace FENDAVIO.Tests
 
             Assert.Equal(MasterSettings.PreCacheClearDown, GeneralSettings.MasterOptions);
             Assert.True(GeneralSettings.PreCacheClearDown);
-            Assert.Equal(new[] { 'H', 'I' }, GeneralSettings.SequentialDriveLetters);
+            Assert.Equal(new[] { 'h', 'i' }, GeneralSettings.SequentialDriveLetters);
             Assert.Equal("app-1", GeneralSettings.AzureApp.AzureAppId);
             Assert.Equal(BrowserExtensionOptions.Allow, GeneralSettings.BrowserExtensionSettings);
             Assert.Equal(Prompt.ForceLogin, GeneralSettings.AuthUIPromptType);
@@ -66,6 +68,21 @@ namespace FENDAVIO.Tests
                 GeneralSettings.IsRefresh = false;
                 GeneralSettings.Verbose = false;
             }
+        }
+
+        [Fact]
+        public void SequentialLettersSkipTheLettersOfTheLicencesOwnDrives()
+        {
+            Set(Registry.CurrentUser, "SequentialDriveLetters", "I,J");
+            Set(Registry.CurrentUser, "AzureAppId", "app-1");
+            StartupSettings.ProcessRegistry();
+            UserDetails.RawMappedDrives = new[] { "I[|]https://contoso.sharepoint.com/sites/hr[|]HR", "X[|]https://contoso.sharepoint.com/sites/a[|]A", "X[|]https://contoso.sharepoint.com/sites/legal[|]Legal" }
+                .Select(line => new RawDrive(line)).ToList();
+
+            LicenceHandler.DriveAvailabilityCheck();
+
+            Assert.Equal("IXJ", string.Concat(UserDetails.RawMappedDrives.Select(d => d.RawValue[0])));
+            UserDetails.RawMappedDrives = null;
         }
 
         [Fact]

@@ -60,6 +60,8 @@ namespace FENDAVIO
             if (args != null) Args = args;
             ProcessIcons.DoNotClearOnRestart = doNotClearOnRestart;
             ProcessIcons.stop = false;
+            ProcessIcons.isStoped = false;
+            ProcessIcons.showError = false;
             ProcessIcons.restart = true;
         }
 

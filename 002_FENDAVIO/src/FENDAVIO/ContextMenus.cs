@@ -369,12 +369,7 @@ namespace FENDAVIO
                 }
             }
 
-            // Manage is offered only when custom drive settings exist, the flag allows it, the
-            // user is signed in and the configured app id matches the built-in one.
-            if (GeneralSettings.CustomDriveSettings != CustomDriveSettings.None
-            && FlagsHelper.IsSet(MasterSettings.EnableManageMyDrives, GeneralSettings.MasterOptions)
-            && UserDetails.IsAuthenticated
-            && GeneralSettings.AzureApp.AzureAppId == App.azureAppID)
+            if (ManageMyDrivesOffered)
             {
                 Item = new ToolStripMenuItem
                 {
@@ -676,7 +671,17 @@ namespace FENDAVIO
                 Refresh_Click(sender, e);
             }
         }
-        private void ManageMyDrives_Click(object sender, EventArgs e)
+        /// <summary>
+        /// Manage is offered only when custom drive settings exist, the flag allows it, the
+        /// user is signed in and the configured app id matches the built-in one.
+        /// </summary>
+        internal static bool ManageMyDrivesOffered =>
+            GeneralSettings.CustomDriveSettings != CustomDriveSettings.None
+            && FlagsHelper.IsSet(MasterSettings.EnableManageMyDrives, GeneralSettings.MasterOptions)
+            && UserDetails.IsAuthenticated
+            && GeneralSettings.AzureApp.AzureAppId == App.azureAppID;
+
+        internal static void ManageMyDrives_Click(object sender, EventArgs e)
         {
             // A second click while the modal dialog is open only activates the existing form.
             if (!IsManageMyDrives)
@@ -722,6 +727,7 @@ namespace FENDAVIO
                     // The username is cached only on success. Closing or cancelling the form
                     // leaves the cache alone.
                     CDMAuthHandler.SetLogonToCache(AuthenticateADALForm.Username);
+                    UserDetails.SignedOut = false;
                     App.Start(null, true); //Only start when the credentials are successful; closing the form does nothing else
                 }
             }

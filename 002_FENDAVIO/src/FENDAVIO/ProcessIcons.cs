@@ -344,6 +344,7 @@ namespace FENDAVIO
                 if (hmmmb == true)
                 {
                     CDMAuthHandler.SetLogonToCache(ContextMenus.AuthenticateADALForm.Username);
+                    UserDetails.SignedOut = false;
                     App.Start(null, false);
                     
                     ContextMenus.IsAuthenticateLoaded = false;

@@ -69,9 +69,10 @@ namespace FENDAVIO
             // A Refresh from the tray sets PreCacheClearDown (with IsRefresh) before this run; it stays.
             GeneralSettings.PreCacheClearDown = GeneralSettings.IsRefresh || GeneralSettings.MasterOptions.HasFlag(MasterSettings.PreCacheClearDown);
 
-            // "H,I,J" or "HIJ": the letters the licence's drives are given in turn.
+            // "H,I,J" or "HIJ": the letters the licence's drives are given in turn, lower case as
+            // LicenceHandler compares them with the letters taken.
             var letters = ReadValue("SequentialDriveLetters");
-            GeneralSettings.SequentialDriveLetters = letters?.ToUpperInvariant().Where(char.IsLetter).ToList() ?? new List<char>();
+            GeneralSettings.SequentialDriveLetters = letters?.ToLowerInvariant().Where(char.IsLetter).ToList() ?? new List<char>();
 
             // A field named like a Prompt value ("SelectAccount", "ForceLogin", …).
             var prompt = typeof(Prompt).GetField(ReadValue("AuthUIPromptType") ?? "", BindingFlags.Public | BindingFlags.Static | BindingFlags.IgnoreCase);

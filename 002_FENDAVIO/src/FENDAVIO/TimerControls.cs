@@ -135,9 +135,11 @@ namespace FENDAVIO
         {
             var sites = !mdg.isConverged
                 ? new[] { new SPSite { lanlalorFriendlyName = mdg.driveLabel, webUrl = mdg.primaryWebUrl?.ToString() } }
-                : MappingDataList.MSTeams.Where(t => t.lanlalorId == mdg.lanlalorId).SelectMany(t => t.teams ?? new List<SPSite>())
-                    .Concat(MappingDataList.Shortcuts.Where(t => t.lanlalorId == mdg.lanlalorId).SelectMany(t => t.sites ?? new List<SPSite>()))
-                    .Concat(MappingDataList.SPSites.Concat(MappingDataList.SPFullConverge).Where(t => t.lanlalorId == mdg.lanlalorId).SelectMany(t => t.sites ?? new List<SPSite>()))
+                // Each rebuild adds an entry for the drive: only its latest one holds the sites of now.
+                : (MappingDataList.MSTeams.LastOrDefault(t => t.lanlalorId == mdg.lanlalorId)?.teams ?? new List<SPSite>())
+                    .Concat(MappingDataList.Shortcuts.LastOrDefault(t => t.lanlalorId == mdg.lanlalorId)?.sites ?? new List<SPSite>())
+                    .Concat(MappingDataList.SPSites.LastOrDefault(t => t.lanlalorId == mdg.lanlalorId)?.sites ?? new List<SPSite>())
+                    .Concat(MappingDataList.SPFullConverge.LastOrDefault(t => t.lanlalorId == mdg.lanlalorId)?.sites ?? new List<SPSite>())
                     .ToArray();
             string icon = mdg.driveType == DriveType.MSTeamConverge ? IconHandler.teamsIconPath : IconHandler.spoIconPath;
 
@@ -276,7 +278,9 @@ namespace FENDAVIO
         }
 
         /// <summary>
-        /// The remote path a drive ("X:") is connected to, or null when it is not a network drive.
+        /// What a drive ("X:") stands for: the web address of a WebDAV network drive
+        /// (\\host@SSL\DavWWWRoot\path → https://host/path), another network drive's remote path,
+        /// or the folder behind a virtual drive (empty when the letter is not defined).
         /// </summary>
         public static string GetDrivePath(string localName)
         {
@@ -284,7 +288,11 @@ namespace FENDAVIO
             var remote = new StringBuilder(length);
             try
             {
-                return WNetGetConnection(localName, remote, ref length) == 0 ? remote.ToString() : null;
+                if (WNetGetConnection(localName, remote, ref length) != 0) return NetworkDrive.VDGetDriveMapping(localName[0]);
+                var dav = Regex.Match(remote.ToString(), @"^\\\\([^\\@]+)(@SSL)?(?:@(\d+))?\\DavWWWRoot(.*)$", RegexOptions.IgnoreCase);
+                if (!dav.Success) return remote.ToString();
+                return (dav.Groups[2].Success ? "https://" : "http://") + dav.Groups[1].Value
+                    + (dav.Groups[3].Success ? ":" + dav.Groups[3].Value : "") + dav.Groups[4].Value.Replace('\\', '/');
             }
             catch (Exception ex)
             {

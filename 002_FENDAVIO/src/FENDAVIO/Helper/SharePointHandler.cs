@@ -98,7 +98,17 @@ namespace FENDAVIO.Helper
                     log.Entry(33333, EventLogEntryType.Warning, false, $"SharePoint search failed on {root}: {response.StatusCode}");
                     return null;
                 }
-                SharepointSearchRelevantResult results = JsonConvert.DeserializeObject<SharepointSearchResult>(response.Contents)?.PrimaryQueryResult?.RelevantResults;
+                SharepointSearchRelevantResult results;
+                try
+                {
+                    results = JsonConvert.DeserializeObject<SharepointSearchResult>(response.Contents)?.PrimaryQueryResult?.RelevantResults;
+                }
+                catch (JsonException ex)
+                {
+                    // A sign-in page answers with 200 when the cookies are no longer accepted.
+                    log.Entry(33333, EventLogEntryType.Warning, false, $"SharePoint search failed on {root}: {ex.Message}");
+                    return null;
+                }
                 foreach (SharepointSearchResultRow row in results?.Table?.Rows ?? new List<SharepointSearchResultRow>())
                 {
                     SharePointQuery q = ToQuery(row);

@@ -165,8 +165,14 @@ namespace FENDAVIO.Helper.RPC
             return new ResponseGetDrives("DEFGHIJKLMNOPQRSTUVWXYZ".Except(used).Select(c => c.ToString()).ToArray());
         }
 
+        /// <summary>
+        /// The program maps only behind the licence gate; the pipe serves before and after it.
+        /// </summary>
+        private static bool Unlicensed => !GeneralSettings.IsLicenced || GeneralSettings.IsBlocked;
+
         private static ResponseMap Map(RequestMap req)
         {
+            if (Unlicensed) return new ResponseMap(false, req.DriveLetter, req.Path, req.FriendlyName, Language.Resource.stop_1002);
             try
             {
                 var drive = new NetworkDrive { LocalDrive = req.DriveLetter, DriveLabel = req.FriendlyName, ShareName = NetworkDrive.RemotePath(req.Path) };
@@ -183,6 +189,7 @@ namespace FENDAVIO.Helper.RPC
         {
             var m = FindMapping(req.Path);
             string letter = m?.driveLetter ?? DriveOf(req.Path);
+            if (Unlicensed) return new ResponseUnMap(false, letter, Language.Resource.stop_1002);
             try
             {
                 if (m != null)
@@ -222,13 +229,11 @@ namespace FENDAVIO.Helper.RPC
         private static ResponseDialog OpenDialog(RequestOpenDialog req)
         {
             if (req.DialogType != DialogTypes.ManagedDrive) return new ResponseDialog(false, $"{req.DialogType}");
+            // Only where the tray offers Manage, and through its item's one-window guard.
+            if (!ContextMenus.ManageMyDrivesOffered) return new ResponseDialog(false, "Manage my drives is not offered");
             try
             {
-                App.Current.Dispatcher.BeginInvoke(new Action(() =>
-                {
-                    // As the tray's Manage item does: only an explicit true restarts the run.
-                    if (new ManageMyDrives().ShowDialog() == true) App.Start(null, false);
-                }));
+                App.Current.Dispatcher.BeginInvoke(new Action(() => ContextMenus.ManageMyDrives_Click(null, EventArgs.Empty)));
                 return new ResponseDialog(true);
             }
             catch (Exception ex)
