@@ -107,9 +107,9 @@ namespace CDMOfficeComMSPowerPoint
 
             if (!string.IsNullOrEmpty(driveLetter) && GetMapping(driveLetter[0], out string remoteUrl))
             {
-                // The root is stripped from the folder, so "Z:\dir" becomes "dir" before the
-                // online address is built.
-                string remotePath = _genericHelper.RemoteUrlGenerator(remoteUrl, doc.Path.Replace(driveLetter, ""), doc.Name);
+                // The root becomes a slash, so "Z:\dir\sub" and (root "/" under Mono) "/dir/sub" both
+                // give "dir/sub" in the online address.
+                string remotePath = _genericHelper.RemoteUrlGenerator(remoteUrl, doc.Path.Replace(driveLetter, "/"), doc.Name);
                 string remoteKey = remotePath.ToLower();
 
                 OfficeDetails officeInfo = new(Application.Path + "\\POWERPNT.EXE", AppName.PowerPoint);

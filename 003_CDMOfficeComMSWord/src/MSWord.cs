@@ -122,7 +122,8 @@ namespace CDMOfficeComMSWord
             var root = Path.GetPathRoot(localPath);
             if (!string.IsNullOrEmpty(root) && GetMapping(root[0], out var remoteUrl))
             {
-                var newUrl = _genericHelper.RemoteUrlGenerator(remoteUrl, doc.Path.Replace(root, ""), doc.Name);
+                // The root becomes a slash: removing a root "/" (Mono) would join the folders.
+                var newUrl = _genericHelper.RemoteUrlGenerator(remoteUrl, doc.Path.Replace(root, "/"), doc.Name);
                 var remoteKey = newUrl.ToLower();
 
                 var officeInfo = new OfficeDetails(Application.Path + @"\WINWORD.EXE", AppName.Word);

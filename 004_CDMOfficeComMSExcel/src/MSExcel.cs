@@ -134,8 +134,9 @@ namespace CDMOfficeComMSExcel
             if (!string.IsNullOrEmpty(root) && GetMapping(root[0], out var remoteUrl))
             {
                 // When the path is just a drive root such as "X:", a backslash is appended first
-                // so that removing the root leaves "\" and not an empty string.
-                var remotePath = doc.Path.Length == 2 ? (doc.Path + "\\").Replace(root, "") : doc.Path.Replace(root, "");
+                // so that the root is found. The root becomes a slash, so a root "/" (Mono) keeps
+                // the slashes between the folders.
+                var remotePath = doc.Path.Length == 2 ? (doc.Path + "\\").Replace(root, "/") : doc.Path.Replace(root, "/");
                 var remote = _genericHelper.RemoteUrlGenerator(remoteUrl, remotePath, doc.Name);
                 var remoteKey = remote.ToLower();
                 var officeInfo = new OfficeDetails(this.Application.Path + "\\EXCEL.EXE", AppName.Excel);

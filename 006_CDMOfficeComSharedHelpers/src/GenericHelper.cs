@@ -12,8 +12,8 @@ namespace CDMOfficeComShared.Helpers
 			log = logger;
 		}
 		/// <summary>
-		/// Joins the non-empty parts with single slashes after trimming their own slashes, e.g.
-		/// ("a/", "/b", "", "c") gives "a/b/c".
+		/// Joins the non-empty parts with single slashes after turning their backslashes into slashes
+		/// and trimming their own slashes, e.g. ("a/", "/b\c", "", "d") gives "a/b/c/d".
 		/// </summary>
 		public string RemoteUrlGenerator(params string[] inputs)
 		{
@@ -21,7 +21,7 @@ namespace CDMOfficeComShared.Helpers
 			foreach (string input in inputs)
 				if (!String.IsNullOrEmpty(input))
 				{
-					sb.Append(input.Trim('/'));
+					sb.Append(input.Replace('\\', '/').Trim('/'));
 					sb.Append('/');
 				}
 			return sb.ToString().Trim('/');

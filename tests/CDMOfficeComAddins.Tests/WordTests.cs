@@ -41,6 +41,18 @@ namespace CDMOfficeComAddins.Tests
         }
 
         [Fact]
+        public void HandsOverADocumentInANestedFolder()
+        {
+            const string url = "https://contoso.sharepoint.com/sites/team/Shared Documents/legal/2024/contract.docx";
+            Connected().Documents.Open("/legal/2024/contract.docx");
+            Assert.Equal(url, Started()[1]);
+
+            // The online copy matches the pending handover, which saves it.
+            app.Documents.Open(url);
+            Assert.True(WaitUntil(() => saves.Count == 1));
+        }
+
+        [Fact]
         public void SaveAsOntoAMappedDriveHandsItOver()
         {
             var doc = app.Documents.Add();

@@ -55,6 +55,7 @@ namespace CDMOfficeComShared.Tests
         {
             var helper = new GenericHelper(null);
             Assert.Equal("https://t/sites/a/dir/deck.pptx", helper.RemoteUrlGenerator("https://t/sites/a/", "/dir/", "", null, "deck.pptx"));
+            Assert.Equal("https://t/sites/a/dir/sub/deck.pptx", helper.RemoteUrlGenerator("https://t/sites/a/", "\\dir\\sub", "deck.pptx"));
         }
     }
 
