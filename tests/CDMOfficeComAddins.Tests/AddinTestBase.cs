@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -13,8 +14,10 @@ namespace CDMOfficeComAddins.Tests
 {
     /// <summary>
     /// Sets up what an add-in reads: a mapping of the root '/' (drive letters have no root under
-    /// Mono), the signed-in user and Office's identity, and two recent-files entries of which the
-    /// first names the test document. The stand-in Office programs lie in the test's own folder.
+    /// Mono), the signed-in user and Office's identity (the most recent one), and two recent-files
+    /// entries of which the first names the test document. The stand-in Office programs lie in the
+    /// test's own folder. Dispose puts back the values and the mappings file it found and deletes
+    /// the keys it created.
     /// A test that starts a handover waits for its end (the entry leaving the MRU), so that no
     /// add-in thread reaches into the next test's settings.
     /// </summary>
@@ -26,6 +29,9 @@ namespace CDMOfficeComAddins.Tests
         static readonly string ConfigPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "IAM Cloud", "CloudDriveMapper", "CoAuthMappings.json");
         protected static readonly string Dir = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\');
         readonly string mruKey, record;
+        readonly string savedConfig = File.Exists(ConfigPath) ? File.ReadAllText(ConfigPath) : null;
+        readonly List<string> createdKeys = new List<string>();
+        readonly Dictionary<(string path, string name), object> savedValues = new Dictionary<(string path, string name), object>();
 
         protected AddinTestBase(string app, string exe, string mruPath)
         {
@@ -34,21 +40,44 @@ namespace CDMOfficeComAddins.Tests
             File.Delete(record);
             Map('/');
             SignIn("ann@contoso.com");
-            using (var key = Registry.CurrentUser.CreateSubKey(Office + @"\Common\Identity\Profiles\p1_ADAL")) key.SetValue("LastSwitchedTime", "1");
-            using (var key = Registry.CurrentUser.CreateSubKey(Office + @"\Common\Identity\Identities\p1_ADAL")) key.SetValue("EmailAddress", "Ann@Contoso.com");
-            using (var key = Registry.CurrentUser.CreateSubKey(mruKey))
-            {
-                key.SetValue("Item 1", "[F00000000][T01DA0000][O00000000]*" + mruPath);
-                key.SetValue("Item 2", "[F00000000][T01DA0000][O00000000]*/docs/other.txt");
-            }
+            // The add-ins take the identity whose LastSwitchedTime sorts last; this one sorts after
+            // any already there.
+            string latest;
+            using (var profiles = Registry.CurrentUser.OpenSubKey(Office + @"\Common\Identity\Profiles"))
+                latest = profiles?.GetSubKeyNames().Select(n => (string)profiles.OpenSubKey(n).GetValue("LastSwitchedTime")).Max();
+            Set(Office + @"\Common\Identity\Profiles\p1_ADAL", "LastSwitchedTime", latest + "1");
+            Set(Office + @"\Common\Identity\Identities\p1_ADAL", "EmailAddress", "Ann@Contoso.com");
+            Set(mruKey, "Item 1", "[F00000000][T01DA0000][O00000000]*" + mruPath);
+            Set(mruKey, "Item 2", "[F00000000][T01DA0000][O00000000]*/docs/other.txt");
         }
 
         public void Dispose()
         {
-            File.Delete(ConfigPath);
+            if (savedConfig != null) File.WriteAllText(ConfigPath, savedConfig);
+            else File.Delete(ConfigPath);
             File.Delete(record);
-            Registry.CurrentUser.DeleteSubKeyTree(Office, false);
-            Registry.CurrentUser.DeleteSubKeyTree(Settings, false);
+            foreach (var value in savedValues)
+                using (var key = Registry.CurrentUser.OpenSubKey(value.Key.path, true))
+                    if (value.Value != null) key?.SetValue(value.Key.name, value.Value);
+                    else key?.DeleteValue(value.Key.name, false);
+            foreach (var key in createdKeys) Registry.CurrentUser.DeleteSubKeyTree(key, false);
+        }
+
+        /// <summary>
+        /// Sets a value, remembering the value it replaces and the topmost key of its path that
+        /// was not there, for Dispose.
+        /// </summary>
+        void Set(string path, string name, string value)
+        {
+            string missing = null;
+            for (string p = path; p.Length > 0 && Registry.CurrentUser.OpenSubKey(p) == null; p = p.Substring(0, Math.Max(p.LastIndexOf('\\'), 0)))
+                missing = p;
+            if (missing != null) createdKeys.Add(missing);
+            using (var key = Registry.CurrentUser.CreateSubKey(path))
+            {
+                if (!savedValues.ContainsKey((path, name))) savedValues[(path, name)] = key.GetValue(name);
+                key.SetValue(name, value);
+            }
         }
 
         protected static void Map(char drive)
@@ -59,10 +88,7 @@ namespace CDMOfficeComAddins.Tests
 
         protected static void Unmap() => File.Delete(ConfigPath);
 
-        protected static void SignIn(string user)
-        {
-            using (var key = Registry.CurrentUser.CreateSubKey(Settings)) key.SetValue("LoggedInUser", user);
-        }
+        protected void SignIn(string user) => Set(Settings, "LoggedInUser", user);
 
         /// <summary>Hands the add-in its Application as Office does, which raises OnConnection.</summary>
         protected static void Connect(IDTExtensibility2 addin, object application)

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using CDMOfficeComShared.Helpers;
@@ -66,9 +67,21 @@ namespace CDMOfficeComShared.Tests
         readonly string exe = Path.Combine(Path.GetTempPath(), "cdm-office-" + Guid.NewGuid().ToString("N") + ".exe");
         readonly CoAuthRegistry registry = new CoAuthRegistry();
         readonly OfficeDetails office;
+        readonly Dictionary<string, object> savedSettings; // null when there was no settings key
 
         public CoAuthRegistryTests()
         {
+            // The tests start without the user's settings and put them back when done.
+            using (var key = Registry.CurrentUser.OpenSubKey(Settings, true))
+                if (key != null)
+                {
+                    savedSettings = new Dictionary<string, object>();
+                    foreach (var name in key.GetValueNames())
+                    {
+                        savedSettings[name] = key.GetValue(name);
+                        key.DeleteValue(name);
+                    }
+                }
             // Any managed assembly carries a file version; give OfficeDetails one it can read.
             File.Copy(typeof(CoAuthRegistryTests).Assembly.Location, exe);
             office = new OfficeDetails(exe, AppName.PowerPoint) { Version = "97.3" };
@@ -79,7 +92,13 @@ namespace CDMOfficeComShared.Tests
         {
             File.Delete(exe);
             Registry.CurrentUser.DeleteSubKeyTree(Office, false);
-            Registry.CurrentUser.DeleteSubKeyTree(Settings, false);
+            if (savedSettings == null) Registry.CurrentUser.DeleteSubKeyTree(Settings, false);
+            else
+                using (var key = Registry.CurrentUser.CreateSubKey(Settings))
+                {
+                    foreach (var name in key.GetValueNames()) key.DeleteValue(name);
+                    foreach (var value in savedSettings) key.SetValue(value.Key, value.Value);
+                }
         }
 
         void Profile(string name, string switched, string email)
