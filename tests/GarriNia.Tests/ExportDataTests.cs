@@ -4,6 +4,8 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using System.Xml.Linq;
+using PdfSharp.Pdf;
+using PdfSharp.Pdf.IO;
 using Xunit;
 
 namespace GarriNia.Tests
@@ -81,7 +83,14 @@ namespace GarriNia.Tests
 
             string pdf = Encoding.GetEncoding("ISO-8859-1").GetString(File.ReadAllBytes(path));
             Assert.StartsWith("%PDF", pdf);
-            Assert.Contains("factur-x.xml", pdf);
+
+            // The embedded file is read back out of the written PDF and holds this invoice.
+            using var written = PdfReader.Open(path, PdfDocumentOpenMode.Import);
+            var names = written.Internals.Catalog.Elements.GetDictionary("/Names").Elements.GetDictionary("/EmbeddedFiles").Elements.GetArray("/Names");
+            Assert.Equal("factur-x.xml", names.Elements.GetString(0));
+            var file = names.Elements.GetDictionary(1).Elements.GetDictionary("/EF").Elements.GetDictionary("/F");
+            var root = XDocument.Load(new MemoryStream(file.Stream.UnfilteredValue)).Root;
+            Assert.Equal("1303.00", Value(root.Descendants(Ram + "SpecifiedTradeSettlementHeaderMonetarySummation").Single(), "GrandTotalAmount"));
             Assert.DoesNotContain(Directory.GetFiles(Path.GetTempPath(), "GarriNia_*.pdf"), f => File.GetLastWriteTimeUtc(f) > DateTime.UtcNow.AddMinutes(-1));
         }
 
