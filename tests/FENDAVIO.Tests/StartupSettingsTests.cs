@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using FENDAVIO.Helper.Licence;
@@ -11,17 +12,30 @@ namespace FENDAVIO.Tests
 {
     public class StartupSettingsTests : IDisposable
     {
+        // The values under the product key in each hive when the test began (null: no key); the
+        // test runs without them and Dispose puts them back.
+        readonly Dictionary<RegistryKey, Dictionary<string, object>> found = new Dictionary<RegistryKey, Dictionary<string, object>>();
+
         public StartupSettingsTests()
         {
-            Clear();
+            foreach (var hive in new[] { Registry.CurrentUser, Registry.LocalMachine })
+                using (var key = hive.OpenSubKey(StartupSettings.ProductKey, true))
+                {
+                    found[hive] = key?.GetValueNames().ToDictionary(name => name, name => key.GetValue(name));
+                    foreach (var name in key?.GetValueNames() ?? new string[0]) key.DeleteValue(name);
+                }
         }
 
-        public void Dispose() => Clear();
-
-        static void Clear()
+        public void Dispose()
         {
-            Registry.CurrentUser.DeleteSubKeyTree(StartupSettings.ProductKey, false);
-            Registry.LocalMachine.DeleteSubKeyTree(StartupSettings.ProductKey, false);
+            foreach (var hive in found)
+                if (hive.Value == null) hive.Key.DeleteSubKeyTree(StartupSettings.ProductKey, false);
+                else
+                    using (var key = hive.Key.CreateSubKey(StartupSettings.ProductKey))
+                    {
+                        foreach (var name in key.GetValueNames()) key.DeleteValue(name);
+                        foreach (var value in hive.Value) key.SetValue(value.Key, value.Value);
+                    }
         }
 
         static void Set(RegistryKey hive, string name, string value)
