@@ -309,14 +309,17 @@ namespace LANLALOR.CDM.ShellExtension {
             int counter = 0;
 
             // Tries "TuckedAway", then "TuckedAway_1", "TuckedAway_2" and so on, until a name that
-            // does not exist yet is created.
+            // does not exist yet is created; when it cannot be created, nothing is moved.
             while (!hasDirectoryBeenCreated) {
                 string possibleNewFolder = Path.Combine(parentFolderPath, "TuckedAway" + NameExtension);
                 if (!Directory.Exists(possibleNewFolder)) {
                     try {
                         Directory.CreateDirectory(possibleNewFolder).Refresh();
                         hasDirectoryBeenCreated = true;
-                    } catch (Exception) { }
+                    } catch (Exception error) {
+                        MessageBox.Show("Unable to create the tucked away folder: " + error.Message);
+                        return;
+                    }
                 } else {
                     counter++;
                     NameExtension = "_" + counter;
@@ -373,6 +376,7 @@ namespace LANLALOR.CDM.ShellExtension {
                 string fileName = !string.IsNullOrEmpty(fileExtension) ? Path.GetFileName(sourcePath).Replace(fileExtension, "") : sourcePath.Replace(sourceFolder, "");
                 bool useFolderMethod = false;
                 bool hasFindEmptySpace = false;
+                JSONResponse response = null;
                 string FileNameExtension = "";
                 int numberOfTriesNeeded = 0;
 
@@ -389,9 +393,8 @@ namespace LANLALOR.CDM.ShellExtension {
                         moveItem.RequestBody = JObject.FromObject(new RequestMoveItem { SourcePath = sourcePath, DestinationPath = destinationPath, IsDirectory = false });
 
                         var cdmrpc = new CDMRPC.JSONActionTrigger();
-                        // The reply is not read. The service performs the move, and the message
-                        // below reports only that the request was sent.
-                        cdmrpc.TriggerRequest(moveItem, 1500);
+                        // The service performs the move; its reply says whether it took it on.
+                        response = cdmrpc.TriggerRequest(moveItem, 1500);
 
                         hasFindEmptySpace = true;
                     } else if (!Directory.Exists(destinationPath) && fileAttributes.HasFlag(FileAttributes.Directory)) {//Mode to handle just a folder
@@ -400,7 +403,7 @@ namespace LANLALOR.CDM.ShellExtension {
                         moveItem.RequestBody = JObject.FromObject(new RequestMoveItem { SourcePath = sourcePath, DestinationPath = destinationPath, IsDirectory = true });
 
                         var cdmrpc = new CDMRPC.JSONActionTrigger();
-                        cdmrpc.TriggerRequest(moveItem, 1500);
+                        response = cdmrpc.TriggerRequest(moveItem, 1500);
 
                         // Only affects the wording of the final message.
                         useFolderMethod = true;
@@ -409,6 +412,11 @@ namespace LANLALOR.CDM.ShellExtension {
                         numberOfTriesNeeded++;
                         FileNameExtension = "_" + numberOfTriesNeeded;
                     }
+                }
+
+                var moveResponse = response?.ResponseBody?.ToObject<ResponseMoveItem>();
+                if (moveResponse == null || !moveResponse.MoveActioned) {
+                    throw new Exception(moveResponse?.Message ?? "No valid response from Cloud Drive Mapper");
                 }
 
                 string fileOrFolderString = useFolderMethod ? "folder" : "file";

@@ -1,9 +1,11 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Runtime.Serialization;
 using FENDAVIO.Extensions;
 using FENDAVIO.Helper;
 using LANLALOR.CDM.Models;
+using LANLALOR.CDM.Models.SyncClientDetection;
 using Logger;
 using Xunit;
 
@@ -25,6 +27,29 @@ namespace FENDAVIO.Tests
             FlagsHelper.Set(MasterSettings.VerboseLogging, ref master);
             FlagsHelper.Unset(MasterSettings.NoIWAAuth, ref master);
             Assert.Equal(MasterSettings.VerboseLogging | MasterSettings.AllowCustomDrive, master);
+        }
+    }
+
+    public class SyncClientStatusTests
+    {
+        [Fact]
+        public void TheStatusIsReadBackFromItsTransmittedText()
+        {
+            var sent = new StatusDetailCollection
+            {
+                new SyncClientDetectionStatusDetail { StatusString = "UpToDate" },
+                new SyncClientDetectionStatusDetail { StatusString = "Paused" }
+            };
+            var serializer = new DataContractSerializer(sent.GetType());
+            var stream = new MemoryStream();
+            serializer.WriteObject(stream, sent);
+            stream.Position = 0;
+
+            var received = (StatusDetailCollection)serializer.ReadObject(stream);
+
+            Assert.Equal(ServiceStatus.UpToDate, received[0].Status);
+            // A text that names no status falls back to a full check.
+            Assert.Equal(ServiceStatus.OnDemandOrUnknown, received[1].Status);
         }
     }
 

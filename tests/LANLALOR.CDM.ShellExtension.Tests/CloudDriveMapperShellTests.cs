@@ -60,6 +60,25 @@ namespace LANLALOR.CDM.ShellExtension.Tests
         }
 
         [Fact]
+        public void TuckAwayEndsWhenItsFolderCannotBeCreated()
+        {
+            // A file named TuckedAway stands where the folder would be created.
+            string blocker = Item("TuckedAway"), a = Item("a.txt"), b = Item("b.txt");
+            var clicked = new System.Threading.Thread(() =>
+            {
+                var user = new Timer { Interval = 500 };
+                user.Tick += (s, e) => Application.OpenForms.Cast<Form>().ToList().ForEach(f => f.Close());
+                user.Start();
+                ((ToolStripMenuItem)Menu(a, b).Items[0]).DropDownItems[0].PerformClick();
+                user.Stop();
+            }) { IsBackground = true };
+            clicked.Start();
+
+            Assert.True(clicked.Join(10000), "Tuck Away still running");
+            Assert.True(File.Exists(a) && File.Exists(b) && File.Exists(blocker));
+        }
+
+        [Fact]
         public void ASingleItemGetsNoMenuWhenTheTrayProgramDoesNotAnswer()
         {
             Assert.Empty(Menu(Item("a.txt")).Items);

@@ -29,8 +29,8 @@ namespace LANLALOR.CDM.Models.SyncClientDetection
         [DataMember]
         public string UserName = null;
         /// <summary>
-        /// Status is not a DataMember, so it is lost when the object is serialized; only
-        /// StatusString is carried across.
+        /// Status is not a DataMember; only StatusString is carried across, and setting it parses
+        /// Status back (OnDemandOrUnknown when the text names no status).
         /// </summary>
         public ServiceStatus Status;
         internal string statusString;
@@ -43,13 +43,12 @@ namespace LANLALOR.CDM.Models.SyncClientDetection
             {
                 return this.statusString;
             }
-            // Assigning a string field cannot throw, so the catch branch that sets
-            // OnDemandOrUnknown is never reached, and setting StatusString never updates Status.
             set
             {
                 try
                 {
                     this.statusString = value;
+                    this.Status = (ServiceStatus)System.Enum.Parse(typeof(ServiceStatus), value);
                 }
                 catch
                 {
