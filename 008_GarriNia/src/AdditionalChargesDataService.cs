@@ -46,6 +46,7 @@ namespace GarriNia
             }
 
             IsLoaded = true;
+            DataLoaded?.Invoke();
         }
     }
 }

@@ -47,6 +47,7 @@ namespace GarriNia
             }
 
             IsLoaded = true;
+            DataLoaded?.Invoke();
         }
     }
 }

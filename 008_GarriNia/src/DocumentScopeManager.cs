@@ -389,6 +389,9 @@ public static class DocumentScopeManager
 
                 _scopesByRuntimeIdentity.Add(runtimeIdentity, scopeInfo);
                 _scopesByDocumentId.Add(effectiveDocumentId, scopeInfo);
+                // The scope holds one reference on the document until DisposeScope, so a closed
+                // document's address cannot pass to another document while its scope is listed.
+                Marshal.AddRef(runtimeIdentity);
             }
         }
 
@@ -648,6 +651,11 @@ public static class DocumentScopeManager
         catch (Exception)
         {
             // Disposal darf das Entfernen weder blockieren noch den Add-In-Ablauf abbrechen.
+        }
+
+        if (scopeInfo != null)
+        {
+            Marshal.Release(scopeInfo.RuntimeIdentity);
         }
     }
 

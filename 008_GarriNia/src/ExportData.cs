@@ -579,11 +579,11 @@ namespace GarriNia
             {
                 var key = vatGroup.Key;
                 var summary = vatGroup.Value;
-                if (summary.BasisAmount <= 0m)
+                // Only an empty group is left out. A group that discounts make negative is written
+                // too, so the breakdown adds up to the tax total below.
+                if (summary.BasisAmount == 0m && summary.TaxAmount == 0m)
                     continue;
 
-                // Fix: "Negative tax basis must have a reason text"
-                // BT-154 (VAT Sub-Group Amount) darf bei negativen Gruppen nicht Negativ sein
                 decimal basisAmount = Math.Round(summary.BasisAmount, 2, MidpointRounding.AwayFromZero);
                 // The group values are rounded again here, because the charges and discounts added
                 // earlier may carry unrounded amounts.

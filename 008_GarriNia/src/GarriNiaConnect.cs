@@ -52,6 +52,11 @@ namespace GarriNia
         /// </summary>
         public static string TemplateFilePath { get; private set; } = string.Empty;
 
+        /// <summary>
+        /// Set once the language metadata is overridden; a reload in the same Word process skips it.
+        /// </summary>
+        private static bool _languageMetadataOverridden;
+
         #region IDTExtensibility2 (Connect to Word)
 
         public void CTPFactoryAvailable(ICTPFactory CTPFactoryInst)
@@ -96,12 +101,16 @@ namespace GarriNia
 
             License.CheckLicense();
 
-            // OverrideMetadata may be called only once per type in a process, so this belongs in
-            // OnConnection.
-            FrameworkElement.LanguageProperty.OverrideMetadata(
-                typeof(FrameworkElement),
-                new FrameworkPropertyMetadata(
-                    System.Windows.Markup.XmlLanguage.GetLanguage("de-DE")));
+            // OverrideMetadata may be called only once per type in a process, so a second
+            // OnConnection after the add-in is reloaded skips it.
+            if (!_languageMetadataOverridden)
+            {
+                FrameworkElement.LanguageProperty.OverrideMetadata(
+                    typeof(FrameworkElement),
+                    new FrameworkPropertyMetadata(
+                        System.Windows.Markup.XmlLanguage.GetLanguage("de-DE")));
+                _languageMetadataOverridden = true;
+            }
 
             // Created before OnRibbonLoad, so the controller exists when the ribbon UI is handed
             // over.
@@ -643,10 +652,12 @@ namespace GarriNia
                 return false; // Ribbon ist geladen, aber _wordApp hängt noch nicht dran (Startup-Race)
             }
 
+            Documents? docs = null;
             Document? wd = null;
             try
             {
-                if (_wordApp.Documents.Count == 0)
+                docs = _wordApp.Documents;
+                if (docs.Count == 0)
                 {
                     return false;
                 }
@@ -660,9 +671,9 @@ namespace GarriNia
             }
             finally
             {
-                // Only the document proxy is released; the Documents proxy used for Count is not
-                // stored.
+                // Both proxies are released, so repeated ribbon refreshes leave none behind.
                 wd?.Dispose();
+                docs?.Dispose();
             }
         }
         #endregion

@@ -317,6 +317,9 @@ namespace GarriNia
             TenderOrLotReference = string.Empty;
             InvoicedObjectIdentifier = string.Empty;
             PaymentTerms = string.Empty;
+            UsePaymentTerms = false;
+            PaymentTermsDays = string.Empty;
+            PaymentTermsPercent = string.Empty;
             DespatchAdviceReference = string.Empty;
 
             SellerIdentifier = string.Empty;

@@ -141,6 +141,10 @@ namespace GarriNia
 
             int winHwnd = _wordApp.ActiveWindow.Hwnd;
             string currentDocId = DocumentScopeManager.GetDocumentId(_wordApp.ActiveDocument);
+            // The pane adds new items to the service's list, so the stored items are loaded first.
+            var lineItemsDataSvc = DocumentScopeManager.GetProvider(_wordApp.ActiveDocument).GetRequiredService<LineItemsDataService>();
+            if (!lineItemsDataSvc.IsLoaded)
+                lineItemsDataSvc.LoadLineItemsData(_wordApp.ActiveDocument);
 
             Microsoft.Office.Core.CustomTaskPane? taskPane = null;
 
@@ -400,25 +404,24 @@ namespace GarriNia
             {
                 var aboutViewModel = new WindowAboutViewModel();
                 _aboutWindow = new WindowAbout(aboutViewModel);
+
+                // Closing is cancelled and the window is hidden instead, so the single window
+                // instance can be shown again. Only a Tag of "ClosingByWord" lets it really close.
+                _aboutWindow.Closing += (s, e) =>
+                {
+                    if (_aboutWindow.Tag?.ToString() != "ClosingByWord")
+                    {
+                        e.Cancel = true;
+                        _aboutWindow.Hide();
+                    }
+
+                };
             }
 
             var helper = new System.Windows.Interop.WindowInteropHelper(_aboutWindow);
 
             IntPtr hWnd = new IntPtr(_wordApp.ActiveWindow.Hwnd); 
             helper.Owner = hWnd;
-
-
-            // Closing is cancelled and the window is hidden instead, so the single window instance
-            // can be shown again. Only a Tag of "ClosingByWord" lets it really close.
-            _aboutWindow.Closing += (s, e) =>
-            {
-                if (_aboutWindow.Tag?.ToString() != "ClosingByWord")
-                {
-                    e.Cancel = true;
-                    _aboutWindow.Hide();
-                }
-
-            };
 
             _aboutWindow.ShowDialog();
         }
@@ -478,12 +481,12 @@ namespace GarriNia
 
             var doc = _wordApp.ActiveDocument;
 
-            // All fields and the summary are refreshed from the stored data first, so the exported
-            // document matches the data being exported.
-            UpdateAllFields(doc);
-
             try
             {
+                // All fields and the summary are refreshed from the stored data first, so the
+                // exported document matches the data being exported.
+                UpdateAllFields(doc);
+
                 ExportData exportData = null!;
                 var provider = DocumentScopeManager.GetProvider(doc);
 
@@ -1092,7 +1095,7 @@ namespace GarriNia
                         // are skipped. So is any total text that does not parse as a decimal,
                         // which therefore adds nothing to the sum.
                         if (prevRow.Cells.Count >= totalColumnIndex &&
-                            decimal.TryParse(CleanWordText(prevRow.Cells[totalColumnIndex].Range.Text).Replace("€", "").Trim(), out var val))
+                            decimal.TryParse(CleanWordText(prevRow.Cells[totalColumnIndex].Range.Text).Replace("€", "").Trim(), System.Globalization.NumberStyles.Number, new System.Globalization.CultureInfo("de-DE"), out var val))
                         {
                             subtotal += val;
                         }

@@ -28,7 +28,7 @@ public static class ValidationMethods
 
         // Only upper case letters pass, so lower case input counts as invalid even with a correct
         // checksum.
-        if (!Regex.IsMatch(iBAN, @"^[A-Z]{2}[A-Z0-9]{1,30}$"))
+        if (!Regex.IsMatch(iBAN, @"^[A-Z]{2}[A-Z0-9]{1,32}$"))
         {
             return true;
         }
@@ -179,7 +179,7 @@ public static class ValidationMethods
             return true;
         }
         
-        var pattern = new Regex(@"^([0-9]{2,12})-([A-Z0-9]{0,30})-([0-9]{2})$");
+        var pattern = new Regex(@"^([0-9]{2,12})(-[A-Z0-9]{0,30})?-([0-9]{2})$");
         
         if (!pattern.IsMatch(leitwegID))
         {
@@ -255,7 +255,7 @@ public static class ValidationMethods
         {
             var bundesfinanzamtPaddings = new[]
             {
-                "28", "9", "11", "30", "75", "22", "26", "07", "23", "5", "27", "01", "32", "10", "21", "16"
+                "28", "9", "11", "30", "24", "22", "26", "40", "23", "5", "27", "31", "32", "10", "21", "41"
             };
             
             var validPrefix = false;

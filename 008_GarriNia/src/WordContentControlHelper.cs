@@ -803,7 +803,9 @@ public static class WordContentControlHelper
             });
         }
 
-        if (miscData.RoundAmount is not null && miscData.RoundAmount > 0)
+        // The rounding row is shown for any nonzero amount, as the payable amount below holds it
+        // with its sign.
+        if (miscData.RoundAmount is not null && miscData.RoundAmount != 0)
         {
             rows.Add(new SummaryRow
             {

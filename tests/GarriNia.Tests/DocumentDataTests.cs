@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using GarriNia.UI.ViewModel;
 using NetOffice.OfficeApi;
 using NetOffice.WordApi;
 using Xunit;
@@ -55,6 +56,63 @@ namespace GarriNia.Tests
             var advances2 = new AdvancedPaymentDataService();
             advances2.LoadAdvancedPaymentData(doc);
             Assert.Equal(50m, Assert.Single(advances2.AdvancedPaymentData.AdvancedPayments).PaymentAmount);
+        }
+
+        [Fact]
+        public void LoadingTellsTheSubscribers()
+        {
+            var doc = Sample.NewDocument();
+            int raised = 0;
+            var advances = new AdvancedPaymentDataService();
+            advances.DataLoaded += () => raised++;
+            advances.LoadAdvancedPaymentData(doc);
+            var charges = new AdditionalChargesDataService();
+            charges.DataLoaded += () => raised++;
+            charges.LoadAdditionalChargesData(doc);
+            Assert.Equal(2, raised);
+        }
+
+        [Fact]
+        public void ResetClearsThePaymentTerms()
+        {
+            var invoice = new InvoiceData { UsePaymentTerms = true, PaymentTermsDays = "10", PaymentTermsPercent = "2" };
+            invoice.ResetInvoiceData();
+            Assert.False(invoice.UsePaymentTerms);
+            Assert.Equal("", invoice.PaymentTermsDays + invoice.PaymentTermsPercent);
+        }
+
+        [Fact]
+        public void NewPaymentsAndChargesGetUnusedIds()
+        {
+            var payments = new WindowAdvancedPaymentViewModel(new AdvancedPaymentDataService());
+            for (int i = 0; i < 4; i++)
+            {
+                if (i == 3)
+                    payments.DeleteCommand.Execute(payments.AdvancedPayments[0]);
+                payments.TextInvoiceNumber = "AR-" + i; payments.TextName = "Abschlag"; payments.TextPaymentAmount = "100"; payments.PaymentDate = DateTime.Today;
+                payments.AddCommand.Execute(null);
+            }
+            Assert.Equal(new[] { 2, 3, 4 }, payments.AdvancedPayments.Select(p => p.AdvancedPaymentID));
+
+            var charges = new WindowAdditionalChargesViewModel(new AdditionalChargesDataService());
+            for (int i = 0; i < 4; i++)
+            {
+                if (i == 3)
+                    charges.DeleteCommand.Execute(charges.AdditionalCharges[0]);
+                charges.TextChargeBasePrice = "100"; charges.TextChargePercentage = "10"; charges.TextChargeReason = "Anfahrt";
+                charges.AddCommand.Execute(null);
+            }
+            Assert.Equal(new[] { 2, 3, 4 }, charges.AdditionalCharges.Select(c => c.ChargeID));
+        }
+
+        [Fact]
+        public void SummaryShowsANegativeRoundingAmount()
+        {
+            var doc = Sample.FromTemplate();
+            var items = new InvoiceLineItems();
+            items.LineItems.Add(Sample.Item("1", "Beratung", 1m, 100m, 19m));
+            WordContentControlHelper.FillSummaryBlock(doc, items, new AdditionalChargesData(), new AdvancedPaymentData(), new MiscData { RoundAmount = -0.05m }, "SummaryAnchor");
+            Assert.Contains("-0,05 €", TableAfter(doc, "SummaryAnchor").Range.Text);
         }
 
         [Fact]

@@ -95,6 +95,20 @@ namespace GarriNia.Tests
         }
 
         [Fact]
+        public async Task VatGroupMadeNegativeByADiscountStaysInTheBreakdown()
+        {
+            // 50 net at 7 % less an 80 discount at 7 %: basis -30, tax 3.50 - 5.60 = -2.10.
+            charges.AdditionalCharges.Add(new AdditionalChargeItem { ChargeType = "Nachlass", ChargeAmount = 80m, ChargeVAT = 7m, ChargeReason = "Rabatt" });
+            string path = Path.Combine(dir, "RE-2024-001.xml");
+            await Export().ExportInvoice(path, Sample.NewDocument(), true);
+
+            var root = XDocument.Load(path).Root;
+            var taxes = root.Descendants(Ram + "ApplicableHeaderTradeSettlement").Elements(Ram + "ApplicableTradeTax").ToList();
+            Assert.Equal(new[] { "-2.10", "199.50" }, taxes.Select(t => Value(t, "CalculatedAmount")));
+            Assert.Equal("197.40", Value(root, "TaxTotalAmount"));
+        }
+
+        [Fact]
         public async Task UnknownVatCategoryOrChargeTypeStopsTheExport()
         {
             items.LineItems[0].VATCategoryCode = "X";

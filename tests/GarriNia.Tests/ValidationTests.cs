@@ -1,3 +1,4 @@
+using GarriNia.UI.Core;
 using s2industries.ZUGFeRD;
 using Xunit;
 
@@ -29,13 +30,14 @@ namespace GarriNia.Tests
         [InlineData("04011000-1234512345-06", false)]
         [InlineData("04011000-1234512345-07", true)]   // check digits do not match
         [InlineData("04011000-12345", true)]           // no check part
+        [InlineData("04011000-45", false)]             // no fine-addressing part
         [InlineData(null, true)]
         public void LeitwegId(string value, bool invalid) => Assert.Equal(invalid, ValidationMethods.isLeitwegIDInvalid(value));
 
         [Theory]
         [InlineData("21/815/08150", false)]           // 10 digits
-        [InlineData("2893081508152", false)]          // 13 digits, Bundesfinanzamt prefix 28
-        [InlineData("4093081508152", true)]           // 13 digits, unknown prefix
+        [InlineData("4093081508152", false)]          // 13 digits, Bundesfinanzamt prefix 40
+        [InlineData("7593081508152", true)]           // 13 digits, unknown prefix
         [InlineData("21815081", true)]
         [InlineData("21/815/0815A", true)]
         public void TaxNumber(string value, bool invalid) => Assert.Equal(invalid, ValidationMethods.IsTaxNumberInvalid(value));
@@ -53,5 +55,8 @@ namespace GarriNia.Tests
         [InlineData(null, QuantityCodes.C62)]
         public void UnitMapperMapsAndFallsBack(string unit, QuantityCodes expected)
             => Assert.Equal(expected, UnitMapper.GetQuantityCode(unit, QuantityCodes.C62));
+
+        [Fact]
+        public void VatRateOfACategoryWithoutPercentSign() => Assert.Equal(0m, ViewActions.GetVATRateFromCategory("Steuerfrei"));
     }
 }

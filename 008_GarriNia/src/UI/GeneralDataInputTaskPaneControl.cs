@@ -71,6 +71,10 @@ namespace GarriNia.UI
             {
                 _viewModel?.Dispose();
                 _viewModel = null;
+                if (_wpfControl != null)
+                {
+                    _wpfControl.DataContext = null;
+                }
                 DocumentID = documentId;
             
                 // Each document has its own service provider, so the data service and its state

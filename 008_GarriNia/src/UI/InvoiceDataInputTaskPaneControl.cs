@@ -59,6 +59,10 @@ namespace GarriNia.UI
             {
                 _viewModel?.Dispose();
                 _viewModel = null;
+                if (_wpfControl != null)
+                {
+                    _wpfControl.DataContext = null;
+                }
                 DocumentID = documentId;
             
                 // The data service comes from the document's own scope, so line items never mix

@@ -39,7 +39,13 @@ namespace GarriNia.UI.Core
                 if (isNumeric)
                     element.Loaded += Element_Loaded;
                 else
+                {
                     element.Loaded -= Element_Loaded;
+                    // A TextBox restricted at an earlier Loaded is released as well.
+                    var innerTextBox = FindVisualChild<TextBox>(element);
+                    if (innerTextBox != null)
+                        AttachOrDetach(innerTextBox, false);
+                }
             }
         }
 

@@ -49,9 +49,11 @@ namespace GarriNia.UI.Core
         public static decimal GetVATRateFromCategory(string input)
         {
             int start = 0;
-            // With start at 0 this is simply the index of the last '%'; input with no '%' gives
-            // -1, and Substring throws.
+            // With start at 0 this is simply the index of the last '%'; input with no '%' is read
+            // as a whole.
             int end = input.LastIndexOf('%') - start;
+            if (end < 0)
+                end = input.Length;
             input = input.Substring(start, end).Trim();
             // An unparsable number yields 0, and parsing uses the current culture, so "19" works
             // but decimal separators depend on it.

@@ -335,13 +335,13 @@ public class WindowAdditionalChargesViewModel : ObservableObject
     }
 
     /// <summary>
-    /// The ID is count + 1, so after a deletion a new item can get the same ID as one that is still
-    /// listed.
+    /// The ID is one above the highest ID listed, so after a deletion a new item still gets an ID
+    /// of its own.
     /// </summary>
     private int GetNewChargeID()
     {
         if (AdditionalCharges.Count > 0)
-            return AdditionalCharges.Count + 1;
+            return AdditionalCharges.Max(c => c.ChargeID) + 1;
         else
             return 1;
     }

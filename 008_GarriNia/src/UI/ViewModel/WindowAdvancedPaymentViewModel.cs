@@ -244,12 +244,12 @@ public class WindowAdvancedPaymentViewModel : ObservableObject
     }
 
     /// <summary>
-    /// The ID is count + 1, so it can repeat an ID still in use after an earlier deletion.
+    /// The ID is one above the highest ID listed, so it stays unique after a deletion.
     /// </summary>
     private int GetNewAdvancedPaymentID()
     {
         if (AdvancedPayments.Count > 0)
-            return AdvancedPayments.Count + 1;
+            return AdvancedPayments.Max(p => p.AdvancedPaymentID) + 1;
         else
             return 1;
     }
