@@ -232,7 +232,7 @@ namespace GarriNia
             if (!string.IsNullOrWhiteSpace(_invoiceData.LeitwegID)) // Pflicht für xRechnung im Feld BT-10
             {
                 exportData.ReferenceOrderNo = _invoiceData.LeitwegID;
-                exportData.SetBuyerElectronicAddress(_invoiceData.LeitwegID, s2industries.ZUGFeRD.ElectronicAddressSchemeIdentifiers.EM);
+                exportData.SetBuyerElectronicAddress(_invoiceData.LeitwegID, s2industries.ZUGFeRD.ElectronicAddressSchemeIdentifiers.LeitwegID);
             }
             else if (!string.IsNullOrWhiteSpace(_invoiceData.BuyerIdentifier) && !string.IsNullOrWhiteSpace(_invoiceData.BuyerContactEmailAddress))
             {
@@ -681,7 +681,7 @@ namespace GarriNia
             }
             if (!string.IsNullOrWhiteSpace(_invoiceData.LeitwegID))
             {
-                exportData.SetBuyerElectronicAddress(_invoiceData.LeitwegID, s2industries.ZUGFeRD.ElectronicAddressSchemeIdentifiers.EM);
+                exportData.SetBuyerElectronicAddress(_invoiceData.LeitwegID, s2industries.ZUGFeRD.ElectronicAddressSchemeIdentifiers.LeitwegID);
             }
             else if (!string.IsNullOrWhiteSpace(_invoiceData.BuyerVATIdentifier))
             {

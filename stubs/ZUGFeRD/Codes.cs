@@ -53,9 +53,10 @@ public enum SubjectCodes { AAB }
 
 public enum ElectronicAddressSchemeIdentifiers
 {
-    [Description("0204")] EM,
+    EM,
     [Description("EM")] SMTP,
-    [Description("9930")] VAT
+    [Description("9930")] VAT,
+    [Description("0204")] LeitwegID
 }
 
 public enum GlobalIDSchemeIdentifiers

@@ -51,6 +51,9 @@ namespace GarriNia.Tests
             Assert.Equal("Muster Bau GmbH", Value(root.Descendants(Ram + "SellerTradeParty").Single(), "Name"));
             Assert.Equal("DE136469985", root.Descendants(Ram + "SellerTradeParty").Descendants(Ram + "SpecifiedTaxRegistration").Single().Value);
             Assert.Equal("Stadt Musterhausen", Value(root.Descendants(Ram + "BuyerTradeParty").Single(), "Name"));
+            // The Leitweg-ID is the buyer's electronic address under its own scheme (0204).
+            var buyerAddress = root.Descendants(Ram + "BuyerTradeParty").Descendants(Ram + "URIID").Single();
+            Assert.Equal(("0204", "04011000-1234512345-06"), (buyerAddress.Attribute("schemeID").Value, buyerAddress.Value));
             Assert.Equal("DE89370400440532013000", Value(root, "IBANID"));
 
             var lines = root.Descendants(Ram + "IncludedSupplyChainTradeLineItem").ToList();
