@@ -2,7 +2,9 @@ using System;
 using System.IO;
 using System.Linq;
 using CDMOfficeComShared.Helpers;
+using FENDAVIO.Helper;
 using LANLALOR.CDM.Models;
+using Microsoft.Win32;
 using Xunit;
 
 namespace FENDAVIO.Tests
@@ -64,6 +66,52 @@ namespace FENDAVIO.Tests
             Assert.False(allMapped);
             Assert.False(MappingDataList.AllMappings[0].successfullyMapped);
             Assert.Empty(ReadBackAs006Does().MappingItems);
+        }
+    }
+
+    /// <summary>
+    /// The trusted locations CoAuth gives Office for the mapped drives, with Word found where
+    /// Windows lists its program.
+    /// </summary>
+    public class CoAuthSafeLocationTests : IDisposable
+    {
+        const string WordPath = @"SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\winword.exe";
+        const string ProtectedView = @"software\Microsoft\Office\16.0\Word\Security\ProtectedView";
+        // The first key of each path that the test or the code under test creates.
+        readonly string machineKey = FirstMissing(Registry.LocalMachine, WordPath), userKey = FirstMissing(Registry.CurrentUser, ProtectedView);
+
+        static string FirstMissing(RegistryKey hive, string path)
+        {
+            var parts = path.Split('\\');
+            for (int n = 1; n <= parts.Length; n++)
+                using (var key = hive.OpenSubKey(string.Join("\\", parts, 0, n)))
+                    if (key == null) return string.Join("\\", parts, 0, n);
+            return null;
+        }
+
+        public void Dispose()
+        {
+            MappingDataList.AllMappings.Clear();
+            if (machineKey != null) Registry.LocalMachine.DeleteSubKeyTree(machineKey, false);
+            if (userKey != null) Registry.CurrentUser.DeleteSubKeyTree(userKey, false);
+        }
+
+        [Fact]
+        public void RemovingTheSafeLocationsPutsProtectedViewBack()
+        {
+            Assert.NotNull(userKey);
+            using (var key = Registry.LocalMachine.CreateSubKey(WordPath)) key.SetValue("", typeof(CoAuth).Assembly.Location);
+            var coAuth = new CoAuth(new Logger.EventLogger(Logger.LogSource.CloudDriveMapper));
+            MappingDataList.AllMappings.Clear();
+            MappingDataList.AllMappings.Add(new MappingDataGeneric { driveLetter = "S", successfullyMapped = true });
+
+            coAuth.AddSafeLocations();
+            // Read under the name CoAuth gives the key, trailing backslash and all: Mono's registry
+            // keeps the unsaved value under that name.
+            using (var key = Registry.CurrentUser.OpenSubKey(ProtectedView + "\\")) Assert.Equal(1, key?.GetValue("DisableInternetFilesInPV"));
+
+            coAuth.RemoveSafeLocations();
+            using (var key = Registry.CurrentUser.OpenSubKey(ProtectedView + "\\")) Assert.Null(key?.GetValue("DisableInternetFilesInPV"));
         }
     }
 }

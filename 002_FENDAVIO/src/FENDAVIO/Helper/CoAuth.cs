@@ -828,6 +828,15 @@ namespace FENDAVIO.Helper
                 {
                 }
             }
+
+            try
+            {
+                var reg = baseKey.OpenSubKey($@"software\Microsoft\Office\16.0\{appName}\Security\ProtectedView\", true);
+                reg.DeleteValue($"DisableInternetFilesInPV", false);
+            }
+            catch (Exception)
+            {
+            }
         }
 
         private static int GetDriveNumber(MappingDataGeneric mapping, out char driveLetter)
