@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Reflection;
+using System.Threading;
 using FENDAVIO.Extensions;
 using FENDAVIO.Helper;
 using LANLALOR.CDM.Models;
@@ -98,6 +100,43 @@ namespace FENDAVIO.Tests
                 Environment.CurrentDirectory = cwd;
             }
             Assert.Empty(Directory.GetFiles(dir));
+        }
+    }
+
+    public class TrayTests
+    {
+        [Fact]
+        public void AStopWithARetryAfterASuccessfulRetryArmsTheRetryAgain()
+        {
+            // The mapping thread of the run that failed, which Stop aborts.
+            MainWindow.t = new Thread(() => { });
+            MainWindow.t.Start();
+            MainWindow.t.Join();
+            ProcessIcons.showBalloonTip = false;
+            try
+            {
+                using (var tray = new ProcessIcons())
+                {
+                    var timerRetry = (System.Windows.Forms.Timer)typeof(ProcessIcons).GetField("timerRetry", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(tray);
+                    // A retry that succeeded stopped the timer before it started the new run.
+                    timerRetry.Stop();
+                    Error.retry = 60;
+
+                    tray.Stop("Unable to reach the server", NotificationTypes.Error);
+
+                    Assert.True(Error.canRetry);
+                    Assert.Equal(60000, timerRetry.Interval);
+                    Assert.True(timerRetry.Enabled);
+                }
+            }
+            finally
+            {
+                Error.retry = 0;
+                Error.canRetry = false;
+                ProcessIcons.showErrorMsg = false;
+                ProcessIcons.errorMsg = "";
+                MainWindow.t = null;
+            }
         }
     }
 }

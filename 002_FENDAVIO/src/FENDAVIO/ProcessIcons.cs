@@ -68,6 +68,7 @@ namespace FENDAVIO
         {
             bool isDebug = false;
             if (System.Windows.Forms.Control.ModifierKeys == Keys.Control) isDebug = true;
+            ni.ContextMenuStrip?.Dispose();
             ni.ContextMenuStrip = new ContextMenus().Create(isDebug);
             // GetMethod returns null if the framework has no member with this name and flags, and
             // the Invoke below would then throw.
@@ -170,12 +171,13 @@ namespace FENDAVIO
             if (!string.IsNullOrEmpty(message))
                 if (notificationType == LANLALOR.CDM.Models.NotificationTypes.Mandatory || !notificationType.IsSet(LANLALOR.CDM.Models.GeneralSettings.DisableNotifications))
                 {
-                    // Each call with a link adds another click handler. Only ni_urlClick removes
-                    // one.
+                    // Each call with a link adds a click handler and a close handler; either one
+                    // removes both.
                     if (href != null)
                     {
                         ni.Tag = href;
                         ni.BalloonTipClicked += new EventHandler(ni_urlClick);
+                        ni.BalloonTipClosed += new EventHandler(ni_Closed5);
                     }
                     ni.ShowBalloonTip(1500, title, message, BubbleType);
                 }
@@ -224,6 +226,7 @@ namespace FENDAVIO
                 Error.canRetry = true;
                 // Error.retry is in seconds: a value of 60 gives a 60000 ms retry interval.
                 timerRetry.Interval = (1000 * Error.retry);
+                timerRetry.Start();
 
             }
 
@@ -339,15 +342,14 @@ namespace FENDAVIO
                     
                 bool? hmmmb = ContextMenus.AuthenticateADALForm.ShowDialog();
 
-                // The flag is cleared only on success. After a cancel it stays set, so later calls
-                // only activate the closed form.
+                // The flag is cleared however the dialog ended, so a cancelled or closed dialog
+                // does not keep later calls from opening a new one.
+                ContextMenus.IsAuthenticateLoaded = false;
                 if (hmmmb == true)
                 {
                     CDMAuthHandler.SetLogonToCache(ContextMenus.AuthenticateADALForm.Username);
                     UserDetails.SignedOut = false;
                     App.Start(null, false);
-                    
-                    ContextMenus.IsAuthenticateLoaded = false;
                 }
             }
             else
@@ -587,10 +589,13 @@ namespace FENDAVIO
         }
 
         /// <summary>
-        /// Hiding the icon before disposing clears it from the tray at once.
+        /// The timers are disposed first, so no tick touches the disposed icon. Hiding the icon
+        /// before disposing clears it from the tray at once.
         /// </summary>
         public void Dispose()
         {
+            ChangeIcons.Dispose();
+            timerRetry.Dispose();
             ni.Visible = false;
             ni.Dispose();
         }
