@@ -144,7 +144,7 @@ namespace FENDAVIO
                 log.Entry(22222, EventLogEntryType.Warning, true, "Unable to instruct coAuth with exception " + cer.Message);
             }
 
-            if (App.coAuth.CoAuthIsEnforced)
+            if (App.coAuth?.CoAuthIsEnforced == true)
             { App.coAuth.RegisterCOMApps(); }
 
             // Start the Browser Integration
@@ -238,6 +238,8 @@ namespace FENDAVIO
                     RegistryKey key;
                     key = localKey.CreateSubKey(@"SOFTWARE\TelmeMex\CloudDriveMapper\CoAuthSettings", true);
                     key.SetValue("LoggedInUser", UserDetails.Username);
+                    key.Close();
+                    localKey.Close();
                 }
                 catch (Exception)
                 {
@@ -423,6 +425,8 @@ namespace FENDAVIO
                         log.Entry(39768, EventLogEntryType.Information, true);
                     }
                 }
+                key.Close();
+                localKey.Close();
             }
             catch (Exception)
             {
