@@ -28,9 +28,9 @@ namespace FENDAVIO.Helper
             public string Path { get; set; }
         }
 
-        const long SHCNE_ALLEVENTS = 0x7FFFFFFF;
-        const long SHCNE_ASSOCCHANGED = 0x08000000;
-        const long SHCNE_UPDATEDIR = 0x00001000;
+        const int SHCNE_ALLEVENTS = 0x7FFFFFFF;
+        const int SHCNE_ASSOCCHANGED = 0x08000000;
+        const int SHCNE_UPDATEDIR = 0x00001000;
         const uint SHCNF_IDLIST = 0x0000;
         const uint SHCNF_DWORD = 0x0003;
         const uint SHCNF_PATHW = 0x0005;
@@ -38,7 +38,7 @@ namespace FENDAVIO.Helper
 
         #region DLLImports
         [DllImport("shell32.dll", CharSet = CharSet.Auto)]
-        static extern void SHChangeNotify(long wEventId, uint uFlags, IntPtr dwItem1, IntPtr dwItem2);
+        static extern void SHChangeNotify(int wEventId, uint uFlags, IntPtr dwItem1, IntPtr dwItem2);
 
         [DllImport("kernel32.dll", SetLastError = true)]
         static extern bool Wow64DisableWow64FsRedirection(ref IntPtr ptr);
@@ -470,10 +470,11 @@ namespace FENDAVIO.Helper
 
         public static void FolderRefresh(string folder)
         {
-            // The unmanaged copy made here is never released with FreeHGlobal in this method.
+            // The unmanaged copy made here is released once the shell has been notified.
             IntPtr strPtr = Marshal.StringToHGlobalUni(folder);
             SHChangeNotify(SHCNE_UPDATEDIR, SHCNF_PATHW, strPtr, IntPtr.Zero);
             SHChangeNotify(SHCNE_UPDATEDIR, SHCNF_PATHW, IntPtr.Zero, IntPtr.Zero);
+            Marshal.FreeHGlobal(strPtr);
         }
 
         /// <summary>
@@ -488,7 +489,8 @@ namespace FENDAVIO.Helper
                 IntPtr OldValue = IntPtr.Zero;
                 // A 32-bit process on 64-bit Windows would otherwise be sent to SysWOW64;
                 // disabling redirection makes the lookup use the native System32 copy. Redirection
-                // is reverted right after Start, not after the process exits.
+                // is reverted right after Start, not after the process exits, and also when Start
+                // throws.
                 Wow64DisableWow64FsRedirection(ref OldValue);
                 Process proc = new Process();
                 proc.StartInfo.UseShellExecute = false;
@@ -496,8 +498,15 @@ namespace FENDAVIO.Helper
                 proc.StartInfo.RedirectStandardOutput = true;
                 proc.StartInfo.FileName = "ie4uinit.exe";
                 proc.StartInfo.Arguments = " -show";
-                proc.Start();
-                Wow64RevertWow64FsRedirection(OldValue);
+                try
+                {
+                    proc.Start();
+                }
+                finally
+                {
+                    Wow64RevertWow64FsRedirection(OldValue);
+                }
+                proc.Dispose();
             }
             catch (Exception)
             {
