@@ -656,6 +656,8 @@ namespace FENDAVIO
                 coAuthKey.SetValue(
                     "WriteToEventLog", $"{GeneralSettings.WriteLogToEventLog}");
             }
+            coAuthKey.Close();
+            key.Close();
         }
 
         private void AutoHeal_Click(object sender, EventArgs e)

@@ -1327,7 +1327,7 @@ namespace FENDAVIO
                     FriendlyName = friendlyName,
                     WebUrl = webUrl,
                     SiteId = foo,
-                    DriveType = DriveMapType.Shortcuts
+                    DriveType = DriveMapType.OneDrive
                 });
                 if (lvc != null) drivesToUnMap.Add(new MappingDataGeneric { driveLabel = lvc.FriendlyName, driveLetter = lvc.Drive, primaryWebUrl = lvc.WebUrl });
                 driveList.ItemsSource = customDrives;

@@ -67,6 +67,7 @@ namespace FENDAVIO.Helper
 
                         if (items != null)
                             ((dynamic)items).Self.InvokeVerb("pintohome");
+                        ps.Dispose();
 
                     }
 
@@ -248,8 +249,12 @@ namespace FENDAVIO.Helper
                 string folderPath = GeneralSettings.quickAccessPath + "\\Cloud Drive Mapper";
 
                 DirectoryInfo targetFolder = new DirectoryInfo(folderPath + "\\" + SafeName);
-                targetFolder.Attributes &= ~FileAttributes.ReadOnly;
-                targetFolder.Delete(true);
+                // A subfolder that is already gone still lets the branded folder be cleaned up.
+                if (targetFolder.Exists)
+                {
+                    targetFolder.Attributes &= ~FileAttributes.ReadOnly;
+                    targetFolder.Delete(true);
+                }
 
                 //After removing a folder, cleanup the quick access if it is empty
                 int num = Directory.EnumerateDirectories(folderPath).Count();
@@ -270,6 +275,7 @@ namespace FENDAVIO.Helper
 
                         ps.AddScript(Remove);
                         ps.Invoke();
+                        ps.Dispose();
                     }
 
                     DirectoryInfo folder = new DirectoryInfo(folderPath);
