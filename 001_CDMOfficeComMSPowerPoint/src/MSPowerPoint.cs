@@ -124,7 +124,7 @@ namespace CDMOfficeComMSPowerPoint
                 {
                     _log.Entry(22222, EventLogEntryType.Information, true, $"adding {remotePath} to cache");
                     docs.Add(remoteKey, new CoAuthCache(remotePath, false, Application, doc.FullName));
-                    // This background thread closes the local copy, starts the online copy and
+                    // This background thread starts the online copy, then closes the local copy and
                     // clears the recent-files entry. It makes at most 11 passes, one second apart,
                     // and breaks out after the first pass that handles the entry.
                     Thread t = new(() =>
@@ -142,15 +142,17 @@ namespace CDMOfficeComMSPowerPoint
                                     Presentation? coauthPres = docState.LocalApplication.Presentations.Cast<Presentation>().ToList()
                                         .FirstOrDefault(x => x.FullName == docState.LocalPresentationPath);
                                     // The local presentation is found by its full name, as
-                                    // recorded when the entry was added.
-                                    coauthPres!.Close();
-
+                                    // recorded when the entry was added; it stays open when the
+                                    // online copy could not start.
                                     if (!existing && TryStartInCoAuthMode(new Uri(remotePath), officeInfo.Path) == 0)
                                     {
                                         _log.Entry(22222, EventLogEntryType.Information, true, $"Unable to load coauth document {remotePath}, new process could not start");
                                     }
-
-                                    _coAuthRegistry.RemoveFromMRU(localPath, officeInfo);
+                                    else
+                                    {
+                                        coauthPres!.Close();
+                                        _coAuthRegistry.RemoveFromMRU(localPath, officeInfo);
+                                    }
 
                                     break;
                                 }

@@ -144,9 +144,6 @@ namespace CDMOfficeComMSExcel
                 _log.Entry(22222, EventLogEntryType.Information, true,
                     $"filePath to load coauth: {localPath} with office version: {officeInfo.Version} build: {officeInfo.Build}");
 
-                // The local copy is closed before the online address is launched, so the same file
-                // is never open both locally and online in this instance.
-                doc.Close();
                 // The key is the lowercased remote address; an entry present means a load of that
                 // address is still pending.
                 var isExist = docs.TryGetValue(remoteKey, out var _);
@@ -156,6 +153,9 @@ namespace CDMOfficeComMSExcel
                 if (!isExist && TryStartInCoAuthMode(new Uri(remote), officeInfo.Path) > 0)
                 {
                     _log.Entry(22222, EventLogEntryType.Information, true, $"adding {remote} to cache");
+                    // The local copy is closed only once the online address is launched, so a
+                    // pending load or a failed start leaves it open.
+                    doc.Close();
                     // Starts as not loaded; the open event of the online workbook sets the flag
                     // before the MRU entry is removed.
                     docs.Add(remoteKey, new CoAuthCache(remote, false)); // wait for workbook load before trying to remove

@@ -58,13 +58,13 @@ namespace CDMOfficeComAddins.Tests
         }
 
         [Fact]
-        public void ClosesButStartsNothingForAnotherUser()
+        public void StartsNothingForAnotherUserAndKeepsTheWorkbook()
         {
             SignIn("bob@contoso.com");
             Connected().Workbooks.Open(Book);
 
             Assert.Null(Started(1000));
-            Assert.Equal(0, app.Workbooks.Count);
+            Assert.Equal(1, app.Workbooks.Count);
             Assert.Equal(2, Mru().Length);
         }
 
@@ -77,6 +77,7 @@ namespace CDMOfficeComAddins.Tests
             app.Workbooks.Open(Book);
 
             Assert.Null(Started(1000));
+            Assert.Equal(1, app.Workbooks.Count);
             app.Workbooks.Open(Online + "book.xlsx");
             Assert.True(WaitUntil(() => Mru().Length == 1));
         }

@@ -54,15 +54,14 @@ namespace CDMOfficeComAddins.Tests
         }
 
         [Fact]
-        public void StartsNothingForAnotherUser()
+        public void StartsNothingForAnotherUserAndKeepsThePresentation()
         {
             SignIn("bob@contoso.com");
             Connected().Presentations.Open(Deck);
 
-            // The local copy is closed and forgotten before the user check refuses the start.
-            Assert.True(WaitUntil(() => Mru().Length == 1));
-            Assert.Equal(0, app.Presentations.Count);
             Assert.Null(Started(1000));
+            Assert.Equal(1, app.Presentations.Count);
+            Assert.Equal(2, Mru().Length);
         }
     }
 }
