@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
@@ -27,7 +28,7 @@ namespace CDMOfficeComMSPowerPoint
         private readonly EventLogger _log;
         private readonly CoAuthMappings _coAuthMappings;
         private readonly GenericHelper _genericHelper;
-        private readonly Dictionary<string, CoAuthCache> docs = new();
+        private readonly ConcurrentDictionary<string, CoAuthCache> docs = new();
         private readonly CoAuthRegistry _coAuthRegistry = new();
 
         public MSPowerPoint()
@@ -123,7 +124,7 @@ namespace CDMOfficeComMSPowerPoint
                 if (!existing)
                 {
                     _log.Entry(22222, EventLogEntryType.Information, true, $"adding {remotePath} to cache");
-                    docs.Add(remoteKey, new CoAuthCache(remotePath, false, Application, doc.FullName));
+                    docs.TryAdd(remoteKey, new CoAuthCache(remotePath, false, Application, doc.FullName));
                     // This background thread starts the online copy, then closes the local copy and
                     // clears the recent-files entry. It makes at most 11 passes, one second apart,
                     // and breaks out after the first pass that handles the entry.
@@ -161,7 +162,7 @@ namespace CDMOfficeComMSPowerPoint
 
                             // The entry is removed however the loop ends, so a later open or save
                             // of the same file can start a new handover.
-                            docs.Remove(remoteKey);
+                            docs.TryRemove(remoteKey, out _);
                             return;
                         });
                     t.Start();
@@ -187,7 +188,8 @@ namespace CDMOfficeComMSPowerPoint
 
             _log.Entry(22222, EventLogEntryType.Information, true, $"Try to start {appPath} for {uri}");
             // A started process has a nonzero Id, and callers treat 0 as "not started".
-            return Process.Start(appPath, $"\"{uri}\" /ou \"\"").Id;
+            using (Process process = Process.Start(appPath, $"\"{uri}\" /ou \"\""))
+                return process.Id;
         }
     }
 

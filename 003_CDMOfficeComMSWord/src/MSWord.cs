@@ -5,6 +5,7 @@ using NetOffice.WordApi;
 using NetOffice.WordApi.Events;
 using NetOffice.WordApi.Tools;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -27,7 +28,7 @@ namespace CDMOfficeComMSWord
         private readonly CoAuthRegistry _coAuthRegistry = new CoAuthRegistry();
         private readonly CoAuthMappings _coAuthMappings;
         private readonly GenericHelper _genericHelper;
-        private readonly Dictionary<string, CoAuthCache> docs = new Dictionary<string, CoAuthCache>();
+        private readonly ConcurrentDictionary<string, CoAuthCache> docs = new ConcurrentDictionary<string, CoAuthCache>();
 
         public MSWord()
         {
@@ -137,7 +138,7 @@ namespace CDMOfficeComMSWord
                 {
                     // The entry must exist before the local copy closes and the new instance opens
                     // the URL, because its open event looks for this entry.
-                    docs.Add(remoteKey, new CoAuthCache(newUrl, false));
+                    docs.TryAdd(remoteKey, new CoAuthCache(newUrl, false));
                     _log.Entry(22222, System.Diagnostics.EventLogEntryType.Information, true, "adding " + newUrl + " to cache");
                     doc.Close();
                     var t = new Thread(() =>
@@ -166,7 +167,7 @@ namespace CDMOfficeComMSWord
                         }
                         // Removed whether or not loading finished, so a later open of the same URL
                         // can try again.
-                        docs.Remove(remoteKey);
+                        docs.TryRemove(remoteKey, out _);
                     });
                     t.Start();
                 }
@@ -206,8 +207,8 @@ namespace CDMOfficeComMSWord
             _log.Entry(22222, System.Diagnostics.EventLogEntryType.Information, true, $"Try to start {appPath} for {uri}");
             // Starts a separate Word process with the cloud URL as its argument. Its process id
             // (non-zero) signals success.
-            var externalProcess = System.Diagnostics.Process.Start(appPath, $"/n \"{uri}\" /o \"\"");
-            return externalProcess.Id;
+            using (var externalProcess = System.Diagnostics.Process.Start(appPath, $"/n \"{uri}\" /o \"\""))
+                return externalProcess.Id;
         }
     }
 

@@ -2,6 +2,7 @@ using CDMOfficeComShared.Helpers;
 using LANLALOR.CDM.Models;
 using NetOffice.ExcelApi;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
@@ -17,7 +18,7 @@ namespace CDMOfficeComMSExcel
     [NetOffice.Tools.COMAddinAttribute("CDMOfficeComMSExcel", "Fabrikam COM Add-In for MS Excel", NetOffice.Tools.LoadBehavior.LoadAtStartup)]
     public class MSExcel : NetOffice.ExcelApi.Tools.COMAddin
     {
-        private Dictionary<string, CoAuthCache> docs = new Dictionary<string, CoAuthCache>();
+        private ConcurrentDictionary<string, CoAuthCache> docs = new ConcurrentDictionary<string, CoAuthCache>();
         private CoAuthRegistry _coAuthRegistry = new CoAuthRegistry();
         private readonly CoAuthConfig coAuthConfig;
         private readonly EventLogger _log;
@@ -158,7 +159,7 @@ namespace CDMOfficeComMSExcel
                     doc.Close();
                     // Starts as not loaded; the open event of the online workbook sets the flag
                     // before the MRU entry is removed.
-                    docs.Add(remoteKey, new CoAuthCache(remote, false)); // wait for workbook load before trying to remove
+                    docs.TryAdd(remoteKey, new CoAuthCache(remote, false)); // wait for workbook load before trying to remove
 
                     var thread = new Thread(() => //remove document unless cache updated
                     {
@@ -175,7 +176,7 @@ namespace CDMOfficeComMSExcel
                             }
                             Thread.Sleep(1000);
                         }
-                        docs.Remove(remoteKey);
+                        docs.TryRemove(remoteKey, out _);
 
                     }); thread.Start();
                 }
@@ -210,8 +211,8 @@ namespace CDMOfficeComMSExcel
             // match.
             if (!_coAuthRegistry.CompareOfficeUserNameWithCDM(officeInfo)) return 0;
             _log.Entry(22222, EventLogEntryType.Information, true, $"Try to start {appPath} for {uri}");
-            var result = Process.Start(appPath, $"\"{uri}\"");
-            return result.Id;
+            using (var result = Process.Start(appPath, $"\"{uri}\""))
+                return result.Id;
         }
 
     }
