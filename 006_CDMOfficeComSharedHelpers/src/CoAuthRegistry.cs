@@ -24,10 +24,10 @@ namespace CDMOfficeComShared.Helpers
 			try
 			{
 				Log.Entry(22222, EventLogEntryType.Information, true, String.Format("Remoing the most recent history for {0} within {1}", originalDoc, application.AppName));
-				var _baseKey = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry64);
-				RegistryMRURemoval(_baseKey, application, originalDoc);
-				_baseKey = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry32);
-				RegistryMRURemoval(_baseKey, application, originalDoc);
+				using (var _baseKey = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry64))
+					RegistryMRURemoval(_baseKey, application, originalDoc);
+				using (var _baseKey = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry32))
+					RegistryMRURemoval(_baseKey, application, originalDoc);
 			}
 			catch (Exception) {
 				Log.Entry(22222, EventLogEntryType.Warning, true, String.Format("Error occurred attempting to access registry to remove MRU for {0} within {1}", originalDoc, application.AppName));
@@ -40,13 +40,13 @@ namespace CDMOfficeComShared.Helpers
 				string CDMUsername = GetCDMUser();
 				if (String.IsNullOrEmpty(CDMUsername))
 					Log.Entry(22222, EventLogEntryType.Warning, true, String.Format("Unable to get user logged into CDM"));
-				var _baseKey = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry64);
+				using var _baseKey = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry64);
 				// The 64-bit view is tried first; the 32-bit view is read only when it yields no
 				// name.
 				string OfficeDisplayName = GetOfficeEmail(officeDetails, _baseKey);
 				if (String.IsNullOrEmpty(OfficeDisplayName))
 				{
-					var _baseKey32 = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry32);
+					using var _baseKey32 = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry32);
 					OfficeDisplayName = GetOfficeEmail(officeDetails, _baseKey32);
 				}
 				if (String.IsNullOrEmpty(OfficeDisplayName))
@@ -76,12 +76,13 @@ namespace CDMOfficeComShared.Helpers
 			// time; the last entry is taken as the most recently switched profile.
 			SortedDictionary<string, string> sortedProfiles = new SortedDictionary<string, string>();
 			const string _profilesRegistryKeyName = @"SOFTWARE\Microsoft\Office\{0}\Common\Identity\Profiles";
-			RegistryKey _rkProfiles = baseKey.OpenSubKey(String.Format(_profilesRegistryKeyName, officeDetails.Version));
+			using RegistryKey _rkProfiles = baseKey.OpenSubKey(String.Format(_profilesRegistryKeyName, officeDetails.Version));
 			if (_rkProfiles == null)
 				return null;
 			foreach (string subKeyName in _rkProfiles.GetSubKeyNames())
 			{
-				string lastSwitched = (string)_rkProfiles?.OpenSubKey(subKeyName)?.GetValue("LastSwitchedTime");
+				using RegistryKey profile = _rkProfiles?.OpenSubKey(subKeyName);
+				string lastSwitched = (string)profile?.GetValue("LastSwitchedTime");
 				if (lastSwitched != null)
 				{
 					// Two profiles with the same LastSwitchedTime would make Add throw; removing
@@ -96,19 +97,22 @@ namespace CDMOfficeComShared.Helpers
 			string lastProfileGUID = sortedProfiles.LastOrDefault().Value;
 
 			const string _identitiesRegistryKeyName = @"SOFTWARE\Microsoft\Office\{0}\Common\Identity\Identities";
-			string identityEmailAddress = (string)baseKey.OpenSubKey(String.Format(_identitiesRegistryKeyName, officeDetails.Version))?.OpenSubKey(lastProfileGUID)?.GetValue("EmailAddress");
+			using RegistryKey identities = baseKey.OpenSubKey(String.Format(_identitiesRegistryKeyName, officeDetails.Version));
+			using RegistryKey identity = identities?.OpenSubKey(lastProfileGUID);
+			string identityEmailAddress = (string)identity?.GetValue("EmailAddress");
 			// When the Identities entry has no EmailAddress, the services manager cache is tried
 			// and its UserDisplayName is used instead.
 			if (String.IsNullOrEmpty(identityEmailAddress))
 			{
 				const string servicesManageRegistryKeyName = @"SOFTWARE\Microsoft\Office\{0}\Common\ServicesManagerCache\Identities\{1}";
-				RegistryKey rkIDs2 = baseKey.OpenSubKey(String.Format(servicesManageRegistryKeyName, officeDetails.Version, lastProfileGUID));
+				using RegistryKey rkIDs2 = baseKey.OpenSubKey(String.Format(servicesManageRegistryKeyName, officeDetails.Version, lastProfileGUID));
 				var idsubkeys = rkIDs2?.GetSubKeyNames();
 				// Matches a cache subkey containing the profile name up to its first underscore; a
 				// name without an underscore is matched whole.
 				string resultsubkey = idsubkeys?.FirstOrDefault(x => x?.Contains(lastProfileGUID.Split('_')[0]) ?? false);
 				if (resultsubkey != null)
-					identityEmailAddress = (string)rkIDs2.OpenSubKey(resultsubkey)?.GetValue("UserDisplayName");
+					using (RegistryKey rkID = rkIDs2.OpenSubKey(resultsubkey))
+						identityEmailAddress = (string)rkID?.GetValue("UserDisplayName");
 			}
 
 
@@ -128,9 +132,14 @@ namespace CDMOfficeComShared.Helpers
 			else
 				hklm = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry32);
 
-			string writeLogToFile = (string)hklm.OpenSubKey(@"SOFTWARE\TelmeMex\CloudDriveMapper\CoAuthSettings")?.GetValue("WriteLogToFile");
-			string verboseSetting = (string)hklm.OpenSubKey(@"SOFTWARE\TelmeMex\CloudDriveMapper\CoAuthSettings")?.GetValue("Verbose");
-			string writetoeventlog = (string)hklm.OpenSubKey(@"SOFTWARE\TelmeMex\CloudDriveMapper\CoAuthSettings")?.GetValue("WriteToEventLog");
+			string writeLogToFile, verboseSetting, writetoeventlog;
+			using (hklm)
+			using (RegistryKey settings = hklm.OpenSubKey(@"SOFTWARE\TelmeMex\CloudDriveMapper\CoAuthSettings"))
+			{
+				writeLogToFile = (string)settings?.GetValue("WriteLogToFile");
+				verboseSetting = (string)settings?.GetValue("Verbose");
+				writetoeventlog = (string)settings?.GetValue("WriteToEventLog");
+			}
 
 			Boolean.TryParse(verboseSetting, out bool verbose);
 			Boolean.TryParse(writetoeventlog, out bool writeToEventLog);
@@ -146,11 +155,13 @@ namespace CDMOfficeComShared.Helpers
 				hklm = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry32);
 			
 			// Returns null when the CoAuthSettings key or the LoggedInUser value does not exist.
-			return (string)hklm.OpenSubKey(@"SOFTWARE\TelmeMex\CloudDriveMapper\CoAuthSettings")?.GetValue("LoggedInUser");
+			using (hklm)
+			using (RegistryKey settings = hklm.OpenSubKey(@"SOFTWARE\TelmeMex\CloudDriveMapper\CoAuthSettings"))
+				return (string)settings?.GetValue("LoggedInUser");
 		}
 		private void RegistryMRURemoval(RegistryKey baseKey, OfficeDetails application, string originaldoc)
 		{
-			var MRULocation = baseKey.OpenSubKey(String.Format("SOFTWARE\\Microsoft\\Office\\{0}\\{1}\\User MRU", application.Version, application.AppName), true);
+			using var MRULocation = baseKey.OpenSubKey(String.Format("SOFTWARE\\Microsoft\\Office\\{0}\\{1}\\User MRU", application.Version, application.AppName), true);
 			if (MRULocation == null)
 				return;
 			string[] userSubKeys = MRULocation.GetSubKeyNames();
@@ -164,7 +175,7 @@ namespace CDMOfficeComShared.Helpers
 			{
 				try
 				{
-					var fileMRU = MRULocation.OpenSubKey(userId + "\\File MRU", true);
+					using var fileMRU = MRULocation.OpenSubKey(userId + "\\File MRU", true);
 					if (fileMRU == null)
 					{
 						Log.Entry(22222, EventLogEntryType.Information, true, String.Format("MRU location for {0} was not found", application.AppName));
