@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
@@ -27,7 +28,7 @@ namespace CDMOfficeComMSPowerPoint
         private readonly EventLogger _log;
         private readonly CoAuthMappings _coAuthMappings;
         private readonly GenericHelper _genericHelper;
-        private readonly Dictionary<string, CoAuthCache> docs = new();
+        private readonly ConcurrentDictionary<string, CoAuthCache> docs = new();
         private readonly CoAuthRegistry _coAuthRegistry = new();
 
         public MSPowerPoint()
@@ -123,8 +124,8 @@ namespace CDMOfficeComMSPowerPoint
                 if (!existing)
                 {
                     _log.Entry(22222, EventLogEntryType.Information, true, $"adding {remotePath} to cache");
-                    docs.Add(remoteKey, new CoAuthCache(remotePath, false, Application, doc.FullName));
-                    // This background thread closes the local copy, starts the online copy and
+                    docs.TryAdd(remoteKey, new CoAuthCache(remotePath, false, Application, doc.FullName));
+                    // This background thread starts the online copy, then closes the local copy and
                     // clears the recent-files entry. It makes at most 11 passes, one second apart,
                     // and breaks out after the first pass that handles the entry.
                     Thread t = new(() =>
@@ -142,15 +143,17 @@ namespace CDMOfficeComMSPowerPoint
                                     Presentation? coauthPres = docState.LocalApplication.Presentations.Cast<Presentation>().ToList()
                                         .FirstOrDefault(x => x.FullName == docState.LocalPresentationPath);
                                     // The local presentation is found by its full name, as
-                                    // recorded when the entry was added.
-                                    coauthPres!.Close();
-
+                                    // recorded when the entry was added; it stays open when the
+                                    // online copy could not start.
                                     if (!existing && TryStartInCoAuthMode(new Uri(remotePath), officeInfo.Path) == 0)
                                     {
                                         _log.Entry(22222, EventLogEntryType.Information, true, $"Unable to load coauth document {remotePath}, new process could not start");
                                     }
-
-                                    _coAuthRegistry.RemoveFromMRU(localPath, officeInfo);
+                                    else
+                                    {
+                                        coauthPres!.Close();
+                                        _coAuthRegistry.RemoveFromMRU(localPath, officeInfo);
+                                    }
 
                                     break;
                                 }
@@ -159,7 +162,7 @@ namespace CDMOfficeComMSPowerPoint
 
                             // The entry is removed however the loop ends, so a later open or save
                             // of the same file can start a new handover.
-                            docs.Remove(remoteKey);
+                            docs.TryRemove(remoteKey, out _);
                             return;
                         });
                     t.Start();
@@ -185,7 +188,8 @@ namespace CDMOfficeComMSPowerPoint
 
             _log.Entry(22222, EventLogEntryType.Information, true, $"Try to start {appPath} for {uri}");
             // A started process has a nonzero Id, and callers treat 0 as "not started".
-            return Process.Start(appPath, $"\"{uri}\" /ou \"\"").Id;
+            using (Process process = Process.Start(appPath, $"\"{uri}\" /ou \"\""))
+                return process.Id;
         }
     }
 
