@@ -15,12 +15,14 @@ namespace FENDAVIO.Tests
     public class CoAuthMappingsWriterTests : IDisposable
     {
         static readonly string ConfigPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "IAM Cloud", "CloudDriveMapper", "CoAuthMappings.json");
+        readonly string saved = File.Exists(ConfigPath) ? File.ReadAllText(ConfigPath) : null;
 
         public void Dispose()
         {
             MappingDataList.AllMappings.Clear();
             UserDetails.IsAuthenticated = false;
-            File.Delete(ConfigPath);
+            if (saved != null) File.WriteAllText(ConfigPath, saved);
+            else File.Delete(ConfigPath);
         }
 
         static MappingDataGeneric Drive(string letter, string url, bool mapped, bool converged = false) => new MappingDataGeneric
