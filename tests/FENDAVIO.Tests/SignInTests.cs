@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
+using FENDAVIO.Helper.MSAL;
 using FENDAVIO.Helper.MSAL.Custom;
 using Microsoft.Identity.Client;
 using FENDAVIO.Helper;
@@ -79,7 +81,7 @@ namespace FENDAVIO.Tests
     {
         public SignInWindowTests() => GeneralSettings.AuthTimeout = 5000;
 
-        class ScriptedBrowser : BrowserWebUiFactory
+        internal class ScriptedBrowser : BrowserWebUiFactory
         {
             public readonly List<Uri> Visited = new List<Uri>();
             public string Answer;
@@ -98,7 +100,7 @@ namespace FENDAVIO.Tests
             protected override void Navigate(Control browser, Uri uri)
             {
                 Visited.Add(uri);
-                if (uri.Host == "login.example") { if (Answer != null) navigating(new Uri("https://app.example/connect2?" + Answer)); }
+                if (uri.Host.StartsWith("login.")) { if (Answer != null) navigating(new Uri("https://app.example/connect2?" + Answer)); }
                 else completed(new Uri(uri, "_layouts/15/start.aspx"));
             }
 
@@ -131,6 +133,65 @@ namespace FENDAVIO.Tests
             GeneralSettings.AuthTimeout = 300;
             var unfinished = new ScriptedBrowser(new List<string>());
             Assert.Throws<MsalUiRequiredException>(() => SignIn(unfinished, true));
+        }
+    }
+
+    /// <summary>
+    /// MsalAuthManager's sign-in decision and stages. MSAL runs here, but Microsoft's clouds cannot be
+    /// reached: the silent stage finds no account and the interactive stages use the scripted browser.
+    /// </summary>
+    public class SignInStageTests : IDisposable
+    {
+        readonly string dir = Path.Combine(Path.GetTempPath(), "fendavio-signin-" + Guid.NewGuid().ToString("N"));
+
+        public SignInStageTests()
+        {
+            Directory.CreateDirectory(dir);
+            GeneralSettings.AzureApp = new AzureApp { AzureAppId = "7f3c2d1e-0000-4000-8000-000000000001", scope = "User.Read openid offline_access" };
+            GeneralSettings.fileDataBase = Path.Combine(dir, "CDMData");
+            GeneralSettings.WriteLogToFile = Path.Combine(dir, "CDMLog.txt");
+            GeneralSettings.Verbose = true;
+            GeneralSettings.AuthTimeout = 5000;
+            UserDetails.Username = "ann@contoso.com";
+        }
+
+        public void Dispose()
+        {
+            GeneralSettings.MasterOptions = 0;
+            GeneralSettings.Verbose = false;
+            GeneralSettings.WriteLogToFile = null;
+            UserDetails.DriveAuthentications.Clear();
+            Directory.Delete(dir, true);
+        }
+
+        string[] Stages() => File.ReadAllLines(Path.Combine(dir, "CDMLog.txt")).Where(l => l.Contains(",39571,")).ToArray();
+
+        [Fact]
+        public void NoSignInWhenEveryDrivePassesBothChecks()
+        {
+            using (var server = new LocalServer((r, b) => (r.Url.AbsolutePath == "/v1.0/me" || r.Cookies["FedAuth"]?.Value == "f" ? 200 : 401, "{}")))
+            {
+                AzureEndpoints.GraphEndpoint = server.Root;
+                var drive = new MappingDataGeneric { lanlalorId = Guid.NewGuid(), AuthCheckUrl = new Uri(server.Root, "sites/a") };
+                UserDetails.DriveAuthentications[drive.lanlalorId] = new LANLALOR.CDM.Models.AuthenticationResult { AuthUrl = drive.AuthCheckUrl, AccessToken = "graph-token", Cookies = new SharepointCookieContainer { SharepointFedAuth = "f", SharepointRtFa = "r" } };
+
+                var results = MsalAuthManager.Authenticate(new List<MappingDataGeneric> { drive }).GetAwaiter().GetResult();
+                Assert.True(results[drive.lanlalorId].IsSuccessful);
+                Assert.Contains("/sites/a", server.Requests);
+                Assert.False(File.Exists(GeneralSettings.WriteLogToFile) && Stages().Any());
+            }
+        }
+
+        [Fact]
+        public void SkippedStagesCostNoRetryAndABusyServiceIsAskedAgain()
+        {
+            // IWA and the silent web UI are switched off; the sign-in page answers "temporarily unavailable".
+            GeneralSettings.MasterOptions = MasterSettings.NoIWAAuth | MasterSettings.NoSilentAuth;
+            var browser = new SignInWindowTests.ScriptedBrowser(new List<string>()) { Answer = "error=temporarily_unavailable" };
+            var authenticate = typeof(MsalAuthManager).GetMethod("Authenticate", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            Assert.Null(((Task<Microsoft.Identity.Client.AuthenticationResult>)authenticate.Invoke(null, new object[] { browser, true })).GetAwaiter().GetResult());
+            Assert.Equal(3, browser.Visited.Count);
+            Assert.Equal(new[] { "Silent Refresh", "IWA", "Interactive Never/SilentUI Refresh", "Interactive WebUI Refresh", "Interactive WebUI Refresh", "Interactive WebUI Refresh" }, Stages().Select(l => l.Split(',')[3].Trim()));
         }
     }
 }

@@ -186,15 +186,15 @@ namespace FENDAVIO.Helper.MSAL
             List<string> allUrlsToAuth = new List<string>();
             // graphOnly stays true unless some host failed SharePoint. In that case the Graph and
             // SharePoint hosts are merged without duplicates and handed to the web UI. With
-            // graphOnly true the list stays empty and the return below is skipped, so a graph-only
-            // sign-in always runs, even when every check passed.
+            // graphOnly true the list stays empty, and the return below skips the sign-in when no
+            // host failed Graph either.
             if (authRequiredSPUrls.Count > 0)
             {
                 graphOnly = false;
                 allUrlsToAuth = authRequiredGraphUrls.Union(authRequiredSPUrls).ToList();
             }
             //if we don't need to authenticate with delegate permissions, then we can stop any further checks here
-            if (allUrlsToAuth.Count == 0 && !graphOnly)
+            if (allUrlsToAuth.Count == 0 && authRequiredGraphUrls.Count == 0)
             {
                 logger.Entry(39641, System.Diagnostics.EventLogEntryType.Information, true);
                 return results; // If all authentication checks are successful, we are done.
@@ -212,24 +212,24 @@ namespace FENDAVIO.Helper.MSAL
                     //Identify all cookies that match this cookie container
                     string spurl = cookieContainer.Key;
                     CookieHandler.WriteCookiesToDisk(cookieContainer.Value, new Uri(spurl));
-                    // Cookie keys are matched by prefix against the full check URL. Every matching
-                    // drive is marked successful before its cookies are verified, and once one
-                    // drive on a key passes, the rest are not checked.
+                    // Cookie keys are matched by prefix against the full check URL. A drive is
+                    // marked successful only when its cookies pass, and once one drive on a key
+                    // passes, the rest are not checked.
                     List<MappingDataGeneric> cookieDrives = drives.Where(x => x.AuthCheckUrl.ToString().StartsWith(cookieContainer.Key)).ToList();
                     bool reCheckSuccess = false;
                     foreach (MappingDataGeneric drive in cookieDrives)
                     {
                         logger.Entry(39585, System.Diagnostics.EventLogEntryType.Warning, true, $" {drive.AuthCheckUrl}");
                         bool authCheck = true;
-                        results[drive.lanlalorId].IsSuccessful = true;
                         results[drive.lanlalorId].Cookies = cookieContainer.Value;
                         if (!reCheckSuccess)
                             authCheck = checkSPO(results[drive.lanlalorId]);
+                        results[drive.lanlalorId].IsSuccessful = authCheck;
                         if (authCheck)
                             reCheckSuccess = true;
                     }
-                    // If no drive under a cookie key passes checkSPO, the drives still stay marked
-                    // successful. Only the global AuthProblemDetected flag records the failure.
+                    // If no drive under a cookie key passes checkSPO, the global
+                    // AuthProblemDetected flag records the failure too.
                     if (!reCheckSuccess)
                     {
                         logger.Entry(39593, System.Diagnostics.EventLogEntryType.Warning, true, $"");
@@ -244,14 +244,14 @@ namespace FENDAVIO.Helper.MSAL
                     // In a graph-only sign-in every result counts as successful. Otherwise a
                     // result keeps the success it already had.
                     result.IsSuccessful |= graphOnly; //if this is a graph only auth, then the result will still be successful
-                    // Each result takes the cookies of the first result on the same host. This
-                    // relies on result.AuthUrl being non-null, which the Guid.Empty placeholder
-                    // does not set.
+                    // Each result takes the cookies of the first result on the same host. The
+                    // Guid.Empty placeholder has no AuthUrl, so it gets no cookies.
                     result.Cookies = results.Values.FirstOrDefault(c => c.AuthUrl != null && c.AuthUrl.Host.Equals(result.AuthUrl.Host))?.Cookies;
-                    // The SharePoint token is requested for each result in turn, so two drives on
-                    // one host cause two token requests. Any failure in GetSharePointToken is
-                    // rethrown and ends the whole call.
-                    result.SPOAuthToken = await GetSharePointToken(authResult.Account, authResult.AccessToken, authResult.AuthenticationResultMetadata.TokenEndpoint, result.Cookies.Domain); //Using the Graph token, request a Sharepoint specific token
+                    // The SharePoint token is requested for each result with cookies in turn, so two
+                    // drives on one host cause two token requests. Any failure in GetSharePointToken
+                    // is rethrown and ends the whole call.
+                    if (result.Cookies != null)
+                        result.SPOAuthToken = await GetSharePointToken(authResult.Account, authResult.AccessToken, authResult.AuthenticationResultMetadata.TokenEndpoint, result.Cookies.Domain); //Using the Graph token, request a Sharepoint specific token
                     logger.Entry(39586, System.Diagnostics.EventLogEntryType.Warning, true, $" {result.AuthUrl}");
                 }
                 if (retry < MaxRetryCount)
@@ -405,8 +405,8 @@ namespace FENDAVIO.Helper.MSAL
                         .ExecuteAsync()
                 }
             };
-            // This limit counts only errors that reach the default case, across all stages
-            // combined. Moving on to the next stage does not reset it.
+            // This limit counts only errors that reach the default case (stages skipped by the
+            // settings aside), across all stages combined. Moving on to the next stage does not reset it.
             int maxRetryCount = 3;
 
             // Initialization
@@ -454,9 +454,9 @@ namespace FENDAVIO.Helper.MSAL
                                 authStage = retry ? authStages[nextStageIndex] : authStage;
                                 break;
                             }
-                        // A service error other than consent_required or interaction_required ends
-                        // the loop with no further stage and no retry.
-                        case MsalServiceException msalEx:
+                        // A service error other than consent_required, interaction_required or
+                        // temporarily_unavailable (retried below) ends the loop with no further stage.
+                        case MsalServiceException msalEx when msalEx.ErrorCode != "temporarily_unavailable":
                             {
                                 retry = false;
                                 if (msalEx.ErrorCode == "consent_required")
@@ -480,22 +480,22 @@ namespace FENDAVIO.Helper.MSAL
 
                         default:
                             {
-                                // Default exception handling
-                                retry = ++retryCount < maxRetryCount;
+                                // Default exception handling; a stage skipped by the settings takes no retry and no delay
+                                bool skipped = ex.Message == "SkippingIWA" || ex.Message == "NoSilentAuth";
+                                retry = skipped || ++retryCount < maxRetryCount;
                                 if (retry)
                                 {
                                     int delayMilliseconds = (int)delay.TotalMilliseconds;
 
-                                    // An MsalServiceException is always caught by the case above,
-                                    // so this test never matches here.
+                                    // Only temporarily_unavailable passes the service case above.
                                     if (ex is MsalServiceException msalEx && msalEx.ErrorCode == "temporarily_unavailable")
                                     {
                                         logger.Entry(39575, System.Diagnostics.EventLogEntryType.Error, true, $" {ex.Message}");
-                                        var retryAfter = msalEx.Headers.RetryAfter;
-                                        if (retryAfter.Delta.HasValue)
+                                        var retryAfter = msalEx.Headers?.RetryAfter;
+                                        if (retryAfter?.Delta.HasValue == true)
                                             delayMilliseconds = (int)retryAfter.Delta.Value.TotalMilliseconds;
-                                        else if (retryAfter.Date.HasValue)
-                                            delayMilliseconds = retryAfter.Date.Value.Offset.Milliseconds;
+                                        else if (retryAfter?.Date.HasValue == true)
+                                            delayMilliseconds = Math.Max(0, (int)(retryAfter.Date.Value - DateTimeOffset.UtcNow).TotalMilliseconds);
                                     }
                                     else
                                     {
@@ -532,8 +532,8 @@ namespace FENDAVIO.Helper.MSAL
 
                                     // The delay grows with each attempt, for example 5 s after the
                                     // first default error and 10 s after the second. Skipped
-                                    // stages wait this long too.
-                                    await Task.Delay(delayMilliseconds * retryCount);
+                                    // stages do not wait.
+                                    if (!skipped) await Task.Delay(delayMilliseconds * retryCount);
                                 }
                                 else
                                 {
