@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Http;
 using FENDAVIO.Helper;
 using LANLALOR.CDM.Models;
+using Microsoft.Win32;
 using Xunit;
 using DriveType = LANLALOR.CDM.Models.DriveType;
 
@@ -207,6 +208,33 @@ namespace FENDAVIO.Tests
                 var cached = OneDriveHandler.ShortcutConvergeDiscovery(CacheRetrieval.Default, driveId);
                 Assert.Equal(DiscoveryResponseType.UseCacheByDefault, cached.ResponseType);
                 Assert.Equal("site1", Assert.Single(cached.shortcuts).id);
+            }
+        }
+
+        [Fact]
+        public void OneDriveBeingSetUpIsAskedAgainAfterAFailedAnswer()
+        {
+            // The found address is kept in the product key's CachedODUrl value, put back afterwards.
+            object cached;
+            bool hadKey;
+            using (var key = Registry.CurrentUser.OpenSubKey(StartupSettings.ProductKey)) { hadKey = key != null; cached = key?.GetValue("CachedODUrl"); }
+            int asked = 0;
+            using (var server = new LocalServer((r, b) => ++asked == 1 ? (200, "{}") : asked == 2 ? (404, "{}")
+                : (200, "{\"webUrl\":\"https://contoso-my.sharepoint.com/personal/ann/Documents\",\"sharepointIds\":{\"siteUrl\":\"https://contoso-my.sharepoint.com/personal/ann\"}}")))
+            {
+                AzureEndpoints.GraphEndpoint = server.Root;
+                try
+                {
+                    var root = OneDriveHandler.ODDiscovery(new Uri("https://contoso-my.sharepoint.com/"), CacheRetrieval.ForceNewAccessAndCache);
+                    Assert.Equal("https://contoso-my.sharepoint.com/personal/ann/Documents", root.webUrl);
+                }
+                finally
+                {
+                    UserDetails.CachedODUrl = null;
+                    if (!hadKey) Registry.CurrentUser.DeleteSubKeyTree(StartupSettings.ProductKey, false);
+                    else using (var key = Registry.CurrentUser.OpenSubKey(StartupSettings.ProductKey, true))
+                        if (cached == null) key.DeleteValue("CachedODUrl", false); else key.SetValue("CachedODUrl", cached);
+                }
             }
         }
 

@@ -212,10 +212,9 @@ namespace FENDAVIO.Helper
                 // sleeping until the count runs out, and the last response is the one kept.
                 while (i <= loopCount)
                 {
-                    webUrlResponse = GetODURL().GetAwaiter().GetResult();
-                    // GetODURL can return null on a non-OK status, so webUrlResponse.webUrl here
-                    // throws when a retry fails; the loop only tolerates the "{Provision}"
-                    // placeholder, not a failed request.
+                    // GetODURL returns null on a non-OK status; the last answer is then kept, so a
+                    // failed retry counts as one more "{Provision}" (or keeps the URL already had).
+                    webUrlResponse = GetODURL().GetAwaiter().GetResult() ?? webUrlResponse;
                     if (webUrlResponse.webUrl.Equals("{Provision}") && i != loopCount)
                         Thread.Sleep(new TimeSpan(0, 0, 10));
                     i++;
