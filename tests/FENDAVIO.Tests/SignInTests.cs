@@ -178,7 +178,7 @@ namespace FENDAVIO.Tests
                 var results = MsalAuthManager.Authenticate(new List<MappingDataGeneric> { drive }).GetAwaiter().GetResult();
                 Assert.True(results[drive.lanlalorId].IsSuccessful);
                 Assert.Contains("/sites/a", server.Requests);
-                Assert.False(File.Exists(GeneralSettings.WriteLogToFile) && Stages().Any());
+                Assert.Empty(Stages());
             }
         }
 

@@ -84,9 +84,10 @@ namespace FENDAVIO.Helper
             int datasize = 0;
             // The first call passes no buffer so WinINet writes the needed size into datasize; the
             // second call fills a buffer of that size.
-            success = InternetGetCookieEx(urlEscaped, CookieName, null, ref datasize, 0, IntPtr.Zero);
+            success = InternetGetCookieEx(urlEscaped, CookieName, null, ref datasize, INTERNET_COOKIE_HTTPONLY, IntPtr.Zero);
             StringBuilder cookieData = new StringBuilder(datasize);
-            success = InternetGetCookieEx(urlEscaped, CookieName, cookieData, ref datasize, 0, IntPtr.Zero);
+            success = InternetGetCookieEx(urlEscaped, CookieName, cookieData, ref datasize, INTERNET_COOKIE_HTTPONLY, IntPtr.Zero);
+            uint lastError = (uint)Marshal.GetLastWin32Error();
             string FindCookieEquals = CookieName + "=";
             // Splitting on "Name=" leaves the value as the last piece, e.g. "FedAuth=abc" splits
             // into "" and "abc", giving "abc".
@@ -101,7 +102,7 @@ namespace FENDAVIO.Helper
             // includes empty cookie data.
             if (split.Length == 1 && split[0] == cookieData.ToString())
             {
-                uint hr = GetLastError();
+                uint hr = lastError;
                 if (hr != 0)
                     log.Entry(39232, System.Diagnostics.EventLogEntryType.Error, false, String.Format("{0}: {1}", hr, CookieName));
                 return null;
@@ -186,7 +187,10 @@ namespace FENDAVIO.Helper
                     else
                         rk = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
 
-                    var username = (string)rk.OpenSubKey(@"SOFTWARE\Microsoft\IdentityStore\Cache\" + sid + @"\IdentityCache\" + sid)?.GetValue("UserName");
+                    string username;
+                    using (rk)
+                    using (RegistryKey identityKey = rk.OpenSubKey(@"SOFTWARE\Microsoft\IdentityStore\Cache\" + sid + @"\IdentityCache\" + sid))
+                        username = (string)identityKey?.GetValue("UserName");
                     if (string.IsNullOrEmpty(username))
                         log.Entry(39422, System.Diagnostics.EventLogEntryType.Information, true, null);
 

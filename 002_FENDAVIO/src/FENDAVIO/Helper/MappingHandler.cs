@@ -572,9 +572,9 @@ namespace FENDAVIO.Helper
                 // scheme and host of its auth check URL to "BaseHost", so the last such line wins.
                 if (!mdg.driveType.Equals(DriveType.MyOneDrive))
                 {
-                    var MyBase = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Default);
-                    var ExpUserkey = MyBase.CreateSubKey(@"SOFTWARE\IAM Cloud\CloudDriveMapper", true);
-                    ExpUserkey.SetValue("BaseHost", $"{mdg.AuthCheckUrl.Scheme}://{mdg.AuthCheckUrl.Host}");
+                    using (var MyBase = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Default))
+                    using (var ExpUserkey = MyBase.CreateSubKey(@"SOFTWARE\IAM Cloud\CloudDriveMapper", true))
+                        ExpUserkey.SetValue("BaseHost", $"{mdg.AuthCheckUrl.Scheme}://{mdg.AuthCheckUrl.Host}");
                 }
                 // Add to master list
                 var mappedSite = MappingDataList.AllMappings.FirstOrDefault(s => s.lanlalorId.Equals(mdg.lanlalorId));

@@ -79,14 +79,16 @@ namespace FENDAVIO.Helper
                                 if (subKeyname.Contains(@"@SSL#DavWWWRoot"))
                                 {
                                     found = true;
-                                    string label = (string)rkey.OpenSubKey(@"SOFTWARE\WELTERIA Cloud\CloudDriveMapper")?.GetValue("_LabelFromReg");
+                                    RegistryKey mountKey = rkey.OpenSubKey(subKeyname, true);
+                                    string label = (string)mountKey.GetValue("_LabelFromReg");
                                     if (label != driveLabel)
                                     {
                                         // The value is written only when the label differs, so
                                         // "changed" stays false if the label is already set.
-                                        rkey.OpenSubKey(subKeyname, true).SetValue("_LabelFromReg", driveLabel, RegistryValueKind.String);
+                                        mountKey.SetValue("_LabelFromReg", driveLabel, RegistryValueKind.String);
                                         changed = true;
                                     }
+                                    mountKey.Close();
                                 }
                             }
                         }
@@ -104,6 +106,7 @@ namespace FENDAVIO.Helper
             if (!found && !changed)
                 log.Entry((int)LogEvent.ChangeLabelNotFound, EventLogEntryType.Warning, true, " " + driveLetter + " with label " + driveLabel);
 
+            rkey.Close();
             // Returns true only if a value was written; a label that was already set returns
             // false.
             return changed;
@@ -144,11 +147,12 @@ namespace FENDAVIO.Helper
                         {
                                  // Passing false means a key without the label value is skipped
                                  // instead of throwing.
-                                 rkey.OpenSubKey(subKeyname, true).DeleteValue("_LabelFromReg", false);
+                                 using (RegistryKey mountKey = rkey.OpenSubKey(subKeyname, true)) mountKey.DeleteValue("_LabelFromReg", false);
                         }
                     }
                 }
             }
+            rkey.Close();
         }
 
         /// <summary>
@@ -188,6 +192,7 @@ namespace FENDAVIO.Helper
                     }
                 }
             }
+            rkey.Close();
             // True only says the MountPoints2 key could be opened.
             return true;
         }
@@ -227,6 +232,7 @@ namespace FENDAVIO.Helper
                 }
             }
             }
+            rkey.Close();
             // True only says the MountPoints2 key could be opened, not that a key was deleted.
             return true;
         }

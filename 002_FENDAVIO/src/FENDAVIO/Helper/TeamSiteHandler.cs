@@ -357,6 +357,7 @@ namespace FENDAVIO.Helper
                 var allSites = SharePointHandler.GetAllSPSites(authResults.AuthUrl, cacheMode).GetAwaiter().GetResult();
                 if (allSites == null)
                 {
+                    Messages.CurrentMsg = msg;
                     return null;
                 }
 
@@ -398,6 +399,7 @@ namespace FENDAVIO.Helper
                 }
 
                 // exit
+                Messages.CurrentMsg = msg;
                 if (ret == null) return null;
 
                 // save new caches
