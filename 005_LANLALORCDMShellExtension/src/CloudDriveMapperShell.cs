@@ -224,7 +224,7 @@ namespace LANLALOR.CDM.ShellExtension {
                     request.RequestType = RequestType.OpenPreviewFileInSPO;
                     // For a preview, the service is given the mapping id and the drive-relative
                     // path, and it builds the preview URL.
-                    request.RequestBody = JObject.FromObject(new RequestOpenPreveiwInSPO { driveMappingId = GenMapping.lanlalorId, Path = driveRelativeUrlPath });
+                    request.RequestBody = JObject.FromObject(new RequestOpenPreviewInSPO { driveMappingId = GenMapping.lanlalorId, Path = driveRelativeUrlPath });
 
                     var cdmrpc = new CDMRPC.JSONActionTrigger();
                     JSONResponse response = cdmrpc.TriggerRequest(request, 1500);

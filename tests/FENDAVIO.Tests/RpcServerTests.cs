@@ -90,7 +90,7 @@ namespace FENDAVIO.Tests
         [Fact]
         public void PreviewOfAnUnknownMappingFails()
         {
-            var answer = Ask(RequestType.OpenPreviewFileInSPO, new RequestOpenPreveiwInSPO { driveMappingId = Guid.NewGuid(), Path = "a.txt" }).ToObject<ResponseOpenPreviewInSPO>();
+            var answer = Ask(RequestType.OpenPreviewFileInSPO, new RequestOpenPreviewInSPO { driveMappingId = Guid.NewGuid(), Path = "a.txt" }).ToObject<ResponseOpenPreviewInSPO>();
 
             Assert.False(answer.LoadedSuccessfully);
             Assert.Null(answer.PreviewUrl);

@@ -119,7 +119,7 @@ namespace FENDAVIO.Helper.RPC
                     answer = OpenDialog(body.ToObject<RequestOpenDialog>());
                     break;
                 case RequestType.OpenPreviewFileInSPO:
-                    answer = OpenPreview(body.ToObject<RequestOpenPreveiwInSPO>());
+                    answer = OpenPreview(body.ToObject<RequestOpenPreviewInSPO>());
                     break;
                 case RequestType.MoveItem:
                     answer = MoveItem(body.ToObject<RequestMoveItem>());
@@ -246,7 +246,7 @@ namespace FENDAVIO.Helper.RPC
         /// Asks Graph for the item behind the drive's web address and the drive-relative path;
         /// its webUrl opens the file's preview in SharePoint Online.
         /// </summary>
-        private static ResponseOpenPreviewInSPO OpenPreview(RequestOpenPreveiwInSPO req)
+        private static ResponseOpenPreviewInSPO OpenPreview(RequestOpenPreviewInSPO req)
         {
             var m = MappingDataList.AllMappings.FirstOrDefault(x => x.lanlalorId == req.driveMappingId);
             if (m?.primaryWebUrl == null) return new ResponseOpenPreviewInSPO(false, null, "Unknown drive mapping");

@@ -34,11 +34,7 @@ namespace LANLALOR.CDM.Models.RPC
         public string Path { get; set; }
     }
 
-    /// <summary>
-    /// The type name is spelled RequestOpenPreveiwInSPO while the response is
-    /// ResponseOpenPreviewInSPO; any lookup of the name must use the spelling as written.
-    /// </summary>
-    public class RequestOpenPreveiwInSPO
+    public class RequestOpenPreviewInSPO
     {
         public Guid driveMappingId { get; set; }
         public string Path { get; set; }
