@@ -9,7 +9,7 @@ namespace FENDAVIO.Model
     /// </summary>
     public class AzureEndpoints
     {
-        public static AzureEnvironment azureEnvironemnt { get; set; }
+        public static AzureEnvironment azureEnvironment { get; set; }
         public static Uri MsLoginEndpoint { get; set; }
         public static Uri SharePointDefaultEndpoint { get; set; }
         public static Uri SharePointEndpoint { get; set; }

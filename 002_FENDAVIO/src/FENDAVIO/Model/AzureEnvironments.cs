@@ -20,7 +20,7 @@ namespace FENDAVIO.Model
             {
                 case AzureEnvironment.Production:
                     {
-                        AzureEndpoints.azureEnvironemnt = environment;
+                        AzureEndpoints.azureEnvironment = environment;
                         // Each case sets the same fields, so adding a cloud means copying the
                         // whole block and keeping every assignment in it.
                         AzureEndpoints.MsLoginEndpoint = new Uri("https://login.microsoftonline.com");
@@ -39,7 +39,7 @@ namespace FENDAVIO.Model
                     break;
                 case AzureEnvironment.Germany:
                     {
-                        AzureEndpoints.azureEnvironemnt = environment;
+                        AzureEndpoints.azureEnvironment = environment;
                         AzureEndpoints.MsLoginEndpoint = new Uri("https://login.microsoftonline.de");
                         AzureEndpoints.SharePointDefaultEndpoint = new Uri("https://sharepoint.de");
                         AzureEndpoints.SharePointEndpoint = new Uri("https://sharepoint.de");
@@ -51,7 +51,7 @@ namespace FENDAVIO.Model
                     break;
                 case AzureEnvironment.China:
                     {
-                        AzureEndpoints.azureEnvironemnt = environment;
+                        AzureEndpoints.azureEnvironment = environment;
                         AzureEndpoints.MsLoginEndpoint = new Uri("https://login.chinacloudapi.cn");
                         AzureEndpoints.SharePointDefaultEndpoint = new Uri("https://sharepoint.cn");
                         AzureEndpoints.SharePointEndpoint = new Uri("https://sharepoint.cn");
@@ -63,7 +63,7 @@ namespace FENDAVIO.Model
                     break;
                 case AzureEnvironment.USGovernment:
                     {
-                        AzureEndpoints.azureEnvironemnt = environment;
+                        AzureEndpoints.azureEnvironment = environment;
                         AzureEndpoints.MsLoginEndpoint = new Uri("https://login.microsoftonline.us");
                         AzureEndpoints.SharePointDefaultEndpoint = new Uri("https://sharepoint.us");
                         AzureEndpoints.SharePointEndpoint = new Uri("https://sharepoint.us");
@@ -75,7 +75,7 @@ namespace FENDAVIO.Model
                     break;
                 case AzureEnvironment.PPE:
                     {
-                        AzureEndpoints.azureEnvironemnt = environment;
+                        AzureEndpoints.azureEnvironment = environment;
                         AzureEndpoints.MsLoginEndpoint = new Uri("https://login.spoppe.com");
                         AzureEndpoints.SharePointDefaultEndpoint = new Uri("https://spoppe.com");
                         AzureEndpoints.SharePointEndpoint = new Uri("https://spoppe.com");

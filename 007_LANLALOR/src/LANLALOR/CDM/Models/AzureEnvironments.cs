@@ -14,7 +14,7 @@ namespace LANLALOR.CDM.Models
             switch (environment)
             {
                 case AzureEnvironment.Production:
-                    AzureEndpoints.azureEnvironemnt = environment;
+                    AzureEndpoints.azureEnvironment = environment;
                     AzureEndpoints.MsLoginEndpoint = new Uri("https://login.microsoftonline.com");
                     AzureEndpoints.SharePointDefaultEndpoint = new Uri("https://sharepoint.com");
                     AzureEndpoints.SharePointEndpoint = new Uri("https://sharepoint.com");
@@ -25,7 +25,7 @@ namespace LANLALOR.CDM.Models
                     GeneralSettings.AzureApp.AzureCloudInstance = AzureCloudInstance.AzurePublic;
                     break;
                 case AzureEnvironment.Germany:
-                    AzureEndpoints.azureEnvironemnt = environment;
+                    AzureEndpoints.azureEnvironment = environment;
                     AzureEndpoints.MsLoginEndpoint = new Uri("https://login.microsoftonline.de");
                     AzureEndpoints.SharePointDefaultEndpoint = new Uri("https://sharepoint.de");
                     AzureEndpoints.SharePointEndpoint = new Uri("https://sharepoint.de");
@@ -35,7 +35,7 @@ namespace LANLALOR.CDM.Models
                     GeneralSettings.AzureApp.AzureCloudInstance = AzureCloudInstance.AzureGermany;
                     break;
                 case AzureEnvironment.China:
-                    AzureEndpoints.azureEnvironemnt = environment;
+                    AzureEndpoints.azureEnvironment = environment;
                     AzureEndpoints.MsLoginEndpoint = new Uri("https://login.chinacloudapi.cn");
                     AzureEndpoints.SharePointDefaultEndpoint = new Uri("https://sharepoint.cn");
                     AzureEndpoints.SharePointEndpoint = new Uri("https://sharepoint.cn");
@@ -45,7 +45,7 @@ namespace LANLALOR.CDM.Models
                     GeneralSettings.AzureApp.AzureCloudInstance = AzureCloudInstance.AzureChina;
                     break;
                 case AzureEnvironment.USGovernment:
-                    AzureEndpoints.azureEnvironemnt = environment;
+                    AzureEndpoints.azureEnvironment = environment;
                     AzureEndpoints.MsLoginEndpoint = new Uri("https://login.microsoftonline.us");
                     AzureEndpoints.SharePointDefaultEndpoint = new Uri("https://sharepoint.us");
                     AzureEndpoints.SharePointEndpoint = new Uri("https://sharepoint.us");
@@ -56,7 +56,7 @@ namespace LANLALOR.CDM.Models
                     break;
                 // Gives no GraphEndpoint, and uses the public cloud instance for sign-in.
                 case AzureEnvironment.PPE:
-                    AzureEndpoints.azureEnvironemnt = environment;
+                    AzureEndpoints.azureEnvironment = environment;
                     AzureEndpoints.MsLoginEndpoint = new Uri("https://login.spoppe.com");
                     AzureEndpoints.SharePointDefaultEndpoint = new Uri("https://spoppe.com");
                     AzureEndpoints.SharePointEndpoint = new Uri("https://spoppe.com");

@@ -162,7 +162,7 @@ namespace LANLALOR.CDM.Models
     /// </summary>
     public class AzureEndpoints
     {
-        public static AzureEnvironment azureEnvironemnt { get; set; }
+        public static AzureEnvironment azureEnvironment { get; set; }
 
         public static Uri MsLoginEndpoint { get; set; }
 
