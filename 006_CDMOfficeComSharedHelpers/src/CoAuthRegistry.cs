@@ -126,15 +126,15 @@ namespace CDMOfficeComShared.Helpers
 		/// </summary>
 		public LogDetails GetLogDetails()
 		{
-			RegistryKey hklm;
+			RegistryKey hkcu;
 			if (Environment.Is64BitOperatingSystem)
-				hklm = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Default);
+				hkcu = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Default);
 			else
-				hklm = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry32);
+				hkcu = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry32);
 
 			string writeLogToFile, verboseSetting, writetoeventlog;
-			using (hklm)
-			using (RegistryKey settings = hklm.OpenSubKey(@"SOFTWARE\TelmeMex\CloudDriveMapper\CoAuthSettings"))
+			using (hkcu)
+			using (RegistryKey settings = hkcu.OpenSubKey(@"SOFTWARE\TelmeMex\CloudDriveMapper\CoAuthSettings"))
 			{
 				writeLogToFile = (string)settings?.GetValue("WriteLogToFile");
 				verboseSetting = (string)settings?.GetValue("Verbose");
@@ -148,15 +148,15 @@ namespace CDMOfficeComShared.Helpers
 		}
 		public string GetCDMUser()
 		{
-			RegistryKey hklm;
+			RegistryKey hkcu;
 			if (Environment.Is64BitOperatingSystem)
-				hklm = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Default);
+				hkcu = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Default);
 			else
-				hklm = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry32);
+				hkcu = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry32);
 			
 			// Returns null when the CoAuthSettings key or the LoggedInUser value does not exist.
-			using (hklm)
-			using (RegistryKey settings = hklm.OpenSubKey(@"SOFTWARE\TelmeMex\CloudDriveMapper\CoAuthSettings"))
+			using (hkcu)
+			using (RegistryKey settings = hkcu.OpenSubKey(@"SOFTWARE\TelmeMex\CloudDriveMapper\CoAuthSettings"))
 				return (string)settings?.GetValue("LoggedInUser");
 		}
 		private void RegistryMRURemoval(RegistryKey baseKey, OfficeDetails application, string originaldoc)
