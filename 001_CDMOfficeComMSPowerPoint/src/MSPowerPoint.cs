@@ -104,13 +104,13 @@ namespace CDMOfficeComMSPowerPoint
             string localKey = localPath.ToLower();
             // For "Z:\dir\deck.pptx" the root is "Z:\", and its first character is the drive
             // letter looked up in the mappings. An empty root skips the mapping branch.
-            string driveLetter = Path.GetPathRoot(localPath)!;
+            string root = Path.GetPathRoot(localPath)!;
 
-            if (!string.IsNullOrEmpty(driveLetter) && GetMapping(driveLetter[0], out string remoteUrl))
+            if (!string.IsNullOrEmpty(root) && GetMapping(root[0], out string remoteUrl))
             {
                 // The root becomes a slash, so "Z:\dir\sub" and (root "/" under Mono) "/dir/sub" both
                 // give "dir/sub" in the online address.
-                string remotePath = _genericHelper.RemoteUrlGenerator(remoteUrl, doc.Path.Replace(driveLetter, "/"), doc.Name);
+                string remotePath = _genericHelper.RemoteUrlGenerator(remoteUrl, doc.Path.Replace(root, "/"), doc.Name);
                 string remoteKey = remotePath.ToLower();
 
                 OfficeDetails officeInfo = new(Application.Path + "\\POWERPNT.EXE", AppName.PowerPoint);
