@@ -130,11 +130,11 @@ namespace CDMOfficeComMSWord
                 var officeInfo = new OfficeDetails(Application.Path + @"\WINWORD.EXE", AppName.Word);
                 _log.Entry(22222, System.Diagnostics.EventLogEntryType.Information, true, "filePath to load coauth: " + localPath + " with office version: " + officeInfo.Version + " build: " + officeInfo.Build);
 
-                var tryGetValue = docs.TryGetValue(remoteKey, out var cTest);
+                var isPending = docs.TryGetValue(remoteKey, out _);
                 // The cache check runs first, so a second open of the same URL while one is
                 // pending never starts another Word process. A result of 0 from the start attempt
                 // counts as failure.
-                if (!tryGetValue && TryStartInCoAuthMode(new Uri(newUrl), officeInfo.Path) > 0)
+                if (!isPending && TryStartInCoAuthMode(new Uri(newUrl), officeInfo.Path) > 0)
                 {
                     // The entry must exist before the local copy closes and the new instance opens
                     // the URL, because its open event looks for this entry.
@@ -153,12 +153,12 @@ namespace CDMOfficeComMSWord
                                 // RemoteRSID of 0 means no RSID was recorded, so no save is tried.
                                 if (currentCache.RemoteApplication != null && currentCache.RemoteRSID != 0)
                                 {
-                                    var doc2 = currentCache.RemoteApplication.ActiveDocument;
+                                    var remoteDocument = currentCache.RemoteApplication.ActiveDocument;
                                     // Saves only if the active document still has the RSID
                                     // recorded when the cloud copy opened.
-                                    if (doc2.CurrentRsid == currentCache.RemoteRSID)
+                                    if (remoteDocument.CurrentRsid == currentCache.RemoteRSID)
                                     {
-                                        doc2.Save();
+                                        remoteDocument.Save();
                                     }
                                 }
                                 break;
@@ -171,7 +171,7 @@ namespace CDMOfficeComMSWord
                     });
                     t.Start();
                 }
-                else if (tryGetValue)
+                else if (isPending)
                 {
                     _log.Entry(22222, System.Diagnostics.EventLogEntryType.Warning, true, "Unable to load coauth document " + newUrl + " because there is one already loading, existing document stays active");
                 }
