@@ -128,7 +128,7 @@ namespace CDMOfficeComMSExcel
             var localPath = doc.Path.StartsWith("https", StringComparison.InvariantCulture)
                 ? doc.Path + "/" + doc.Name
                 : doc.Path + "\\" + doc.Name;
-            var filepath = localPath.ToLower();
+            var localKey = localPath.ToLower();
 
             var root = Path.GetPathRoot(localPath);
 
@@ -147,11 +147,11 @@ namespace CDMOfficeComMSExcel
 
                 // The key is the lowercased remote address; an entry present means a load of that
                 // address is still pending.
-                var isExist = docs.TryGetValue(remoteKey, out var _);
+                var isPending = docs.TryGetValue(remoteKey, out _);
 
                 // A non-zero process id counts as a successful start; zero means the Office user
                 // name check failed.
-                if (!isExist && TryStartInCoAuthMode(new Uri(remote), officeInfo.Path) > 0)
+                if (!isPending && TryStartInCoAuthMode(new Uri(remote), officeInfo.Path) > 0)
                 {
                     _log.Entry(22222, EventLogEntryType.Information, true, $"adding {remote} to cache");
                     // The local copy is closed only once the online address is launched, so a
@@ -180,7 +180,7 @@ namespace CDMOfficeComMSExcel
 
                     }); thread.Start();
                 }
-                else if (isExist)
+                else if (isPending)
                 {
                     _log.Entry(22222, EventLogEntryType.Warning, true, "Unable to load coauth document " + remote + " because there is one already loading, existing document stays active");
                 }
@@ -194,10 +194,10 @@ namespace CDMOfficeComMSExcel
                 // An opened workbook with an https path is matched against the cache by its
                 // lowercased full address; this is how the reopened online copy marks its pending
                 // entry as loaded.
-                if (!doc.Path.StartsWith("https", StringComparison.OrdinalIgnoreCase) || !docs.TryGetValue(filepath, out var x)) return;
+                if (!doc.Path.StartsWith("https", StringComparison.OrdinalIgnoreCase) || !docs.TryGetValue(localKey, out var cache)) return;
 
                 _log.Entry(22222, EventLogEntryType.Information, true, localPath + " has been pulled from cache, now updating to inform of it being loaded");
-                x.IsLoaded = true;
+                cache.IsLoaded = true;
             }
         }
 
@@ -211,8 +211,8 @@ namespace CDMOfficeComMSExcel
             // match.
             if (!_coAuthRegistry.CompareOfficeUserNameWithCDM(officeInfo)) return 0;
             _log.Entry(22222, EventLogEntryType.Information, true, $"Try to start {appPath} for {uri}");
-            using (var result = Process.Start(appPath, $"\"{uri}\""))
-                return result.Id;
+            using (var process = Process.Start(appPath, $"\"{uri}\""))
+                return process.Id;
         }
 
     }
