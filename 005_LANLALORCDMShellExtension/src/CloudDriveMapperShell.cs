@@ -53,7 +53,7 @@ namespace LANLALOR.CDM.ShellExtension {
             // any failure this comes back with IsAlive false and no mappings. Then IsOwned and
             // IsOneDriveMapped are false, the SharePoint and Cloudify entries stay hidden, and
             // only Tuck Away can appear.
-            ResponseShellDetection isCDMDetected = GetShellDetection();
+            ResponseShellDetection shellDetection = GetShellDetection();
             
             ToolStripMenuItem cloudDriveMapperMenuItem = new ToolStripMenuItem {
                 Text = "Cloud Drive Mapper",
@@ -61,10 +61,10 @@ namespace LANLALOR.CDM.ShellExtension {
             };
 
             //SPO Open
-            if (SelectedItemPaths.Count() == 1 && IsOwned(isCDMDetected)) {
+            if (SelectedItemPaths.Count() == 1 && IsOwned(shellDetection)) {
                 // Unknown means the drive letter matched no mapping, so no SharePoint entry is
                 // added.
-                var itemType = OpenInSPODetection(isCDMDetected);
+                var itemType = OpenInSPODetection(shellDetection);
                 if (itemType != SelectedItemType.Unknown) {
                     // The label follows the detected type. SharePoint drives report Other, which
                     // falls through to the download text even for folders.
@@ -74,7 +74,7 @@ namespace LANLALOR.CDM.ShellExtension {
                     };
                     // Both the detection result and the type are captured here, so the click uses
                     // the state from when the menu was built, not a fresh query.
-                    menuItem.Click += (sender, eventArgs) => OpenInSPO(isCDMDetected, itemType);
+                    menuItem.Click += (sender, eventArgs) => OpenInSPO(shellDetection, itemType);
 
                     cloudDriveMapperMenuItem.DropDownItems.Add(menuItem);
                     hasAnyItems = true;
@@ -94,8 +94,8 @@ namespace LANLALOR.CDM.ShellExtension {
             }//Has no reason to do anything for one item since it would move the item back into its same folder
 
             //Cloudify Option
-            if (isCDMDetected.IsAlive && SelectedItemPaths.Count() == 1 && !IsOwned(isCDMDetected)) {// Single Item and not inside a mapping
-                bool OneDriveMapped = IsOneDriveMapped(isCDMDetected);
+            if (shellDetection.IsAlive && SelectedItemPaths.Count() == 1 && !IsOwned(shellDetection)) {// Single Item and not inside a mapping
+                bool OneDriveMapped = IsOneDriveMapped(shellDetection);
                 string itemText = "Cloudify";
                 // The item is created before its text is known, so the disabled variant can carry
                 // the extra note in its label.
@@ -106,7 +106,7 @@ namespace LANLALOR.CDM.ShellExtension {
                     // OneDrive mapping is what enables it.
                     menuItem.Enabled = false;
                 } else {
-                    menuItem.Click += (sender, eventArgs) => Cloudify(isCDMDetected);
+                    menuItem.Click += (sender, eventArgs) => Cloudify(shellDetection);
                 }
                 menuItem.Text = itemText;
                 cloudDriveMapperMenuItem.DropDownItems.Add(menuItem);
@@ -130,8 +130,8 @@ namespace LANLALOR.CDM.ShellExtension {
             if (SelectedItemPaths.Count() > 1) {
                 return false;
             }
-            FileAttributes path = File.GetAttributes(SelectedItemPaths.First());
-            if (path.HasFlag(FileAttributes.Directory)) {
+            FileAttributes attributes = File.GetAttributes(SelectedItemPaths.First());
+            if (attributes.HasFlag(FileAttributes.Directory)) {
                 return true;
             }
 
@@ -154,9 +154,7 @@ namespace LANLALOR.CDM.ShellExtension {
                 var cdmrpcResponse = response.ResponseBody.ToObject<ResponseShellDetection>();
                 // The response is rebuilt into a new instance, so callers hold only IsAlive,
                 // AllMappings and Message.
-                ResponseShellDetection responseShellDetection = new ResponseShellDetection(cdmrpcResponse.IsAlive, cdmrpcResponse.AllMappings, cdmrpcResponse.Message);
-
-                return responseShellDetection;
+                return new ResponseShellDetection(cdmrpcResponse.IsAlive, cdmrpcResponse.AllMappings, cdmrpcResponse.Message);
             }
             catch (CDMRPC.MismatchedResponseException error) {
                 // A mismatched reply is handled the same way as any other failure: the service
@@ -186,9 +184,7 @@ namespace LANLALOR.CDM.ShellExtension {
                 return false;
             }
 
-            Boolean isOwned = (from d in detection.AllMappings where d.driveLetter.Equals(driveLetter) select d).Any();
-
-            return isOwned;
+            return (from d in detection.AllMappings where d.driveLetter.Equals(driveLetter) select d).Any();
         }
 
         private bool IsOneDriveMapped(ResponseShellDetection detection) {
@@ -199,9 +195,7 @@ namespace LANLALOR.CDM.ShellExtension {
                 return false;
             }
 
-            Boolean isOneDriveMapped = (from d in detection.AllMappings where d.driveType.Equals(DriveType.MyOneDrive) select d).Any();
-
-            return isOneDriveMapped;
+            return (from d in detection.AllMappings where d.driveType.Equals(DriveType.MyOneDrive) select d).Any();
         }
 
         private void OpenInSPO(ResponseShellDetection detection,SelectedItemType selectedItemType) {
@@ -328,11 +322,11 @@ namespace LANLALOR.CDM.ShellExtension {
 
             foreach (string selectedItem in SelectedItemPaths) {
                 try {
-                    FileAttributes i_attrs = File.GetAttributes(selectedItem);
+                    FileAttributes attributes = File.GetAttributes(selectedItem);
                     // NameExtension still holds the suffix of the folder that was just created, so
                     // every item goes into that one folder.
                     string newFolder = Path.Combine(parentFolderPath, "TuckedAway" + NameExtension);
-                    if (i_attrs.HasFlag(FileAttributes.Directory)) {
+                    if (attributes.HasFlag(FileAttributes.Directory)) {
                         // Removing the parent path keeps the leading separator. For example,
                         // parent "C:\p" and item "C:\p\x" give "\x", and the target becomes
                         // "C:\p\TuckedAway\\x".
@@ -350,11 +344,11 @@ namespace LANLALOR.CDM.ShellExtension {
         /// <summary>
         /// The selected item(s) are moved to a location in Drive + a created link with _1 appended if required to the file name is left in its place. This will appear as if it has not really moved the file
         /// </summary>
-        private void Cloudify(ResponseShellDetection cdmdetect) {
+        private void Cloudify(ResponseShellDetection detection) {
             try {
                 // Uses the first OneDrive mapping. If there are several, the others are never
                 // chosen.
-                var GenMapping = cdmdetect.AllMappings?.FirstOrDefault(d => d.driveType.Equals(DriveType.MyOneDrive));
+                var GenMapping = detection.AllMappings?.FirstOrDefault(d => d.driveType.Equals(DriveType.MyOneDrive));
 
                 if (GenMapping == null) {
                     return;
