@@ -82,7 +82,7 @@ namespace GarriNia
                 // An empty or blank field is not flagged, because the check only marks wrong input
                 // and does not mark missing input.
                 if (string.IsNullOrWhiteSpace(value)) { IsPaymentAccountIdentifierInvalid = false; }
-                else { var normalizedIBAN = (value ?? string.Empty).Trim().Replace(" ", "").ToUpper(); IsPaymentAccountIdentifierInvalid = ValidationMethods.isIBANInvalid(normalizedIBAN); }
+                else { var normalizedIBAN = (value ?? string.Empty).Trim().Replace(" ", "").ToUpper(); IsPaymentAccountIdentifierInvalid = ValidationMethods.IsIBANInvalid(normalizedIBAN); }
 
                 OnPropertyChanged(nameof(PaymentAccountIdentifier));
             }
@@ -137,7 +137,7 @@ namespace GarriNia
                 _sellerContactEmailAddress = value ?? string.Empty;
 
                 if (string.IsNullOrWhiteSpace(value)) { IsSellerContactEmailAddressInvalid = false; }
-                else { var normalizedMailAdress = (value ?? string.Empty).Trim().Replace(" ", ""); IsSellerContactEmailAddressInvalid = ValidationMethods.IsMailAdressInvalid(normalizedMailAdress); }
+                else { var normalizedMailAddress = (value ?? string.Empty).Trim().Replace(" ", ""); IsSellerContactEmailAddressInvalid = ValidationMethods.IsMailAddressInvalid(normalizedMailAddress); }
 
                 OnPropertyChanged(nameof(SellerContactEmailAddress));
             }

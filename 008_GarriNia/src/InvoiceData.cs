@@ -89,7 +89,7 @@ namespace GarriNia
                 // The raw text is stored as typed. Only the copy that is checked has its
                 // whitespace and spaces removed and is upper-cased.
                 _paymentAccountIdentifier = value ?? string.Empty;
-                var PIAID = (value ?? string.Empty).Trim().Replace(" ", "").ToUpper();
+                var normalizedIBAN = (value ?? string.Empty).Trim().Replace(" ", "").ToUpper();
 
                 if (string.IsNullOrWhiteSpace(value))
                 {
@@ -97,7 +97,7 @@ namespace GarriNia
                 }
                 else
                 {
-                    IsPaymentAccountIdentifierInvalid = ValidationMethods.isIBANInvalid(PIAID);
+                    IsPaymentAccountIdentifierInvalid = ValidationMethods.IsIBANInvalid(normalizedIBAN);
                 }
 
                 OnPropertyChanged(nameof(PaymentAccountIdentifier));
@@ -145,17 +145,17 @@ namespace GarriNia
                 _leitwegID = value;
                 // Spaces are removed and the text is upper-cased before checking, so grouped or
                 // lower-case input validates the same as its compact form.
-                var LWID = (value ?? string.Empty).Trim().Replace(" ", "").ToUpper();
+                var normalizedLeitwegID = (value ?? string.Empty).Trim().Replace(" ", "").ToUpper();
 
                 // An empty value clears the error flag. Whether the ID is required is tracked
                 // separately, in IsLeitwegIDRequired.
-                if (string.IsNullOrWhiteSpace(LWID))
+                if (string.IsNullOrWhiteSpace(normalizedLeitwegID))
                 {
                     IsLeitwegIDInvalid = false;
                 }
                 else
                 {
-                    IsLeitwegIDInvalid = ValidationMethods.isLeitwegIDInvalid(LWID);
+                    IsLeitwegIDInvalid = ValidationMethods.IsLeitwegIDInvalid(normalizedLeitwegID);
                 }
 
                 OnPropertyChanged(nameof(LeitwegID));
@@ -242,15 +242,15 @@ namespace GarriNia
                 _buyerContactEmailAddress = value;
                 // The address is checked without spaces but keeps its case. Unlike the other
                 // identifiers, it is not upper-cased.
-                string Input = (value ?? string.Empty).Trim().Replace(" ", "");
+                string normalizedMailAddress = (value ?? string.Empty).Trim().Replace(" ", "");
 
-                if (string.IsNullOrWhiteSpace(Input))
+                if (string.IsNullOrWhiteSpace(normalizedMailAddress))
                 {
                     IsBuyerContactEmailAddressInvalid = false;
                 }
                 else
                 {
-                    IsBuyerContactEmailAddressInvalid = ValidationMethods.IsMailAdressInvalid(Input);
+                    IsBuyerContactEmailAddressInvalid = ValidationMethods.IsMailAddressInvalid(normalizedMailAddress);
                 }
 
                 OnPropertyChanged(nameof(BuyerContactEmailAddress));
@@ -281,15 +281,15 @@ namespace GarriNia
                 _BuyerVATIdentifier = value;
                 // Validated in compact upper-case form, so "de 123" and "DE123" get the same
                 // result.
-                var BuyerVATSwiftInput = (value ?? string.Empty).Trim().Replace(" ", "").ToUpper();
+                var normalizedVATIdentifier = (value ?? string.Empty).Trim().Replace(" ", "").ToUpper();
 
-                if (string.IsNullOrWhiteSpace(BuyerVATSwiftInput))
+                if (string.IsNullOrWhiteSpace(normalizedVATIdentifier))
                 {
                     IsBuyerVATIdentifierInvalid = false;
                 }
                 else
                 {
-                    IsBuyerVATIdentifierInvalid = ValidationMethods.IsVATIdentifierInvalid(BuyerVATSwiftInput);
+                    IsBuyerVATIdentifierInvalid = ValidationMethods.IsVATIdentifierInvalid(normalizedVATIdentifier);
                 }
 
                 OnPropertyChanged(nameof(BuyerVATIdentifier));

@@ -14,7 +14,7 @@ public static class ValidationMethods
     /// </summary>
     /// <param name="iBAN">Enthält den zu überprüfenden Inhalt.</param>
     /// <returns>True falls die Eingabe ungültig war und False wenn nicht.</returns>
-    public static bool isIBANInvalid(string iBAN)
+    public static bool IsIBANInvalid(string iBAN)
     {
         if (string.IsNullOrWhiteSpace(iBAN))
         {
@@ -35,11 +35,11 @@ public static class ValidationMethods
         
         // Moves the country code and check digits to the end, e.g. "DE89..." becomes "...DE89",
         // before the mod-97 test.
-        var borrowed = iBAN[4..] + iBAN[..4];
+        var rearranged = iBAN[4..] + iBAN[..4];
 
         var numeric = new StringBuilder();
         
-        foreach (var c in borrowed)
+        foreach (var c in rearranged)
         {
             if (char.IsLetter(c))
             {
@@ -121,7 +121,7 @@ public static class ValidationMethods
     /// </summary>
     /// <param name="email">Enthält den zu überprüfenden Inhalt.</param>
     /// <returns>True falls die Eingabe ungültig war und False wenn nicht.</returns>
-    public static bool IsMailAdressInvalid(string email)
+    public static bool IsMailAddressInvalid(string email)
     {
         if (string.IsNullOrEmpty(email))
         {
@@ -172,7 +172,7 @@ public static class ValidationMethods
     /// </summary>
     /// <param name="leitwegID">Enthält den zu überprüfenden Inhalt.</param>
     /// <returns>True falls die Eingabe ungültig war und False wenn nicht.</returns>
-    public static bool isLeitwegIDInvalid(string leitwegID)
+    public static bool IsLeitwegIDInvalid(string leitwegID)
     {
         if (string.IsNullOrWhiteSpace(leitwegID))
         {
@@ -188,11 +188,11 @@ public static class ValidationMethods
 
         // The hyphens are removed before the check, so the whole ID is tested as one string of
         // digits and letters.
-        var rearranged = leitwegID.Replace("-", "");
+        var withoutHyphens = leitwegID.Replace("-", "");
 
         var numericSb = new StringBuilder();
         
-        foreach (var ch in rearranged)
+        foreach (var ch in withoutHyphens)
         {
             if (char.IsDigit(ch))
             {
@@ -201,7 +201,7 @@ public static class ValidationMethods
             else if (char.IsLetter(ch))
             {
                 // Subtracting 55 maps 'A' (65) to 10, the same letter values as the IBAN check.
-                numericSb.Append(((int)ch - 55).ToString());
+                numericSb.Append((ch - 55).ToString());
             }
             else
             {

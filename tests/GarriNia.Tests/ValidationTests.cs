@@ -12,7 +12,7 @@ namespace GarriNia.Tests
         [InlineData("de89370400440532013000", true)]   // lower case
         [InlineData("DE8937040044", true)]             // too short
         [InlineData("", true)]
-        public void Iban(string value, bool invalid) => Assert.Equal(invalid, ValidationMethods.isIBANInvalid(value));
+        public void Iban(string value, bool invalid) => Assert.Equal(invalid, ValidationMethods.IsIBANInvalid(value));
 
         [Theory]
         [InlineData("DE136469985", false)]
@@ -32,7 +32,7 @@ namespace GarriNia.Tests
         [InlineData("04011000-12345", true)]           // no check part
         [InlineData("04011000-45", false)]             // no fine-addressing part
         [InlineData(null, true)]
-        public void LeitwegId(string value, bool invalid) => Assert.Equal(invalid, ValidationMethods.isLeitwegIDInvalid(value));
+        public void LeitwegId(string value, bool invalid) => Assert.Equal(invalid, ValidationMethods.IsLeitwegIDInvalid(value));
 
         [Theory]
         [InlineData("21/815/08150", false)]           // 10 digits
@@ -47,7 +47,7 @@ namespace GarriNia.Tests
         [InlineData("erika@localhost", true)]         // host without a dot
         [InlineData("Erika <erika@muster-bau.de>", true)]
         [InlineData("erika.muster-bau.de", true)]
-        public void Mail(string value, bool invalid) => Assert.Equal(invalid, ValidationMethods.IsMailAdressInvalid(value));
+        public void Mail(string value, bool invalid) => Assert.Equal(invalid, ValidationMethods.IsMailAddressInvalid(value));
 
         [Theory]
         [InlineData(" m² ", QuantityCodes.SquareMetre)]
