@@ -11,7 +11,7 @@ namespace GarriNia
     /// </summary>
     public class CompanyDataService
     {
-        public CompanyData? _CompanyData { get; private set; }
+        public CompanyData? CompanyData { get; private set; }
         public bool IsLoaded { get; private set; }
 
         // Zielordner für die Speicherdatei bestimmen --> wird aus GarriNiaConnect.InstallFolderName gebildet
@@ -68,12 +68,12 @@ namespace GarriNia
             }
 
             // Saving before any load writes a blank record instead of "null".
-            if (_CompanyData == null)
-                _CompanyData = new CompanyData();
+            if (CompanyData == null)
+                CompanyData = new CompanyData();
 
             // These options differ from the defaults used in LoadCompanyData; renaming a property
             // breaks reading files written before the rename.
-            var json = JsonSerializer.Serialize(_CompanyData, new JsonSerializerOptions { WriteIndented = true });
+            var json = JsonSerializer.Serialize(CompanyData, new JsonSerializerOptions { WriteIndented = true });
             File.WriteAllText(filePath, json);
         }
 
@@ -90,11 +90,11 @@ namespace GarriNia
                 var json = File.ReadAllText(firmendaten);
                 // A file containing the JSON literal "null" gives a blank record; malformed JSON
                 // throws out of here and out of the constructor.
-                _CompanyData = JsonSerializer.Deserialize<CompanyData>(json) ?? new CompanyData();
+                CompanyData = JsonSerializer.Deserialize<CompanyData>(json) ?? new CompanyData();
             }
             else
             {
-                _CompanyData = new CompanyData();
+                CompanyData = new CompanyData();
             }
             IsLoaded = true;
         }

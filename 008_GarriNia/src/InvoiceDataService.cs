@@ -15,7 +15,7 @@ namespace GarriNia
     {
         public bool IsLoaded { get; private set; }
 
-        public InvoiceData _InvoiceData { get; } = new InvoiceData();
+        public InvoiceData InvoiceData { get; } = new InvoiceData();
 
         //----------------------------------------------------------------------------------
         private const string XmlNamespace = "urn:garrinia:invoice-data";
@@ -31,7 +31,7 @@ namespace GarriNia
             ArgumentNullException.ThrowIfNull(doc);
             // Stored as JSON in the document's custom XML under this service's namespace, so the
             // data travels with the document.
-            WordCustomXmlStorage.SaveJson(doc, XmlNamespace, "InvoiceMetaData", _InvoiceData, JsonSerializationTools.GetJsonOptions());
+            WordCustomXmlStorage.SaveJson(doc, XmlNamespace, "InvoiceMetaData", InvoiceData, JsonSerializationTools.GetJsonOptions());
         }
 
         public void LoadInvoiceData(Document doc)
@@ -49,7 +49,7 @@ namespace GarriNia
                     if (pi.CanRead && pi.CanWrite)
                     {
                         object? value = pi.GetValue(loaded);
-                        pi.SetValue(_InvoiceData, value);
+                        pi.SetValue(InvoiceData, value);
                     }
                 }
             }

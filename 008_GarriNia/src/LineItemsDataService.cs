@@ -9,13 +9,13 @@ namespace GarriNia
     /// </summary>
     public class LineItemsDataService
     {
-        public InvoiceLineItems _LineItems { get; private set; }
+        public InvoiceLineItems LineItems { get; private set; }
         public bool IsLoaded { get; private set; }
 
         public void SaveLineItemsData(Document doc)
         {
             ArgumentNullException.ThrowIfNull(doc, nameof(doc));
-            WordCustomXmlStorage.SaveJson(doc, GarriNiaXmlNamespaces.LineItems, "LineItemsMetaData", _LineItems ?? new InvoiceLineItems(), JsonSerializationTools.GetJsonOptions());
+            WordCustomXmlStorage.SaveJson(doc, GarriNiaXmlNamespaces.LineItems, "LineItemsMetaData", LineItems ?? new InvoiceLineItems(), JsonSerializationTools.GetJsonOptions());
         }
 
         public void LoadLineItemsData(Document doc)
@@ -23,10 +23,10 @@ namespace GarriNia
             ArgumentNullException.ThrowIfNull(doc, nameof(doc));
 
             var loaded = WordCustomXmlStorage.LoadJson<InvoiceLineItems>(doc, GarriNiaXmlNamespaces.LineItems, JsonSerializationTools.GetJsonOptions());
-            _LineItems ??= new InvoiceLineItems();
+            LineItems ??= new InvoiceLineItems();
             if (loaded != null)
             {
-                _LineItems.LineItems = loaded.LineItems;
+                LineItems.LineItems = loaded.LineItems;
             }
 
             IsLoaded = true;

@@ -389,10 +389,10 @@ namespace GarriNia
             // unchanged.
             if (companyDataWindow.ShowDialog() == true)
             {
-                WordContentControlHelper.FillContentControls(doc, companyDataSvc._CompanyData);
-                WordContentControlHelper.FillFooterControls(doc, companyDataSvc._CompanyData, "FooterTax", "FooterReg", "FooterPaymentdetails");
-                WordContentControlHelper.FillDetails(doc, companyDataSvc._CompanyData, invoiceSvc._InvoiceData, "detailsBlock");
-                WordContentControlHelper.FillPaymentDetails(doc, companyDataSvc._CompanyData, invoiceSvc._InvoiceData, "PaymentDetails");
+                WordContentControlHelper.FillContentControls(doc, companyDataSvc.CompanyData);
+                WordContentControlHelper.FillFooterControls(doc, companyDataSvc.CompanyData, "FooterTax", "FooterReg", "FooterPaymentdetails");
+                WordContentControlHelper.FillDetails(doc, companyDataSvc.CompanyData, invoiceSvc.InvoiceData, "detailsBlock");
+                WordContentControlHelper.FillPaymentDetails(doc, companyDataSvc.CompanyData, invoiceSvc.InvoiceData, "PaymentDetails");
             }
         }
 
@@ -458,15 +458,15 @@ namespace GarriNia
 
             // Invoice fields are filled before company fields, so where both fill the same
             // control, the company data is written last.
-            WordContentControlHelper.FillContentControls(doc, invoiceSvc._InvoiceData);
-            WordContentControlHelper.FillDetails(doc, companyDataSvc._CompanyData, invoiceSvc._InvoiceData, "detailsBlock");
-            WordContentControlHelper.FillReferenceBlock(doc, invoiceSvc._InvoiceData, "ReferenceBlock");
-            WordContentControlHelper.FillDeliveryDetails(doc, invoiceSvc._InvoiceData, "deliveryBlock");
-            WordContentControlHelper.FillPaymentDetails(doc, companyDataSvc._CompanyData, invoiceSvc._InvoiceData, "PaymentDetails");
+            WordContentControlHelper.FillContentControls(doc, invoiceSvc.InvoiceData);
+            WordContentControlHelper.FillDetails(doc, companyDataSvc.CompanyData, invoiceSvc.InvoiceData, "detailsBlock");
+            WordContentControlHelper.FillReferenceBlock(doc, invoiceSvc.InvoiceData, "ReferenceBlock");
+            WordContentControlHelper.FillDeliveryDetails(doc, invoiceSvc.InvoiceData, "deliveryBlock");
+            WordContentControlHelper.FillPaymentDetails(doc, companyDataSvc.CompanyData, invoiceSvc.InvoiceData, "PaymentDetails");
             WordContentControlHelper.FillTextTemplates(doc, miscDataSvc.MiscData,
                 "SalutationText", "IntroText", "EndingText");
-            WordContentControlHelper.FillContentControls(doc, companyDataSvc._CompanyData);
-            WordContentControlHelper.FillFooterControls(doc, companyDataSvc._CompanyData, "FooterTax", "FooterReg", "FooterPaymentdetails");
+            WordContentControlHelper.FillContentControls(doc, companyDataSvc.CompanyData);
+            WordContentControlHelper.FillFooterControls(doc, companyDataSvc.CompanyData, "FooterTax", "FooterReg", "FooterPaymentdetails");
             UpdateSummaryTable(doc);
         }
 
@@ -512,13 +512,13 @@ namespace GarriNia
 
                 // Export only goes ahead when every data part is present. Otherwise the method
                 // returns silently, with no message.
-                if (lineitemsDataSvc._LineItems != null && additionalChargesSvc.AdditionalChargesData != null &&
-                    advancedPaymentDataSvc.AdvancedPaymentData != null && invoiceSvc._InvoiceData != null &&
-                    companyDataSvc._CompanyData != null && miscDataSvc.MiscData != null)
+                if (lineitemsDataSvc.LineItems != null && additionalChargesSvc.AdditionalChargesData != null &&
+                    advancedPaymentDataSvc.AdvancedPaymentData != null && invoiceSvc.InvoiceData != null &&
+                    companyDataSvc.CompanyData != null && miscDataSvc.MiscData != null)
                 {
                     exportData = new ExportData(
-                        companyDataSvc._CompanyData, invoiceSvc._InvoiceData, additionalChargesSvc.AdditionalChargesData,
-                        advancedPaymentDataSvc.AdvancedPaymentData, miscDataSvc.MiscData, lineitemsDataSvc._LineItems);
+                        companyDataSvc.CompanyData, invoiceSvc.InvoiceData, additionalChargesSvc.AdditionalChargesData,
+                        advancedPaymentDataSvc.AdvancedPaymentData, miscDataSvc.MiscData, lineitemsDataSvc.LineItems);
                 }
                 else
                 {
@@ -528,8 +528,8 @@ namespace GarriNia
                 // The invoice number becomes the suggested file name, or "Rechnung" when it is
                 // blank. Characters that are invalid in file names become '_', so "RE/2024" turns
                 // into "RE_2024".
-                string initialFilename = string.IsNullOrWhiteSpace(invoiceSvc._InvoiceData.InvoiceNumber)
-                    ? "Rechnung" : invoiceSvc._InvoiceData.InvoiceNumber;
+                string initialFilename = string.IsNullOrWhiteSpace(invoiceSvc.InvoiceData.InvoiceNumber)
+                    ? "Rechnung" : invoiceSvc.InvoiceData.InvoiceNumber;
                 foreach (char c in System.IO.Path.GetInvalidFileNameChars())
                 {
                     initialFilename = initialFilename.Replace(c, '_');
@@ -1427,12 +1427,12 @@ namespace GarriNia
                             var lineItemsSvc = DocumentScopeManager.GetProvider(currentDocument)
                                 .GetRequiredService<LineItemsDataService>();
 
-                            var toRemove = lineItemsSvc._LineItems?.LineItems
+                            var toRemove = lineItemsSvc.LineItems?.LineItems
                                 .FirstOrDefault(x => x.Id == positionId);
 
                             if (toRemove != null)
                             {
-                                lineItemsSvc._LineItems?.LineItems.Remove(toRemove);
+                                lineItemsSvc.LineItems?.LineItems.Remove(toRemove);
                             }
                         }
 
@@ -1653,7 +1653,7 @@ namespace GarriNia
             var miscDataSvc = provider.GetRequiredService<MiscDataService>();
             try
             {
-                if (lineItemsSvc._LineItems == null)
+                if (lineItemsSvc.LineItems == null)
                     lineItemsSvc.LoadLineItemsData(doc);
 
                 if (advancedPaymentSvc.AdvancedPaymentData == null)
@@ -1665,7 +1665,7 @@ namespace GarriNia
                 if (miscDataSvc.MiscData == null)
                     miscDataSvc.LoadMiscData(doc);
 
-                InvoiceLineItems lineItems = lineItemsSvc._LineItems;
+                InvoiceLineItems lineItems = lineItemsSvc.LineItems;
                 AdvancedPaymentData advancedPaymentData = advancedPaymentSvc.AdvancedPaymentData;
                 AdditionalChargesData additionalChargesData = additionalChargesSvc.AdditionalChargesData;
                 MiscData miscData = miscDataSvc.MiscData;
@@ -1691,11 +1691,11 @@ namespace GarriNia
 
             invoiceDataSvc.SaveInvoiceData(doc);
 
-            WordContentControlHelper.FillContentControls(doc, invoiceDataSvc._InvoiceData);
-            WordContentControlHelper.FillDetails(doc, companyDataSvc._CompanyData, invoiceDataSvc._InvoiceData, "detailsBlock");
-            WordContentControlHelper.FillReferenceBlock(doc, invoiceDataSvc._InvoiceData, "ReferenceBlock");
-            WordContentControlHelper.FillDeliveryDetails(doc, invoiceDataSvc._InvoiceData, "deliveryBlock");
-            WordContentControlHelper.FillPaymentDetails(doc, companyDataSvc._CompanyData, invoiceDataSvc._InvoiceData, "PaymentDetails");
+            WordContentControlHelper.FillContentControls(doc, invoiceDataSvc.InvoiceData);
+            WordContentControlHelper.FillDetails(doc, companyDataSvc.CompanyData, invoiceDataSvc.InvoiceData, "detailsBlock");
+            WordContentControlHelper.FillReferenceBlock(doc, invoiceDataSvc.InvoiceData, "ReferenceBlock");
+            WordContentControlHelper.FillDeliveryDetails(doc, invoiceDataSvc.InvoiceData, "deliveryBlock");
+            WordContentControlHelper.FillPaymentDetails(doc, companyDataSvc.CompanyData, invoiceDataSvc.InvoiceData, "PaymentDetails");
         }
 
         /// <summary>

@@ -25,12 +25,12 @@ namespace GarriNia.Tests
 
             var lines = new LineItemsDataService();
             lines.LoadLineItemsData(doc);
-            lines._LineItems.LineItems.Add(Sample.Item("1", "Beratung", 2m, 80m, 19m));
+            lines.LineItems.LineItems.Add(Sample.Item("1", "Beratung", 2m, 80m, 19m));
             lines.SaveLineItemsData(doc);
 
             var invoice = new InvoiceDataService();
-            invoice._InvoiceData.InvoiceNumber = "RE-7";
-            invoice._InvoiceData.LeitwegID = "04011000-1234512345-07";
+            invoice.InvoiceData.InvoiceNumber = "RE-7";
+            invoice.InvoiceData.LeitwegID = "04011000-1234512345-07";
             invoice.SaveInvoiceData(doc);
 
             var advances = new AdvancedPaymentDataService();
@@ -44,14 +44,14 @@ namespace GarriNia.Tests
 
             var lines2 = new LineItemsDataService();
             lines2.LoadLineItemsData(doc);
-            var item = Assert.Single(lines2._LineItems.LineItems);
+            var item = Assert.Single(lines2.LineItems.LineItems);
             Assert.Equal(160m, item.LineTotal);
 
             var invoice2 = new InvoiceDataService();
             invoice2.LoadInvoiceData(doc);
-            Assert.Equal("RE-7", invoice2._InvoiceData.InvoiceNumber);
+            Assert.Equal("RE-7", invoice2.InvoiceData.InvoiceNumber);
             // Loading goes through the setters, so the stored Leitweg-ID is checked again.
-            Assert.True(invoice2._InvoiceData.IsLeitwegIDInvalid);
+            Assert.True(invoice2.InvoiceData.IsLeitwegIDInvalid);
 
             var advances2 = new AdvancedPaymentDataService();
             advances2.LoadAdvancedPaymentData(doc);
@@ -120,10 +120,10 @@ namespace GarriNia.Tests
         {
             var doc = Sample.NewDocument();
             var lines = new LineItemsDataService();
-            Assert.Null(lines._LineItems);
+            Assert.Null(lines.LineItems);
             lines.LoadLineItemsData(doc);
             Assert.True(lines.IsLoaded);
-            Assert.Empty(lines._LineItems.LineItems);
+            Assert.Empty(lines.LineItems.LineItems);
 
             var misc = new MiscDataService();
             misc.MiscData.EndingText = "Bleibt";

@@ -28,7 +28,7 @@ namespace GarriNia.UI.ViewModel
         {
             // Always reads through the service, so replacing its InvoiceData object is seen here
             // without reassigning.
-            get { return _InvoiceDataService._InvoiceData; }
+            get { return _InvoiceDataService.InvoiceData; }
         }
 
         public event Action RequestSave;

@@ -36,7 +36,7 @@ public class InvoiceDataInputViewModel : ObservableObject, IDisposable
         _lineItemsDataService = lineItemsDataService;
         // A missing saved list yields an empty collection, so the dialog still opens with a blank
         // item.
-        var savedItems = _lineItemsDataService._LineItems?.LineItems ?? [];
+        var savedItems = _lineItemsDataService.LineItems?.LineItems ?? [];
         _InvoiceLineItem = new ObservableCollection<InvoiceLineItem>(savedItems);
         CurrentEditItem = _InvoiceLineItem.FirstOrDefault() ?? new InvoiceLineItem();
         // Falls back to the current thread's dispatcher when no WPF application object exists, as
@@ -50,7 +50,7 @@ public class InvoiceDataInputViewModel : ObservableObject, IDisposable
 
     }
 
-    public InvoiceLineItems LineItem => _lineItemsDataService._LineItems;
+    public InvoiceLineItems LineItem => _lineItemsDataService.LineItems;
 
     public InvoiceLineItem CurrentEditItem
     {
@@ -107,7 +107,7 @@ public class InvoiceDataInputViewModel : ObservableObject, IDisposable
     /// </summary>
     public void LoadItemForEdit(string id)
     {
-        var itemToEdit = _lineItemsDataService._LineItems?.LineItems
+        var itemToEdit = _lineItemsDataService.LineItems?.LineItems
                         .FirstOrDefault(i => i.Id == id);
         if (itemToEdit != null)
         {
@@ -327,7 +327,7 @@ public class InvoiceDataInputViewModel : ObservableObject, IDisposable
         if (!_isEditMode)
         {
             _InvoiceLineItem.Add(CurrentEditItem);
-            _lineItemsDataService._LineItems.LineItems.Add(CurrentEditItem);
+            _lineItemsDataService.LineItems.LineItems.Add(CurrentEditItem);
         }
 
         // Word Update triggern

@@ -22,7 +22,7 @@ namespace GarriNia.UI.ViewModel
         private bool _showValidationErrors;
 
         // The data object that this ViewModel manages. It's read-only to the view.
-        public CompanyData CompanyData => _companyDataService._CompanyData;
+        public CompanyData CompanyData => _companyDataService.CompanyData;
         public Dictionary<string, bool> RequiredFields { get; private set; }
 
         // View-specific data
