@@ -101,7 +101,7 @@ public record GeneralData
     /// Electronic Currency on https://www.vic.eu/unece_docs/rec/rec09/add1/Rec9_add1_Annex_II_v2_8.pdf
     /// Used with: ISO 4217 Code list (<a href="https://www.six-group.com/en/products-services/financial-information/market-reference-data/data-standards.html#scrollTo=currency-codes">maintenance agency SIX Financial Information</a>).
     /// </summary>
-    public static readonly List<string> currency = new List<string>
+    public static readonly List<string> Currencies = new List<string>
     {
         "UAE Dirham (AED)",
         "Afghani (AFN)",
@@ -286,7 +286,7 @@ public record GeneralData
     /// Electronic Countries on https://www.vic.eu/unece_docs/rec/rec09/add1/Rec9_add1_Annex_II_v2_8.pdf
     /// Used with: ISO 3166-1 (maintenance agency: International Organization for Standardization (ISO)).
     /// </summary>
-    public static readonly List<string> countries = new List<string>
+    public static readonly List<string> Countries = new List<string>
     {
         "Andorra (AD)",  
         "United Arab Emirates (the) (AE)",  
@@ -544,7 +544,7 @@ public record GeneralData
     /// <summary>
     /// The 16 states of Germany.
     /// </summary>
-    public static readonly List<string> states = new List<string>
+    public static readonly List<string> States = new List<string>
     {
         "Baden-Württemberg",
         "Bayern",

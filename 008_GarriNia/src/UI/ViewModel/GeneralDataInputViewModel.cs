@@ -56,9 +56,9 @@ namespace GarriNia.UI.ViewModel
 
         #region Datenbindung via-Properties
 
-        public List<string> States { get; } = GeneralData.states;
-        public List<string> Countries { get; } = GeneralData.countries;
-        public List<string> Currencies { get; } = GeneralData.currency;
+        public List<string> States { get; } = GeneralData.States;
+        public List<string> Countries { get; } = GeneralData.Countries;
+        public List<string> Currencies { get; } = GeneralData.Currencies;
 
         /// <summary>
         /// Enum.GetValues orders by numeric value; the index lists below and this array share that

@@ -26,8 +26,8 @@ namespace GarriNia.UI.ViewModel
         public Dictionary<string, bool> RequiredFields { get; private set; }
 
         // View-specific data
-        public List<string> States { get; } = GeneralData.states;
-        public List<string> Countries { get; } = GeneralData.countries;
+        public List<string> States { get; } = GeneralData.States;
+        public List<string> Countries { get; } = GeneralData.Countries;
 
         public WindowCompanyDataViewModel(CompanyDataService data, InvoiceDataService invoiceDataService)
         {
