@@ -97,8 +97,7 @@ namespace GarriNia
         public void ExportXInvoice(string exportPath)
         {
             // 1. Descriptor ES-Rechnung erstellen
-            var descriptor = new s2industries.ZUGFeRD.InvoiceDescriptor();
-            descriptor = ExportDataDescriptor();
+            var descriptor = ExportDataDescriptor();
 
             // 2. UBL XML physisch generieren
             using var stream = new MemoryStream();
@@ -211,9 +210,8 @@ namespace GarriNia
             }
 
             // Rechnungserstellung
-            string invoiceNumber = _invoiceData.InvoiceNumber;
             // Without an invoice date the current time is used, and a blank purpose becomes null.
-            var exportData = s2industries.ZUGFeRD.InvoiceDescriptor.CreateInvoice(invoiceNumber, (DateTime)(_invoiceData.InvoiceDate ?? DateTime.Now), currencyCode, string.IsNullOrWhiteSpace(_invoiceData.PurposeOfUse) ? null : _invoiceData.PurposeOfUse);
+            var exportData = s2industries.ZUGFeRD.InvoiceDescriptor.CreateInvoice(_invoiceData.InvoiceNumber, _invoiceData.InvoiceDate ?? DateTime.Now, currencyCode, string.IsNullOrWhiteSpace(_invoiceData.PurposeOfUse) ? null : _invoiceData.PurposeOfUse);
 
             exportData.Type = (s2industries.ZUGFeRD.InvoiceType)_invoiceData.InvoiceTypeCode;                                                         // Rechnungsart (Invoice type code) BT-3
             // The name is the enum member name of the type code. For a value that has no member

@@ -243,12 +243,12 @@ namespace GarriNia
             }
 
 
-            string temp2Folder = Path.Combine(
+            string tempFolder = Path.Combine(
                 Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
                 InstallFolderName, "temp");
-            if (!Directory.Exists(temp2Folder))
+            if (!Directory.Exists(tempFolder))
             {
-                Directory.CreateDirectory(temp2Folder);
+                Directory.CreateDirectory(tempFolder);
             }
         }
 
@@ -561,10 +561,10 @@ namespace GarriNia
         /// </summary>
         private string GetResourceText(string controlId, string suffix)
         {
-            string resType = controlId + '_' + suffix;
+            string resourceKey = controlId + '_' + suffix;
             // A missing key shows as "[Id_Suffix]" instead of an empty label, so gaps in the
             // resources stand out.
-            return RibbonTexts.ResourceManager.GetString(resType) ?? $"[{resType}]";
+            return RibbonTexts.ResourceManager.GetString(resourceKey) ?? $"[{resourceKey}]";
         }
 
         public string GetLabel(IRibbonControl control)

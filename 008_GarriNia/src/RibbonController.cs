@@ -542,7 +542,7 @@ namespace GarriNia
                 string? savePath;
                 if (isXRechnung)
                 {
-                    savePath = ShowSafeDialog("xml", initialFilename);
+                    savePath = ShowSaveDialog("xml", initialFilename);
                     if (savePath == null)
                         return;
 
@@ -563,7 +563,7 @@ namespace GarriNia
                 }
                 else
                 {
-                    savePath = ShowSafeDialog("pdf", initialFilename);
+                    savePath = ShowSaveDialog("pdf", initialFilename);
                     if (savePath == null)
                         return;
 
@@ -596,7 +596,7 @@ namespace GarriNia
             }
         }
 
-        private static string? ShowSafeDialog(string exportOption, string initialFilename)
+        private static string? ShowSaveDialog(string exportOption, string initialFilename)
         {
             string filter;
             string defaultExt;
@@ -1028,20 +1028,20 @@ namespace GarriNia
                         if (edits.Count > 0)
                         {
                             var cc = edits[1];
-                            var lastRow = cc.Range.Rows[1];
+                            var targetRow = cc.Range.Rows[1];
 
                             // The edit and delete controls in the target row are unlocked before
                             // the row is selected and a row is inserted below it. They are
                             // relocked afterwards in the same loop order.
                             var controlsInRow = new System.Collections.Generic.List<ContentControl?>();
-                            foreach (ContentControl? ctrl in lastRow.Range.ContentControls)
+                            foreach (ContentControl? ctrl in targetRow.Range.ContentControls)
                             {
                                 ctrl.LockContentControl = false;
                                 ctrl.LockContents = false;
                                 controlsInRow.Add(ctrl);
                             }
 
-                            lastRow.Select();
+                            targetRow.Select();
                             _wordApp.Selection.InsertRowsBelow(1);
                             insertedRow = _wordApp.Selection.Rows[1];
 
@@ -1365,7 +1365,7 @@ namespace GarriNia
                     Range? deleteRange = null;
                     Rows? rows = null;
                     Row? rowToDelete = null;
-                    ContentControls? inlineControls = null;
+                    ContentControls? anchors = null;
                     ContentControl? anchor = null;
                     Range? rowRange = null;
                     ContentControls? rowControls = null;
@@ -1389,10 +1389,10 @@ namespace GarriNia
 
                         rowToDelete = rows[1];
 
-                        inlineControls = currentDocument.SelectContentControlsByTitle("InvoiceTableAnchor");
-                        if (inlineControls.Count > 0)
+                        anchors = currentDocument.SelectContentControlsByTitle("InvoiceTableAnchor");
+                        if (anchors.Count > 0)
                         {
-                            anchor = inlineControls[1];
+                            anchor = anchors[1];
                             anchor.LockContents = false;
                             anchor.LockContentControl = false;
                         }
@@ -1468,7 +1468,7 @@ namespace GarriNia
                         deleteControl?.Dispose();
                         deleteControls?.Dispose();
                         anchor?.Dispose();
-                        inlineControls?.Dispose();
+                        anchors?.Dispose();
                     }
                 });
             }), System.Windows.Threading.DispatcherPriority.Background);
@@ -1608,7 +1608,7 @@ namespace GarriNia
         /// The line item and invoice data are written into the document just before Word saves it.
         /// Errors are swallowed, so the save itself is never cancelled.
         /// </summary>
-        private void OnDocumentBeforeSave(Document doc, ref bool savAsUI, ref bool cancel)
+        private void OnDocumentBeforeSave(Document doc, ref bool saveAsUI, ref bool cancel)
         {
             try
             {
@@ -1665,12 +1665,8 @@ namespace GarriNia
                 if (miscDataSvc.MiscData == null)
                     miscDataSvc.LoadMiscData(doc);
 
-                InvoiceLineItems lineItems = lineItemsSvc.LineItems;
-                AdvancedPaymentData advancedPaymentData = advancedPaymentSvc.AdvancedPaymentData;
-                AdditionalChargesData additionalChargesData = additionalChargesSvc.AdditionalChargesData;
-                MiscData miscData = miscDataSvc.MiscData;
-                WordContentControlHelper.FillSummaryBlock(doc, lineItems, additionalChargesData,
-                    advancedPaymentData, miscData, "SummaryAnchor");
+                WordContentControlHelper.FillSummaryBlock(doc, lineItemsSvc.LineItems, additionalChargesSvc.AdditionalChargesData,
+                    advancedPaymentSvc.AdvancedPaymentData, miscDataSvc.MiscData, "SummaryAnchor");
             }
             catch (Exception) { }
         }
