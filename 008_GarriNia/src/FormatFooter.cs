@@ -49,7 +49,7 @@ namespace GarriNia
                     return;
                 }
 
-                table = (NetOffice.WordApi.Table)tables[1];
+                table = tables[1];
 
                 // Usable width is the page width minus both margins. For example, 595 pt minus 70
                 // pt on each side gives 455 pt.
@@ -59,7 +59,7 @@ namespace GarriNia
                 // document's setup when no section is returned.
                 using (var tableRange = table.Range)
                 using (var sections = tableRange.Sections)
-                using (var section = sections.Count > 0 ? (NetOffice.WordApi.Section)sections[1] : null)
+                using (var section = sections.Count > 0 ? sections[1] : null)
                 using (var pageSetup = section?.PageSetup ?? document.PageSetup)
                 {
                     pageTextAreaWidth =
@@ -93,9 +93,9 @@ namespace GarriNia
                     // 141.05 and 163.8 pt. Tables with fewer than three columns keep their widths.
                     if (columns.Count >= 3)
                     {
-                        using var leftColumn = (NetOffice.WordApi.Column)columns[1];
-                        using var middleColumn = (NetOffice.WordApi.Column)columns[2];
-                        using var rightColumn = (NetOffice.WordApi.Column)columns[3];
+                        using var leftColumn = columns[1];
+                        using var middleColumn = columns[2];
+                        using var rightColumn = columns[3];
 
                         leftColumn.Width = pageTextAreaWidth * 0.33f;
                         middleColumn.Width = pageTextAreaWidth * 0.31f;
@@ -117,7 +117,7 @@ namespace GarriNia
                 {
                     for (int cellIndex = 1; cellIndex <= cells.Count; cellIndex++)
                     {
-                        using var cell = (NetOffice.WordApi.Cell)cells[cellIndex];
+                        using var cell = cells[cellIndex];
                         cell.VerticalAlignment = WdCellVerticalAlignment.wdCellAlignVerticalTop;
                     }
                 }
@@ -170,12 +170,12 @@ namespace GarriNia
                 return;
             }
 
-            using var column = (NetOffice.WordApi.Column)columns[columnIndex];
+            using var column = columns[columnIndex];
             using var cells = column.Cells;
 
             for (int cellIndex = 1; cellIndex <= cells.Count; cellIndex++)
             {
-                using var cell = (NetOffice.WordApi.Cell)cells[cellIndex];
+                using var cell = cells[cellIndex];
                 using var range = cell.Range;
 
                 range.ParagraphFormat.Alignment = alignment;

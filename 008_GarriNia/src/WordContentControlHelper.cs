@@ -339,7 +339,7 @@ public static class WordContentControlHelper
             }
             else
             {
-                deliveryText = "\u200B";
+                deliveryText = InvisibleContent;
             }
 
             using var deliveryControls = document.SelectContentControlsByTag(deliveryBlockTag);
@@ -481,7 +481,7 @@ public static class WordContentControlHelper
             }
             else
             {
-                paymentText = "\u200B";
+                paymentText = InvisibleContent;
             }
 
             using var paymentControls = document.SelectContentControlsByTag(paymentBlockTag);
@@ -527,7 +527,7 @@ public static class WordContentControlHelper
         List<ReferenceRow> rows)
     {
         Tables? tables = null;
-        Table? summaryTable = null;
+        Table? referenceTable = null;
         Range? anchorRange = null;
 
         try
@@ -552,8 +552,8 @@ public static class WordContentControlHelper
                     // nearest table after the anchor.
                     if (tableRange.Start >= anchorStart)
                     {
-                        summaryTable = table;
-                        // Clearing the loop variable hands ownership to summaryTable. This stops
+                        referenceTable = table;
+                        // Clearing the loop variable hands ownership to referenceTable. This stops
                         // the inner finally from disposing the table that is still in use.
                         table = null;
                         break;
@@ -566,26 +566,26 @@ public static class WordContentControlHelper
                 }
             }
 
-            if (summaryTable is null)
+            if (referenceTable is null)
             {
                 return;
             }
 
             // This reuses the summary table resizer. It also clears the borders and bold
             // formatting left over from the template. With zero rows, one empty row remains.
-            ResizeSummaryTable(summaryTable, rows.Count);
+            ResizeSummaryTable(referenceTable, rows.Count);
 
             for (var rowIndex = 0; rowIndex < rows.Count; rowIndex++)
             {
                 var row = rows[rowIndex];
                 var tableRowIndex = rowIndex + 1;
-                SetTableCellText(summaryTable, tableRowIndex, 1, row.Label);
-                SetTableCellText(summaryTable, tableRowIndex, 2, row.Value);
+                SetTableCellText(referenceTable, tableRowIndex, 1, row.Label);
+                SetTableCellText(referenceTable, tableRowIndex, 2, row.Value);
             }
         }
         finally
         {
-            summaryTable?.Dispose();
+            referenceTable?.Dispose();
             tables?.Dispose();
             anchorRange?.Dispose();
         }
@@ -866,21 +866,21 @@ public static class WordContentControlHelper
     {
         var hasPercentage = charge.ChargePercentage != 0;
         var hasReason = !string.IsNullOrWhiteSpace(charge.ChargeReason);
-        var chargeType = charge.ChargeType;
+        var label = charge.ChargeType;
         var vatRate = charge.ChargeVAT;
 
         if (hasPercentage)
         {
-            chargeType += $" {charge.ChargePercentage:0.##} %";
+            label += $" {charge.ChargePercentage:0.##} %";
         }
 
         if (hasReason)
         {
-            chargeType += " (" + charge.ChargeReason + ")";
+            label += " (" + charge.ChargeReason + ")";
         }
-        chargeType += $", USt.- Satz:{vatRate:0.#} %";
+        label += $", USt.- Satz:{vatRate:0.#} %";
 
-        return chargeType + ":";
+        return label + ":";
     }
 
     /// <summary>
