@@ -45,36 +45,36 @@ namespace GarriNia
         /// </summary>
         private static ServiceProvider CreateContainer()
         {
-            var Collection = new ServiceCollection();
+            var services = new ServiceCollection();
 
             // -> Datenklassen
-            Collection.AddScoped<CompanyDataService>();
-            Collection.AddScoped<InvoiceDataService>();
-            Collection.AddScoped<LineItemsDataService>();
-            Collection.AddScoped<AdvancedPaymentDataService>();
-            Collection.AddScoped<AdditionalChargesDataService>();
-            Collection.AddScoped<DocumentSessionState>();
-            Collection.AddScoped<MiscDataService>();
+            services.AddScoped<CompanyDataService>();
+            services.AddScoped<InvoiceDataService>();
+            services.AddScoped<LineItemsDataService>();
+            services.AddScoped<AdvancedPaymentDataService>();
+            services.AddScoped<AdditionalChargesDataService>();
+            services.AddScoped<DocumentSessionState>();
+            services.AddScoped<MiscDataService>();
 
             // -> Fenster
 
             // Fenster FirmendatenBearbeiten
-            Collection.AddScoped<WindowCompanyDataViewModel>();
-            Collection.AddTransient<WindowCompanyData>();
+            services.AddScoped<WindowCompanyDataViewModel>();
+            services.AddTransient<WindowCompanyData>();
 
             // Fenster Vorauszahlungen
-            Collection.AddScoped<WindowAdvancedPaymentViewModel>();
-            Collection.AddTransient<WindowAdvancedPayment>();
+            services.AddScoped<WindowAdvancedPaymentViewModel>();
+            services.AddTransient<WindowAdvancedPayment>();
 
             // Fenster Zus.Kosten/Rabatte
-            Collection.AddScoped<WindowAdditionalChargesViewModel>();
-            Collection.AddTransient<WindowAdditionalCharges>();
+            services.AddScoped<WindowAdditionalChargesViewModel>();
+            services.AddTransient<WindowAdditionalCharges>();
 
             // Fenster Sonstige Daten
-            Collection.AddScoped<WindowMiscDataViewModel>();
-            Collection.AddTransient<WindowMiscData>();
+            services.AddScoped<WindowMiscDataViewModel>();
+            services.AddTransient<WindowMiscData>();
 
-            return Collection.BuildServiceProvider();
+            return services.BuildServiceProvider();
         }
 
         /// <summary>
