@@ -13,7 +13,7 @@ namespace GarriNia
         public event Action DataLoaded;
         public bool IsLoaded { get; private set; }
 
-        private const string XmlNamespace = "urn:garrinia:additional-charges";
+        private const string XmlNamespace = GarriNiaXmlNamespaces.AdditionalCharges;
 
         public void SaveAdditionalChargesData(Document doc)
         {

@@ -13,7 +13,7 @@ namespace GarriNia
         public event Action DataLoaded;
         public bool IsLoaded { get; private set; }
 
-        private const string XmlNamespace = "urn:garrinia:advanced-payments";
+        private const string XmlNamespace = GarriNiaXmlNamespaces.AdvancedPayments;
 
         public void SaveAdvancedPaymentData(Document doc)
         {

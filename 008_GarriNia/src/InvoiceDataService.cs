@@ -18,7 +18,7 @@ namespace GarriNia
         public InvoiceData InvoiceData { get; } = new InvoiceData();
 
         //----------------------------------------------------------------------------------
-        private const string XmlNamespace = "urn:garrinia:invoice-data";
+        private const string XmlNamespace = GarriNiaXmlNamespaces.InvoiceData;
         private readonly Guid _instanceId;
 
         public InvoiceDataService()

@@ -1302,9 +1302,9 @@ namespace GarriNia
                     variable = variables[i];
                     try
                     {
-                        if (string.Equals(variable.Name, "GarriNia_Document", StringComparison.Ordinal))
+                        if (string.Equals(variable.Name, GarriNiaDocumentHelper.DocumentMarker, StringComparison.Ordinal))
                         {
-                            variable.Value = "GarriNia_Invoice";
+                            variable.Value = GarriNiaDocumentHelper.DocumentMarkerValue;
                             return;
                         }
                     }
@@ -1318,8 +1318,8 @@ namespace GarriNia
                 }
 
                 variable = variables.Add(
-                    "GarriNia_Document",
-                    "GarriNia_Invoice");
+                    GarriNiaDocumentHelper.DocumentMarker,
+                    GarriNiaDocumentHelper.DocumentMarkerValue);
             }
             finally
             {
