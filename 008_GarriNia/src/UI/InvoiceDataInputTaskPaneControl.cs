@@ -72,7 +72,7 @@ namespace GarriNia.UI
             
                 // The lambda parameter named DocumentID hides the property of the same name. The
                 // id passed on comes from the view model, not from this control.
-                _viewModel.RequestWordTableUpdate += (DocumentID, item, isEdit) => OnRequestWordUpdate?.Invoke(DocumentID, item, isEdit);
+                _viewModel.RequestWordTableUpdate += (docId, item, isEdit) => OnRequestWordUpdate?.Invoke(docId, item, isEdit);
                 _viewModel.RequestAddSubtotal += (id) => OnRequestAddSubtotal?.Invoke(id);
                 _viewModel.RequestCloseWindow += () => OnRequestCloseWindow?.Invoke();
             

@@ -304,16 +304,11 @@ namespace GarriNia.UI.ViewModel
         private void ExecuteSave(object? parameter)
         {
             // Pflichtfelder prüfen
-            string sellerName = InvoiceData.BuyerName;
-            // Read here but not used in the check below.
-            string docNumber = InvoiceData.InvoiceNumber;
-
             // Turned on before the check so the XAML marks empty required fields even when the
             // user saves anyway.
             ShowValidationErrors = true;
 
-            // True means a required field is missing, despite the name.
-            bool requiredFieldsFilled = false;
+            bool requiredFieldMissing = false;
             foreach (KeyValuePair<string, bool> field in RequiredFields)
             {
                 if (!field.Value)
@@ -361,10 +356,10 @@ namespace GarriNia.UI.ViewModel
                     if (field.Key == nameof(InvoiceData.LeitwegID))
                     {
                         // Zugriff auf die anderen Eigenschaften im generischen InvoiceData-Objekt
-                        var sqlBuyerIdentifier = typeof(InvoiceData).GetProperty(nameof(InvoiceData.BuyerIdentifier))?.GetValue(this.InvoiceData) as string;
-                        var sqlBuyerContactEmailAddress = typeof(InvoiceData).GetProperty(nameof(InvoiceData.BuyerContactEmailAddress))?.GetValue(this.InvoiceData) as string;
+                        var buyerIdentifier = typeof(InvoiceData).GetProperty(nameof(InvoiceData.BuyerIdentifier))?.GetValue(this.InvoiceData) as string;
+                        var buyerContactEmailAddress = typeof(InvoiceData).GetProperty(nameof(InvoiceData.BuyerContactEmailAddress))?.GetValue(this.InvoiceData) as string;
 
-                        if (!string.IsNullOrWhiteSpace(sqlBuyerIdentifier) && !string.IsNullOrWhiteSpace(sqlBuyerContactEmailAddress))
+                        if (!string.IsNullOrWhiteSpace(buyerIdentifier) && !string.IsNullOrWhiteSpace(buyerContactEmailAddress))
                         {
                             isTextBoxInvalid = false;
                             // A missing LeitwegID is accepted when both BuyerIdentifier and the
@@ -375,8 +370,8 @@ namespace GarriNia.UI.ViewModel
 
                     if (field.Key == nameof(InvoiceData.BuyerIdentifier) || field.Key == nameof(InvoiceData.BuyerContactEmailAddress))
                     {
-                        var sqlLeitwegID = typeof(InvoiceData).GetProperty(nameof(InvoiceData.LeitwegID))?.GetValue(this.InvoiceData) as string;
-                        if (!string.IsNullOrWhiteSpace(sqlLeitwegID))
+                        var leitwegID = typeof(InvoiceData).GetProperty(nameof(InvoiceData.LeitwegID))?.GetValue(this.InvoiceData) as string;
+                        if (!string.IsNullOrWhiteSpace(leitwegID))
                         {
                             isTextBoxInvalid = false;
                             // BuyerIdentifier and the e-mail may be empty when a LeitwegID is
@@ -385,13 +380,13 @@ namespace GarriNia.UI.ViewModel
                         }
                     }
 
-                    requiredFieldsFilled = true;
+                    requiredFieldMissing = true;
                     // One missing field is enough to ask the user, so the loop stops here.
                     break; // Schleife frühzeitig beenden, sobald ein Fehler gefunden wurde
                 }
             }
 
-            if (requiredFieldsFilled)
+            if (requiredFieldMissing)
             {
                 var result = System.Windows.MessageBox.Show(MessageTexts.MissingRequiredData_Text,
                      MessageTexts.MissingRequiredData_Title, MessageBoxButton.YesNo, MessageBoxImage.Warning);

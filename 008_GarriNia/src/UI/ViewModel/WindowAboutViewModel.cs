@@ -25,8 +25,6 @@ namespace GarriNia.UI.ViewModel
 
         public WindowAboutViewModel()
         {
-            var version = Assembly.GetExecutingAssembly().GetName().Version ?? new Version(0, 0, 0, 0);
-
             CancelCommand = new RelayCommand(ExecuteCancel);
 
             LoadSystemInformation();
@@ -55,7 +53,7 @@ namespace GarriNia.UI.ViewModel
                         "16.0" => "2016 / 2019 / 2021 / 365",
                         "15.0" => "2013",
                         "14.0" => "2010",
-                        _ => wordMajorVersion.ToString()
+                        _ => wordMajorVersion
                     };
                     WordVersion = $"Word {wordVersionYear} ({bitness})";
                 }

@@ -37,9 +37,9 @@ public class WindowAdvancedPaymentViewModel : ObservableObject
     public ICommand CancelCommand { get; }
     public ICommand AddCommand { get; }
 
-    public WindowAdvancedPaymentViewModel(AdvancedPaymentDataService data)
+    public WindowAdvancedPaymentViewModel(AdvancedPaymentDataService advancedPaymentDataService)
     {
-        _advancedPaymentDataService = data;
+        _advancedPaymentDataService = advancedPaymentDataService;
         var loadedData = _advancedPaymentDataService.AdvancedPaymentData.AdvancedPayments;
 
         AdvancedPayments = new ObservableCollection<AdvancedPaymentItem>(loadedData);

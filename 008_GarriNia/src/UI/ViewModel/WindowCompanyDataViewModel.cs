@@ -29,9 +29,9 @@ namespace GarriNia.UI.ViewModel
         public List<string> States { get; } = GeneralData.States;
         public List<string> Countries { get; } = GeneralData.Countries;
 
-        public WindowCompanyDataViewModel(CompanyDataService data, InvoiceDataService invoiceDataService)
+        public WindowCompanyDataViewModel(CompanyDataService companyDataService, InvoiceDataService invoiceDataService)
         {
-            _companyDataService = data;
+            _companyDataService = companyDataService;
             _invoiceDataService = invoiceDataService;
 
             // Maps CompanyData property names to whether they are required; ExecuteSave looks each
@@ -174,7 +174,7 @@ namespace GarriNia.UI.ViewModel
             ShowValidationErrors = true;
             // Despite the name, true here means a required field is missing and the warning must
             // be shown.
-            bool isDataOk = false;
+            bool isDataMissing = false;
             // Check if required properties are set.
             foreach (var entry in RequiredFields)
             {
@@ -205,13 +205,13 @@ namespace GarriNia.UI.ViewModel
                             }
                         }
                         // At least one required field is empty, show the dialog.
-                        isDataOk = true;
+                        isDataMissing = true;
                         // One missing field is enough to warn, so checking stops at the first.
                         break;
                     }
                 }
             }
-            if (isDataOk)
+            if (isDataMissing)
             {
                 var result = MessageBox.Show(MessageTexts.MissingRequiredData_Text, MessageTexts.MissingRequiredData_Title, MessageBoxButton.YesNo, MessageBoxImage.Warning);
 
