@@ -211,41 +211,41 @@ namespace GarriNia
 
             // Rechnungserstellung
             // Without an invoice date the current time is used, and a blank purpose becomes null.
-            var exportData = s2industries.ZUGFeRD.InvoiceDescriptor.CreateInvoice(_invoiceData.InvoiceNumber, _invoiceData.InvoiceDate ?? DateTime.Now, currencyCode, string.IsNullOrWhiteSpace(_invoiceData.PurposeOfUse) ? null : _invoiceData.PurposeOfUse);
+            var descriptor = s2industries.ZUGFeRD.InvoiceDescriptor.CreateInvoice(_invoiceData.InvoiceNumber, _invoiceData.InvoiceDate ?? DateTime.Now, currencyCode, string.IsNullOrWhiteSpace(_invoiceData.PurposeOfUse) ? null : _invoiceData.PurposeOfUse);
 
-            exportData.Type = (s2industries.ZUGFeRD.InvoiceType)_invoiceData.InvoiceTypeCode;                                                         // Rechnungsart (Invoice type code) BT-3
+            descriptor.Type = (s2industries.ZUGFeRD.InvoiceType)_invoiceData.InvoiceTypeCode;                                                         // Rechnungsart (Invoice type code) BT-3
             // The name is the enum member name of the type code. For a value that has no member
             // name it is null.
-            exportData.Name = Enum.GetName(typeof(InvoiceTypeCode), _invoiceData.InvoiceTypeCode);                                          // Bezeichnung der Rechnungsart (Name of the invoice type code)
-            exportData.BusinessProcess = "urn:fdc:peppol.eu:2017:poacc:billing:01:1.0";               // zum Profil "PEPPOL" muss also der Geschäftsprozess gesetzt werden: https://docs.peppol.eu/poacc/billing/3.0/rules/ubl-peppol/BUSINESS-PROCESS/
+            descriptor.Name = Enum.GetName(typeof(InvoiceTypeCode), _invoiceData.InvoiceTypeCode);                                          // Bezeichnung der Rechnungsart (Name of the invoice type code)
+            descriptor.BusinessProcess = "urn:fdc:peppol.eu:2017:poacc:billing:01:1.0";               // zum Profil "PEPPOL" muss also der Geschäftsprozess gesetzt werden: https://docs.peppol.eu/poacc/billing/3.0/rules/ubl-peppol/BUSINESS-PROCESS/
 
             if (!string.IsNullOrWhiteSpace(_invoiceData.PurchaseOrderReference))  // Bestellnummer des Käufers (Purchase order number) BT-13
             {
-                exportData.OrderNo = _invoiceData.PurchaseOrderReference;
-                exportData.AddNote($"Rechnung gemäß Bestellung {_invoiceData.PurchaseOrderReference}");
+                descriptor.OrderNo = _invoiceData.PurchaseOrderReference;
+                descriptor.AddNote($"Rechnung gemäß Bestellung {_invoiceData.PurchaseOrderReference}");
             }
 
             // When a Leitweg-ID is present it takes precedence over the buyer identifier and email
             // address.
             if (!string.IsNullOrWhiteSpace(_invoiceData.LeitwegID)) // Pflicht für xRechnung im Feld BT-10
             {
-                exportData.ReferenceOrderNo = _invoiceData.LeitwegID;
-                exportData.SetBuyerElectronicAddress(_invoiceData.LeitwegID, s2industries.ZUGFeRD.ElectronicAddressSchemeIdentifiers.LeitwegID);
+                descriptor.ReferenceOrderNo = _invoiceData.LeitwegID;
+                descriptor.SetBuyerElectronicAddress(_invoiceData.LeitwegID, s2industries.ZUGFeRD.ElectronicAddressSchemeIdentifiers.LeitwegID);
             }
             else if (!string.IsNullOrWhiteSpace(_invoiceData.BuyerIdentifier) && !string.IsNullOrWhiteSpace(_invoiceData.BuyerContactEmailAddress))
             {
-                exportData.ReferenceOrderNo = _invoiceData.BuyerIdentifier;                                                 // BT-10, BuyerReference element using the Buyer Reference ("BT-10")
-                exportData.SetBuyerElectronicAddress(_invoiceData.BuyerContactEmailAddress, s2industries.ZUGFeRD.ElectronicAddressSchemeIdentifiers.SMTP);                  // BT-49, ElectronicAddress element of the Buyer  using a UNTDID 1153 scheme identifier code ("International Code Designator" (ICD) - SMTP = Internet Email]
+                descriptor.ReferenceOrderNo = _invoiceData.BuyerIdentifier;                                                 // BT-10, BuyerReference element using the Buyer Reference ("BT-10")
+                descriptor.SetBuyerElectronicAddress(_invoiceData.BuyerContactEmailAddress, s2industries.ZUGFeRD.ElectronicAddressSchemeIdentifiers.SMTP);                  // BT-49, ElectronicAddress element of the Buyer  using a UNTDID 1153 scheme identifier code ("International Code Designator" (ICD) - SMTP = Internet Email]
             }
 
             if (!string.IsNullOrWhiteSpace(_invoiceData.ContractReference))  // Vertragsnummer (Contract reference) BT-12
             {
-                exportData.ContractReferencedDocument = new s2industries.ZUGFeRD.ContractReferencedDocument { ID = _invoiceData.ContractReference };
+                descriptor.ContractReferencedDocument = new s2industries.ZUGFeRD.ContractReferencedDocument { ID = _invoiceData.ContractReference };
             }
 
             if (!string.IsNullOrWhiteSpace(_invoiceData.ProjectReference))  // Projektnummer (Designation of concrete project) BT-11
             {
-                exportData.SpecifiedProcuringProject = new s2industries.ZUGFeRD.SpecifiedProcuringProject()
+                descriptor.SpecifiedProcuringProject = new s2industries.ZUGFeRD.SpecifiedProcuringProject()
                 {
                     ID = _invoiceData.ProjectReference,
                     Name = _invoiceData.ProjectReference
@@ -254,15 +254,15 @@ namespace GarriNia
 
             if (!string.IsNullOrWhiteSpace(_invoiceData.DespatchAdviceReference))
             {
-                exportData.DespatchAdviceReferencedDocument.ID = _invoiceData.DespatchAdviceReference;      // BT-16
+                descriptor.DespatchAdviceReferencedDocument.ID = _invoiceData.DespatchAdviceReference;      // BT-16
             }
             if (!string.IsNullOrWhiteSpace(_invoiceData.SalesOrderReference))                                      // BT-14, Referenz auf den Lieferantenauftrag
             {
-                exportData.SellerOrderReferencedDocument.ID = _invoiceData.SalesOrderReference;
+                descriptor.SellerOrderReferencedDocument.ID = _invoiceData.SalesOrderReference;
             }
             if (!string.IsNullOrWhiteSpace(_invoiceData.TenderOrLotReference))
             {
-                exportData.AdditionalReferencedDocuments.Add(new s2industries.ZUGFeRD.AdditionalReferencedDocument
+                descriptor.AdditionalReferencedDocuments.Add(new s2industries.ZUGFeRD.AdditionalReferencedDocument
                 {
                     ID = _invoiceData.TenderOrLotReference,
                     TypeCode = s2industries.ZUGFeRD.AdditionalReferencedDocumentTypeCode.ReferenceNumberOfTheTenderOrLot // 50
@@ -270,7 +270,7 @@ namespace GarriNia
             }
             if (!string.IsNullOrWhiteSpace(_invoiceData.InvoicedObjectIdentifier))
             {
-                exportData.AdditionalReferencedDocuments.Add(new s2industries.ZUGFeRD.AdditionalReferencedDocument
+                descriptor.AdditionalReferencedDocuments.Add(new s2industries.ZUGFeRD.AdditionalReferencedDocument
                 {
                     ID = _invoiceData.InvoicedObjectIdentifier,
                     TypeCode = s2industries.ZUGFeRD.AdditionalReferencedDocumentTypeCode.IDOfTheInvoicedObject // 130
@@ -279,7 +279,7 @@ namespace GarriNia
 
             // Verkäufer (Seller)
             // -----------------------------------
-            exportData.SetSeller(                                                                                                                   // BT-27, BT-35, BT-40, BT-29-1, BT-29, BT-30
+            descriptor.SetSeller(                                                                                                                   // BT-27, BT-35, BT-40, BT-29-1, BT-29, BT-30
                 name: NullIfEmpty(_companyData.SellerName),
                 postcode: NullIfEmpty(_companyData.SellerPostalCode),
                 city: NullIfEmpty(_companyData.SellerCityName),
@@ -296,24 +296,24 @@ namespace GarriNia
                 countrySubdivisionName: NullIfEmpty(_companyData.SellerCountrySubdivision),
                 additionalStreetname: null);
 
-            exportData.AddNote($"Gesellschaftsrechtliche Pflichtangaben: Geschäftsführer {_companyData.SellerCEOName}, Registergericht Amtsgericht {_companyData.SellerRegistrationOffice}, {_companyData.SellerCommercialRegistrationNumber} {(!string.IsNullOrWhiteSpace(_companyData.SellerBaseCapital) ? _companyData.SellerBaseCapital + " €" : "")}");
+            descriptor.AddNote($"Gesellschaftsrechtliche Pflichtangaben: Geschäftsführer {_companyData.SellerCEOName}, Registergericht Amtsgericht {_companyData.SellerRegistrationOffice}, {_companyData.SellerCommercialRegistrationNumber} {(!string.IsNullOrWhiteSpace(_companyData.SellerBaseCapital) ? _companyData.SellerBaseCapital + " €" : "")}");
 
-            exportData.SetSellerContact(NullIfEmpty(_companyData.SellerContactPoint), "", NullIfEmpty(_companyData.SellerContactEmailAddress), NullIfEmpty(_companyData.SellerContactTelephoneNumber), "");   // BT-41, BT-42, BT-43, BT-44
+            descriptor.SetSellerContact(NullIfEmpty(_companyData.SellerContactPoint), "", NullIfEmpty(_companyData.SellerContactEmailAddress), NullIfEmpty(_companyData.SellerContactTelephoneNumber), "");   // BT-41, BT-42, BT-43, BT-44
 
             // The tax number (FC) and the VAT ID (VA) are registered separately, and each only
             // when it is present.
             if (!string.IsNullOrWhiteSpace(_companyData.SellerTaxRegistrationIdentifier))
             {
-                exportData.AddSellerTaxRegistration(_companyData.SellerTaxRegistrationIdentifier, s2industries.ZUGFeRD.TaxRegistrationSchemeID.FC); // BT-32
+                descriptor.AddSellerTaxRegistration(_companyData.SellerTaxRegistrationIdentifier, s2industries.ZUGFeRD.TaxRegistrationSchemeID.FC); // BT-32
             }
             if (!string.IsNullOrWhiteSpace(_companyData.SellerVATIdentifier))                                       // BT-31
             {
-                exportData.AddSellerTaxRegistration(_companyData.SellerVATIdentifier, s2industries.ZUGFeRD.TaxRegistrationSchemeID.VA);  // VA: USt-ID, FC: Steuernummer
+                descriptor.AddSellerTaxRegistration(_companyData.SellerVATIdentifier, s2industries.ZUGFeRD.TaxRegistrationSchemeID.VA);  // VA: USt-ID, FC: Steuernummer
             }
             // A tax representative is written only when both its name and its VAT ID are present.
             if (!string.IsNullOrWhiteSpace(_companyData.SellerTaxRepresentativeName) && !string.IsNullOrWhiteSpace(_companyData.SellerTaxrepresentativeVATIdentifier))
             {
-                exportData.SellerTaxRepresentative = new s2industries.ZUGFeRD.Party
+                descriptor.SellerTaxRepresentative = new s2industries.ZUGFeRD.Party
                 {
                     Name = _companyData.SellerTaxRepresentativeName,
                     Street = _companyData.SellerTaxRepresentativeAddressLine1 + (!string.IsNullOrWhiteSpace(_companyData.SellerTaxRepresentativeAddressLine2) ? " " + _companyData.SellerTaxRepresentativeAddressLine2 : ""),
@@ -325,14 +325,14 @@ namespace GarriNia
 
                 if (!string.IsNullOrWhiteSpace(_companyData.SellerTaxrepresentativeVATIdentifier))
                 {
-                    exportData.AddSellerTaxRepresentativeTaxRegistration(_companyData.SellerTaxrepresentativeVATIdentifier, s2industries.ZUGFeRD.TaxRegistrationSchemeID.VA);
+                    descriptor.AddSellerTaxRepresentativeTaxRegistration(_companyData.SellerTaxrepresentativeVATIdentifier, s2industries.ZUGFeRD.TaxRegistrationSchemeID.VA);
                 }
             }
 
             var buyerIdentifier = NullIfEmpty(_invoiceData.BuyerIdentifier);
             // When the street is empty the alternative address is used instead; otherwise the
             // additional street name is appended.
-            exportData.SetBuyer(NullIfEmpty(_invoiceData.BuyerName),                                          // BT-44
+            descriptor.SetBuyer(NullIfEmpty(_invoiceData.BuyerName),                                          // BT-44
                 NullIfEmpty(_invoiceData.BuyerPostCode),                                          // BT-53
                 NullIfEmpty(_invoiceData.BuyerCityName),                                              // BT-52
                 string.IsNullOrWhiteSpace(_invoiceData.BuyerStreetName) ?
@@ -352,19 +352,19 @@ namespace GarriNia
 
             if (!string.IsNullOrWhiteSpace(_invoiceData.BuyerVATIdentifier))                  // Umsatzsteuer-ID des Käufers (Buyer VAT identifier) BT-48
             {
-                exportData.AddBuyerTaxRegistration(_invoiceData.BuyerVATIdentifier, s2industries.ZUGFeRD.TaxRegistrationSchemeID.VA);
+                descriptor.AddBuyerTaxRegistration(_invoiceData.BuyerVATIdentifier, s2industries.ZUGFeRD.TaxRegistrationSchemeID.VA);
             }
 
-            exportData.SetBuyerContact(_invoiceData.BuyerContactPoint, "", _invoiceData.BuyerContactEmailAddress, _invoiceData.BuyerContactTelephoneNumber, "");   // BT-57, BT-56, BT-58, BT-59
+            descriptor.SetBuyerContact(_invoiceData.BuyerContactPoint, "", _invoiceData.BuyerContactEmailAddress, _invoiceData.BuyerContactTelephoneNumber, "");   // BT-57, BT-56, BT-58, BT-59
 
             // Optionales Leistungsdatum (Actual delivery date) BT-72
-            exportData.ActualDeliveryDate = _invoiceData.ActualDeliveryDate;
+            descriptor.ActualDeliveryDate = _invoiceData.ActualDeliveryDate;
 
             // A delivery address is added only when both the first address line and the city are
             // present.
             if (!string.IsNullOrWhiteSpace(_invoiceData.DeliverToAddressLine1) && !string.IsNullOrWhiteSpace(_invoiceData.DeliverToCityName))
             {
-                exportData.ShipTo = new s2industries.ZUGFeRD.Party
+                descriptor.ShipTo = new s2industries.ZUGFeRD.Party
                 {
                     Name = NullIfEmpty(_invoiceData.DeliverToPartyName),
                     ID = string.IsNullOrWhiteSpace(_invoiceData.DeliverToPartyIdentifier) ? null : new s2industries.ZUGFeRD.GlobalID { ID = _invoiceData.DeliverToPartyIdentifier, SchemeID = s2industries.ZUGFeRD.GlobalIDSchemeIdentifiers.SEPA },
@@ -387,13 +387,13 @@ namespace GarriNia
                 case PaymentMeansTypeCode.Überweisung:
                 case PaymentMeansTypeCode.Bankkonto:
                 case PaymentMeansTypeCode.SEPA_Überweisung:                         // (58)                                   
-                    exportData.SetPaymentMeans(zugferdPaymentMeansTypeCode, "Zahlung per Überweisung");
+                    descriptor.SetPaymentMeans(zugferdPaymentMeansTypeCode, "Zahlung per Überweisung");
 
                     if (!string.IsNullOrWhiteSpace(_companyData.PaymentAccountIdentifier))
                     {
                         // A creditor account is added only when an IBAN is present. BIC and
                         // account name may be empty.
-                        exportData.CreditorBankAccounts.Add(new s2industries.ZUGFeRD.BankAccount()
+                        descriptor.CreditorBankAccounts.Add(new s2industries.ZUGFeRD.BankAccount()
                         {
                             IBAN = _companyData.PaymentAccountIdentifier,       // BT-84 IBAN
                             BIC = _companyData.PaymentServiceProviderIdentifier, // BT-86 BIC (optional)
@@ -406,39 +406,39 @@ namespace GarriNia
                 case PaymentMeansTypeCode.Belastungsbuchung:
                 case PaymentMeansTypeCode.Lastschrift:
                 case PaymentMeansTypeCode.SEPA_direct_debit:
-                    exportData.SetPaymentMeans(zugferdPaymentMeansTypeCode, "Zahlung per Lastschrift", NullIfEmpty(_companyData.CreditorIdentifier), NullIfEmpty(_invoiceData.MandateReference));
+                    descriptor.SetPaymentMeans(zugferdPaymentMeansTypeCode, "Zahlung per Lastschrift", NullIfEmpty(_companyData.CreditorIdentifier), NullIfEmpty(_invoiceData.MandateReference));
                     // The billing period is set only for debit payments, and only when at least
                     // one of its dates is present.
                     if (_invoiceData.InvoicingPeriodStartDate != null || _invoiceData.InvoicingPeriodEndDate != null)
                     {
-                        exportData.SetBillingPeriod(_invoiceData.InvoicingPeriodStartDate, _invoiceData.InvoicingPeriodEndDate);
+                        descriptor.SetBillingPeriod(_invoiceData.InvoicingPeriodStartDate, _invoiceData.InvoicingPeriodEndDate);
                     }
 
                     if (!string.IsNullOrWhiteSpace(_invoiceData.PaymentAccountIdentifier))
                     {
-                        exportData.DebitorBankAccounts.Add(new s2industries.ZUGFeRD.BankAccount()
+                        descriptor.DebitorBankAccounts.Add(new s2industries.ZUGFeRD.BankAccount()
                         {
                             IBAN = _invoiceData.PaymentAccountIdentifier,
                         });
                     }
                     break;
                 case PaymentMeansTypeCode.Barzahlung:
-                    exportData.SetPaymentMeans(zugferdPaymentMeansTypeCode, "Barzahlung");
+                    descriptor.SetPaymentMeans(zugferdPaymentMeansTypeCode, "Barzahlung");
                     break;
                 case PaymentMeansTypeCode.Scheck:
-                    exportData.SetPaymentMeans(zugferdPaymentMeansTypeCode, "Zahlung per Scheck");
+                    descriptor.SetPaymentMeans(zugferdPaymentMeansTypeCode, "Zahlung per Scheck");
                     break;
                 case PaymentMeansTypeCode.Kartenzahlung:
-                    exportData.SetPaymentMeans(zugferdPaymentMeansTypeCode, "Zahlung per Kredit-/Debitkarte");
+                    descriptor.SetPaymentMeans(zugferdPaymentMeansTypeCode, "Zahlung per Kredit-/Debitkarte");
                     break;
                 default:
-                    exportData.SetPaymentMeans(zugferdPaymentMeansTypeCode, "");
+                    descriptor.SetPaymentMeans(zugferdPaymentMeansTypeCode, "");
                     break;
             }
 
             // Wenn Empfangseinrichtung (Payee) angegeben wurde
             if (!string.IsNullOrWhiteSpace(_companyData.PayeeName))
-                exportData.Payee = new s2industries.ZUGFeRD.Party()
+                descriptor.Payee = new s2industries.ZUGFeRD.Party()
                 {
                     Name = _companyData.PayeeName,
                     ID = string.IsNullOrWhiteSpace(_companyData.PayeeIdentifier) ? null : new s2industries.ZUGFeRD.GlobalID { ID = _companyData.PayeeIdentifier, SchemeID = s2industries.ZUGFeRD.GlobalIDSchemeIdentifiers.SEPA },
@@ -462,7 +462,7 @@ namespace GarriNia
                 // before anything is added for that line.
                 var categoryCode = GetTaxCategoryCode(item.VATCategoryCode);
 
-                exportData.AddTradeLineItem(
+                descriptor.AddTradeLineItem(
                     item.PosNumber,
                     item.ArticleName,
                     item.UnitPrice,
@@ -510,7 +510,7 @@ namespace GarriNia
                     // The total charge amount uses the unrounded amount, while the VAT group above
                     // receives the rounded one.
                     chargeTotalAmount += charge.ChargeAmount;
-                    exportData.AddTradeCharge(
+                    descriptor.AddTradeCharge(
                         charge.ChargeBasePrice,
                         currencyCode,
                         charge.ChargeAmount,
@@ -528,7 +528,7 @@ namespace GarriNia
                     vatSummary.BasisAmount -= amount;
                     vatSummary.TaxAmount -= taxAmount;
                     allowanceTotalAmount += charge.ChargeAmount;
-                    exportData.AddTradeAllowance(
+                    descriptor.AddTradeAllowance(
                         charge.ChargeBasePrice,
                         currencyCode,
                         charge.ChargeAmount,
@@ -570,7 +570,7 @@ namespace GarriNia
                 {
                     advancedPaymentNote += " Steuergrund: " + advancedPayment.VATReasonText.Trim() + ".";
                 }
-                exportData.AddNote(advancedPaymentNote, s2industries.ZUGFeRD.SubjectCodes.AAB);
+                descriptor.AddNote(advancedPaymentNote, s2industries.ZUGFeRD.SubjectCodes.AAB);
             }
 
             foreach (var vatGroup in _exportInvoiceData.VATSummary.OrderBy(x => x.Key.CategoryCode).ThenBy(x => x.Key.Rate))
@@ -589,7 +589,7 @@ namespace GarriNia
                 string categoryReason = summary.GetReasonText();
 
                 // Trade Tax aufrufen
-                exportData.AddApplicableTradeTax(
+                descriptor.AddApplicableTradeTax(
                     basisAmount: basisAmount,
                     percent: key.Rate,
                     taxAmount: taxAmount,
@@ -627,7 +627,7 @@ namespace GarriNia
             _exportInvoiceData.DuePayableAmount = invoiceGrandTotalAmount - (_miscData.PrePaidAmount ?? 0M) - _exportInvoiceData.TotalAdvancedPaymentAmount + (_miscData.RoundAmount ?? 0M);
             _exportInvoiceData.GrandTotalAmount = invoiceGrandTotalAmount;
 
-            exportData.SetTotals(
+            descriptor.SetTotals(
                 lineTotalAmount: _exportInvoiceData.LineTotalAmount,
                 chargeTotalAmount: _exportInvoiceData.ChargeTotalAmount,
                 allowanceTotalAmount: _exportInvoiceData.AllowanceTotalAmount,
@@ -671,25 +671,25 @@ namespace GarriNia
                 paymentText += $"\n#SKONTO#TAGE={skontoDays}#PROZENT={percentString}#\n";
             }
 
-            exportData.AddTradePaymentTerms(paymentText, dueDate: _invoiceData.InvoicePeriodEndDate);
+            descriptor.AddTradePaymentTerms(paymentText, dueDate: _invoiceData.InvoicePeriodEndDate);
 
             if (!string.IsNullOrWhiteSpace(_companyData.SellerVATIdentifier))
             {
-                exportData.SetSellerElectronicAddress(_companyData.SellerVATIdentifier, s2industries.ZUGFeRD.ElectronicAddressSchemeIdentifiers.VAT);
+                descriptor.SetSellerElectronicAddress(_companyData.SellerVATIdentifier, s2industries.ZUGFeRD.ElectronicAddressSchemeIdentifiers.VAT);
             }
             if (!string.IsNullOrWhiteSpace(_invoiceData.LeitwegID))
             {
-                exportData.SetBuyerElectronicAddress(_invoiceData.LeitwegID, s2industries.ZUGFeRD.ElectronicAddressSchemeIdentifiers.LeitwegID);
+                descriptor.SetBuyerElectronicAddress(_invoiceData.LeitwegID, s2industries.ZUGFeRD.ElectronicAddressSchemeIdentifiers.LeitwegID);
             }
             else if (!string.IsNullOrWhiteSpace(_invoiceData.BuyerVATIdentifier))
             {
-                exportData.SetBuyerElectronicAddress(_invoiceData.BuyerVATIdentifier, s2industries.ZUGFeRD.ElectronicAddressSchemeIdentifiers.VAT);
+                descriptor.SetBuyerElectronicAddress(_invoiceData.BuyerVATIdentifier, s2industries.ZUGFeRD.ElectronicAddressSchemeIdentifiers.VAT);
             }
 
 
 
 
-            return exportData;
+            return descriptor;
         }
         private s2industries.ZUGFeRD.ChargeReasonCodes GetChargeReasonCode(string code)
         {
