@@ -389,10 +389,10 @@ namespace GarriNia
             // unchanged.
             if (companyDataWindow.ShowDialog() == true)
             {
-                WordContentControlHelper.FillContentControls(doc, companyDataSvc._CompanyData);
-                WordContentControlHelper.FillFooterControls(doc, companyDataSvc._CompanyData, "FooterTax", "FooterReg", "FooterPaymentdetails");
-                WordContentControlHelper.FillDetails(doc, companyDataSvc._CompanyData, invoiceSvc._InvoiceData, "detailsBlock");
-                WordContentControlHelper.FillPaymentDetails(doc, companyDataSvc._CompanyData, invoiceSvc._InvoiceData, "PaymentDetails");
+                WordContentControlHelper.FillContentControls(doc, companyDataSvc.CompanyData);
+                WordContentControlHelper.FillFooterControls(doc, companyDataSvc.CompanyData, "FooterTax", "FooterReg", "FooterPaymentdetails");
+                WordContentControlHelper.FillDetails(doc, companyDataSvc.CompanyData, invoiceSvc.InvoiceData, "detailsBlock");
+                WordContentControlHelper.FillPaymentDetails(doc, companyDataSvc.CompanyData, invoiceSvc.InvoiceData, "PaymentDetails");
             }
         }
 
@@ -458,15 +458,15 @@ namespace GarriNia
 
             // Invoice fields are filled before company fields, so where both fill the same
             // control, the company data is written last.
-            WordContentControlHelper.FillContentControls(doc, invoiceSvc._InvoiceData);
-            WordContentControlHelper.FillDetails(doc, companyDataSvc._CompanyData, invoiceSvc._InvoiceData, "detailsBlock");
-            WordContentControlHelper.FillReferenceBlock(doc, invoiceSvc._InvoiceData, "ReferenceBlock");
-            WordContentControlHelper.FillDeliveryDetails(doc, invoiceSvc._InvoiceData, "deliveryBlock");
-            WordContentControlHelper.FillPaymentDetails(doc, companyDataSvc._CompanyData, invoiceSvc._InvoiceData, "PaymentDetails");
+            WordContentControlHelper.FillContentControls(doc, invoiceSvc.InvoiceData);
+            WordContentControlHelper.FillDetails(doc, companyDataSvc.CompanyData, invoiceSvc.InvoiceData, "detailsBlock");
+            WordContentControlHelper.FillReferenceBlock(doc, invoiceSvc.InvoiceData, "ReferenceBlock");
+            WordContentControlHelper.FillDeliveryDetails(doc, invoiceSvc.InvoiceData, "deliveryBlock");
+            WordContentControlHelper.FillPaymentDetails(doc, companyDataSvc.CompanyData, invoiceSvc.InvoiceData, "PaymentDetails");
             WordContentControlHelper.FillTextTemplates(doc, miscDataSvc.MiscData,
                 "SalutationText", "IntroText", "EndingText");
-            WordContentControlHelper.FillContentControls(doc, companyDataSvc._CompanyData);
-            WordContentControlHelper.FillFooterControls(doc, companyDataSvc._CompanyData, "FooterTax", "FooterReg", "FooterPaymentdetails");
+            WordContentControlHelper.FillContentControls(doc, companyDataSvc.CompanyData);
+            WordContentControlHelper.FillFooterControls(doc, companyDataSvc.CompanyData, "FooterTax", "FooterReg", "FooterPaymentdetails");
             UpdateSummaryTable(doc);
         }
 
@@ -512,13 +512,13 @@ namespace GarriNia
 
                 // Export only goes ahead when every data part is present. Otherwise the method
                 // returns silently, with no message.
-                if (lineitemsDataSvc._LineItems != null && additionalChargesSvc.AdditionalChargesData != null &&
-                    advancedPaymentDataSvc.AdvancedPaymentData != null && invoiceSvc._InvoiceData != null &&
-                    companyDataSvc._CompanyData != null && miscDataSvc.MiscData != null)
+                if (lineitemsDataSvc.LineItems != null && additionalChargesSvc.AdditionalChargesData != null &&
+                    advancedPaymentDataSvc.AdvancedPaymentData != null && invoiceSvc.InvoiceData != null &&
+                    companyDataSvc.CompanyData != null && miscDataSvc.MiscData != null)
                 {
                     exportData = new ExportData(
-                        companyDataSvc._CompanyData, invoiceSvc._InvoiceData, additionalChargesSvc.AdditionalChargesData,
-                        advancedPaymentDataSvc.AdvancedPaymentData, miscDataSvc.MiscData, lineitemsDataSvc._LineItems);
+                        companyDataSvc.CompanyData, invoiceSvc.InvoiceData, additionalChargesSvc.AdditionalChargesData,
+                        advancedPaymentDataSvc.AdvancedPaymentData, miscDataSvc.MiscData, lineitemsDataSvc.LineItems);
                 }
                 else
                 {
@@ -528,8 +528,8 @@ namespace GarriNia
                 // The invoice number becomes the suggested file name, or "Rechnung" when it is
                 // blank. Characters that are invalid in file names become '_', so "RE/2024" turns
                 // into "RE_2024".
-                string initialFilename = string.IsNullOrWhiteSpace(invoiceSvc._InvoiceData.InvoiceNumber)
-                    ? "Rechnung" : invoiceSvc._InvoiceData.InvoiceNumber;
+                string initialFilename = string.IsNullOrWhiteSpace(invoiceSvc.InvoiceData.InvoiceNumber)
+                    ? "Rechnung" : invoiceSvc.InvoiceData.InvoiceNumber;
                 foreach (char c in System.IO.Path.GetInvalidFileNameChars())
                 {
                     initialFilename = initialFilename.Replace(c, '_');
@@ -542,7 +542,7 @@ namespace GarriNia
                 string? savePath;
                 if (isXRechnung)
                 {
-                    savePath = ShowSafeDialog("xml", initialFilename);
+                    savePath = ShowSaveDialog("xml", initialFilename);
                     if (savePath == null)
                         return;
 
@@ -563,7 +563,7 @@ namespace GarriNia
                 }
                 else
                 {
-                    savePath = ShowSafeDialog("pdf", initialFilename);
+                    savePath = ShowSaveDialog("pdf", initialFilename);
                     if (savePath == null)
                         return;
 
@@ -596,7 +596,7 @@ namespace GarriNia
             }
         }
 
-        private static string? ShowSafeDialog(string exportOption, string initialFilename)
+        private static string? ShowSaveDialog(string exportOption, string initialFilename)
         {
             string filter;
             string defaultExt;
@@ -1028,20 +1028,20 @@ namespace GarriNia
                         if (edits.Count > 0)
                         {
                             var cc = edits[1];
-                            var lastRow = cc.Range.Rows[1];
+                            var targetRow = cc.Range.Rows[1];
 
                             // The edit and delete controls in the target row are unlocked before
                             // the row is selected and a row is inserted below it. They are
                             // relocked afterwards in the same loop order.
                             var controlsInRow = new System.Collections.Generic.List<ContentControl?>();
-                            foreach (ContentControl? ctrl in lastRow.Range.ContentControls)
+                            foreach (ContentControl? ctrl in targetRow.Range.ContentControls)
                             {
                                 ctrl.LockContentControl = false;
                                 ctrl.LockContents = false;
                                 controlsInRow.Add(ctrl);
                             }
 
-                            lastRow.Select();
+                            targetRow.Select();
                             _wordApp.Selection.InsertRowsBelow(1);
                             insertedRow = _wordApp.Selection.Rows[1];
 
@@ -1302,9 +1302,9 @@ namespace GarriNia
                     variable = variables[i];
                     try
                     {
-                        if (string.Equals(variable.Name, "GarriNia_Document", StringComparison.Ordinal))
+                        if (string.Equals(variable.Name, GarriNiaDocumentHelper.DocumentMarker, StringComparison.Ordinal))
                         {
-                            variable.Value = "GarriNia_Invoice";
+                            variable.Value = GarriNiaDocumentHelper.DocumentMarkerValue;
                             return;
                         }
                     }
@@ -1318,8 +1318,8 @@ namespace GarriNia
                 }
 
                 variable = variables.Add(
-                    "GarriNia_Document",
-                    "GarriNia_Invoice");
+                    GarriNiaDocumentHelper.DocumentMarker,
+                    GarriNiaDocumentHelper.DocumentMarkerValue);
             }
             finally
             {
@@ -1365,7 +1365,7 @@ namespace GarriNia
                     Range? deleteRange = null;
                     Rows? rows = null;
                     Row? rowToDelete = null;
-                    ContentControls? inlineControls = null;
+                    ContentControls? anchors = null;
                     ContentControl? anchor = null;
                     Range? rowRange = null;
                     ContentControls? rowControls = null;
@@ -1389,10 +1389,10 @@ namespace GarriNia
 
                         rowToDelete = rows[1];
 
-                        inlineControls = currentDocument.SelectContentControlsByTitle("InvoiceTableAnchor");
-                        if (inlineControls.Count > 0)
+                        anchors = currentDocument.SelectContentControlsByTitle("InvoiceTableAnchor");
+                        if (anchors.Count > 0)
                         {
-                            anchor = inlineControls[1];
+                            anchor = anchors[1];
                             anchor.LockContents = false;
                             anchor.LockContentControl = false;
                         }
@@ -1427,12 +1427,12 @@ namespace GarriNia
                             var lineItemsSvc = DocumentScopeManager.GetProvider(currentDocument)
                                 .GetRequiredService<LineItemsDataService>();
 
-                            var toRemove = lineItemsSvc._LineItems?.LineItems
+                            var toRemove = lineItemsSvc.LineItems?.LineItems
                                 .FirstOrDefault(x => x.Id == positionId);
 
                             if (toRemove != null)
                             {
-                                lineItemsSvc._LineItems?.LineItems.Remove(toRemove);
+                                lineItemsSvc.LineItems?.LineItems.Remove(toRemove);
                             }
                         }
 
@@ -1468,7 +1468,7 @@ namespace GarriNia
                         deleteControl?.Dispose();
                         deleteControls?.Dispose();
                         anchor?.Dispose();
-                        inlineControls?.Dispose();
+                        anchors?.Dispose();
                     }
                 });
             }), System.Windows.Threading.DispatcherPriority.Background);
@@ -1608,7 +1608,7 @@ namespace GarriNia
         /// The line item and invoice data are written into the document just before Word saves it.
         /// Errors are swallowed, so the save itself is never cancelled.
         /// </summary>
-        private void OnDocumentBeforeSave(Document doc, ref bool savAsUI, ref bool cancel)
+        private void OnDocumentBeforeSave(Document doc, ref bool saveAsUI, ref bool cancel)
         {
             try
             {
@@ -1653,7 +1653,7 @@ namespace GarriNia
             var miscDataSvc = provider.GetRequiredService<MiscDataService>();
             try
             {
-                if (lineItemsSvc._LineItems == null)
+                if (lineItemsSvc.LineItems == null)
                     lineItemsSvc.LoadLineItemsData(doc);
 
                 if (advancedPaymentSvc.AdvancedPaymentData == null)
@@ -1665,12 +1665,8 @@ namespace GarriNia
                 if (miscDataSvc.MiscData == null)
                     miscDataSvc.LoadMiscData(doc);
 
-                InvoiceLineItems lineItems = lineItemsSvc._LineItems;
-                AdvancedPaymentData advancedPaymentData = advancedPaymentSvc.AdvancedPaymentData;
-                AdditionalChargesData additionalChargesData = additionalChargesSvc.AdditionalChargesData;
-                MiscData miscData = miscDataSvc.MiscData;
-                WordContentControlHelper.FillSummaryBlock(doc, lineItems, additionalChargesData,
-                    advancedPaymentData, miscData, "SummaryAnchor");
+                WordContentControlHelper.FillSummaryBlock(doc, lineItemsSvc.LineItems, additionalChargesSvc.AdditionalChargesData,
+                    advancedPaymentSvc.AdvancedPaymentData, miscDataSvc.MiscData, "SummaryAnchor");
             }
             catch (Exception) { }
         }
@@ -1691,11 +1687,11 @@ namespace GarriNia
 
             invoiceDataSvc.SaveInvoiceData(doc);
 
-            WordContentControlHelper.FillContentControls(doc, invoiceDataSvc._InvoiceData);
-            WordContentControlHelper.FillDetails(doc, companyDataSvc._CompanyData, invoiceDataSvc._InvoiceData, "detailsBlock");
-            WordContentControlHelper.FillReferenceBlock(doc, invoiceDataSvc._InvoiceData, "ReferenceBlock");
-            WordContentControlHelper.FillDeliveryDetails(doc, invoiceDataSvc._InvoiceData, "deliveryBlock");
-            WordContentControlHelper.FillPaymentDetails(doc, companyDataSvc._CompanyData, invoiceDataSvc._InvoiceData, "PaymentDetails");
+            WordContentControlHelper.FillContentControls(doc, invoiceDataSvc.InvoiceData);
+            WordContentControlHelper.FillDetails(doc, companyDataSvc.CompanyData, invoiceDataSvc.InvoiceData, "detailsBlock");
+            WordContentControlHelper.FillReferenceBlock(doc, invoiceDataSvc.InvoiceData, "ReferenceBlock");
+            WordContentControlHelper.FillDeliveryDetails(doc, invoiceDataSvc.InvoiceData, "deliveryBlock");
+            WordContentControlHelper.FillPaymentDetails(doc, companyDataSvc.CompanyData, invoiceDataSvc.InvoiceData, "PaymentDetails");
         }
 
         /// <summary>
