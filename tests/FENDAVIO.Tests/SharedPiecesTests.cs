@@ -134,9 +134,9 @@ namespace FENDAVIO.Tests
         public void AStopWithARetryAfterASuccessfulRetryArmsTheRetryAgain()
         {
             // The mapping thread of the run that failed, which Stop aborts.
-            MainWindow.t = new Thread(() => { });
-            MainWindow.t.Start();
-            MainWindow.t.Join();
+            MainWindow.mappingThread = new Thread(() => { });
+            MainWindow.mappingThread.Start();
+            MainWindow.mappingThread.Join();
             ProcessIcons.showBalloonTip = false;
             try
             {
@@ -160,7 +160,7 @@ namespace FENDAVIO.Tests
                 Error.canRetry = false;
                 ProcessIcons.showErrorMsg = false;
                 ProcessIcons.errorMsg = "";
-                MainWindow.t = null;
+                MainWindow.mappingThread = null;
             }
         }
     }

@@ -60,7 +60,7 @@ namespace FENDAVIO
             if (args != null) Args = args;
             ProcessIcons.DoNotClearOnRestart = doNotClearOnRestart;
             ProcessIcons.stop = false;
-            ProcessIcons.isStoped = false;
+            ProcessIcons.isStopped = false;
             ProcessIcons.showError = false;
             ProcessIcons.restart = true;
         }
@@ -103,7 +103,7 @@ namespace FENDAVIO
         /// </summary>
         public static void Exit()
         {
-            ProcessIcons.isExet = true;
+            ProcessIcons.isExit = true;
         }
 
         /// <summary>

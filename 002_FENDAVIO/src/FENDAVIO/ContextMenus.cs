@@ -227,7 +227,7 @@ namespace FENDAVIO
             bool processing = false;
             // t may be null before any worker thread has started. The null-conditional treats that
             // as not alive.
-            if ((MainWindow.t?.IsAlive ?? false) || MappingHandler.MapAllIsInProcess || MappingHandler.DriveRebuildIsInProcess)
+            if ((MainWindow.mappingThread?.IsAlive ?? false) || MappingHandler.MapAllIsInProcess || MappingHandler.DriveRebuildIsInProcess)
             {
                 Item = new ToolStripMenuItem
                 {

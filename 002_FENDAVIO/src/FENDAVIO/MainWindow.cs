@@ -7,6 +7,6 @@ namespace FENDAVIO
     /// </summary>
     public static class MainWindow
     {
-        public static Thread t;
+        public static Thread mappingThread;
     }
 }

@@ -43,11 +43,11 @@ namespace FENDAVIO
 
         private int currentIcon;
         private Icon[] icons;
-        private int i = 0;
-        private bool b = true;
+        private int lastFrameHoldTicks = 0;
+        private bool evenCycle = true;
 
         Microsoft.Win32.RegistryKey myKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"software\TelmeMex\CloudDriveMapper", Microsoft.Win32.RegistryKeyPermissionCheck.ReadSubTree);
-        public static bool isStoped, showError, isExet, get_ni_details, stop, restart;
+        public static bool isStopped, showError, isExit, get_ni_details, stop, restart;
         public static bool signout { get; set; } = false;
         private bool stopOnce = true;
         public static bool showErrorMsg = false;
@@ -150,7 +150,7 @@ namespace FENDAVIO
                     int driveCount = LANLALOR.CDM.Models.UserDetails.driveCount;
                     // A NotifyIcon tooltip is limited to 63 characters, so longer text is cut to
                     // that length.
-                    if (isStoped)
+                    if (isStopped)
                         ni.Text = ("CDM - " + (driveCount > 0 ? driveCount.ToString() + (driveCount > 1 ? " " + Resource.MessagesCurrentMsg10s : " " + Resource.MessagesCurrentMsg10) :
                                string.IsNullOrEmpty(LANLALOR.CDM.Models.Messages.ErrorMsg) ? Resource.MenueT2 : LANLALOR.CDM.Models.Messages.ErrorMsg)).TruncateLongString(63);
                 }
@@ -201,11 +201,11 @@ namespace FENDAVIO
                 App.Args[App.Args.Length - 1] = "/PreClear=false";
             }
 
-            if (MainWindow.t == null || MainWindow.t.IsAlive != true)
+            if (MainWindow.mappingThread == null || MainWindow.mappingThread.IsAlive != true)
             {
-                MainWindow.t = new Thread(new ThreadStart(() => { Program.Main2(App.Args); }));
-                MainWindow.t.SetApartmentState(ApartmentState.STA);
-                MainWindow.t.Start();
+                MainWindow.mappingThread = new Thread(new ThreadStart(() => { Program.Main2(App.Args); }));
+                MainWindow.mappingThread.SetApartmentState(ApartmentState.STA);
+                MainWindow.mappingThread.Start();
                 errorMsg = "";
                 ni.Text = Resource.MenueT1;
                 stopOnce = true;
@@ -233,9 +233,9 @@ namespace FENDAVIO
             if (!once)
             {
                 once = true;
-                // MainWindow.t is dereferenced without a null check, so Stop assumes Restart has
+                // MainWindow.mappingThread is dereferenced without a null check, so Stop assumes Restart has
                 // already created the mapping thread.
-                MainWindow.t.Abort();
+                MainWindow.mappingThread.Abort();
                 errorMsg = msg;
                 ni.Text = msg;
                 ni.Icon = Resources.ERROR;
@@ -340,12 +340,12 @@ namespace FENDAVIO
 
                 ContextMenus.AuthenticateADALForm.Activate();
                     
-                bool? hmmmb = ContextMenus.AuthenticateADALForm.ShowDialog();
+                bool? dialogResult = ContextMenus.AuthenticateADALForm.ShowDialog();
 
                 // The flag is cleared however the dialog ended, so a cancelled or closed dialog
                 // does not keep later calls from opening a new one.
                 ContextMenus.IsAuthenticateLoaded = false;
-                if (hmmmb == true)
+                if (dialogResult == true)
                 {
                     CDMAuthHandler.SetLogonToCache(ContextMenus.AuthenticateADALForm.Username);
                     UserDetails.SignedOut = false;
@@ -372,8 +372,8 @@ namespace FENDAVIO
                 try
                 {
                     bool isDialogResult;
-                    bool? hmmmb = ContextMenus.ManageDriveForm.ShowDialog();
-                    isDialogResult = hmmmb == true;
+                    bool? dialogResult = ContextMenus.ManageDriveForm.ShowDialog();
+                    isDialogResult = dialogResult == true;
                     if (isDialogResult) { App.Start(null, true); }
                 }
                 catch
@@ -402,8 +402,8 @@ namespace FENDAVIO
                 try
                 {
                     bool isDialogResult;
-                    bool? hmmmb = ContextMenus.AboutForm.ShowDialog();
-                    isDialogResult = hmmmb == true;
+                    bool? dialogResult = ContextMenus.AboutForm.ShowDialog();
+                    isDialogResult = dialogResult == true;
                     if (isDialogResult) { }
                 }
                 catch
@@ -433,7 +433,7 @@ namespace FENDAVIO
         private void ChangeIcons_Tick(object sender, EventArgs e)
         {
             isMouseMove = true;
-            if (isExet)
+            if (isExit)
             {
                 ni.Visible = false;
                 System.Environment.Exit(0);
@@ -481,7 +481,7 @@ namespace FENDAVIO
                     ni.ContextMenuStrip = null;
                 }
 
-                if (isStoped)
+                if (isStopped)
                 {
 
                     // stopOnce sets the idle or error icon on the first stopped tick. Running
@@ -562,15 +562,15 @@ namespace FENDAVIO
                     // cycle starts again at frame 0.
                     if (currentIcon == icons.Length)
                     {
-                        if (i < 5)
+                        if (lastFrameHoldTicks < 5)
                         {
                             currentIcon--;
-                            i++;
+                            lastFrameHoldTicks++;
                         }
                         else
                         {
-                            i = currentIcon = 0;
-                            b = !b;
+                            lastFrameHoldTicks = currentIcon = 0;
+                            evenCycle = !evenCycle;
                         }
                     }
 

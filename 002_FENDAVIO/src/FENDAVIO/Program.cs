@@ -581,7 +581,7 @@ namespace FENDAVIO
                 // If there are valid changes => set globals and start all the timers
                 if (MappingDataList.AllMappings.Any(d => d?.successfullyMapped ?? false))
                 {
-                    ProcessIcons.isStoped = true;
+                    ProcessIcons.isStopped = true;
                     App.ShowBubble(Resource.Bubble_AllDrives, NotificationTypes.Information, System.Windows.Forms.ToolTipIcon.None, null, 3);
                     SessionTimerStart();
                     driveListRebuildTimerStart();
@@ -633,7 +633,7 @@ namespace FENDAVIO
             // These flags are reset after every path that reaches the end of the method. The
             // earlier returns skip them.
             MappingHandler.MapAllIsInProcess = false;
-            ProcessIcons.isStoped = true;
+            ProcessIcons.isStopped = true;
             ProcessIcons.get_ni_details = true;
         }
 
@@ -742,7 +742,7 @@ namespace FENDAVIO
                 sessionTimerThread = new System.Threading.Thread(() =>
                 {
                     if (!TimerControls.SessionHandler()) TimerControls.SessionHandler(true);
-                    ProcessIcons.isStoped = true;
+                    ProcessIcons.isStopped = true;
                 });
 
                 sessionTimerThread.SetApartmentState(ApartmentState.STA);
@@ -821,7 +821,7 @@ namespace FENDAVIO
                     // The rebuild runs on the thread pool, and this dedicated thread blocks until
                     // it finishes. Only then is the stopped flag set.
                     Task.Run(() => TimerControls.driveListRebuild(initialRebuild)).ConfigureAwait(false).GetAwaiter().GetResult();
-                    ProcessIcons.isStoped = true;
+                    ProcessIcons.isStopped = true;
                 });
 
                 driveListRebuildTimerThread.SetApartmentState(ApartmentState.STA);
