@@ -536,7 +536,7 @@ namespace FENDAVIO
                             }
                             catch (Exception ex)
                             {
-                                CdmLogger.Log.Entry(30102, EventLogEntryType.Error, false, ex.Message.ToString());
+                                CdmLogger.Log.Entry(30102, EventLogEntryType.Error, false, ex.Message);
                             }
                         }
 

@@ -360,7 +360,7 @@ namespace FENDAVIO
             }
             catch (Exception h)
             {
-                log.Entry(39356, EventLogEntryType.Error, false, h.Message.ToString());
+                log.Entry(39356, EventLogEntryType.Error, false, h.Message);
                 ProcessIcons.showError = true;
                 return;
             }
@@ -468,7 +468,7 @@ namespace FENDAVIO
             }
             catch (Exception sx)
             {
-                log.Entry(39564, EventLogEntryType.Error, false, $" {sx.ToString()}");
+                log.Entry(39564, EventLogEntryType.Error, false, $" {sx}");
             }
 
             // Authenticate/DriveMapper
@@ -555,19 +555,19 @@ namespace FENDAVIO
                 if (!TimerControls.SessionHandler(false, false, true)) TimerControls.SessionHandler(true, false, true);
 
                 // Get the Urls
-                List<MappingDataGeneric> BuildDriveingList = MappingDataList.AllMappings.Where(d => d.driveStatus == DriveStatus.BuildList).ToList();
+                List<MappingDataGeneric> buildListMappings = MappingDataList.AllMappings.Where(d => d.driveStatus == DriveStatus.BuildList).ToList();
                 // Only mappings still in BuildList status are prepared here.
-                if ((BuildDriveingList != null) && (BuildDriveingList.Count() > 0))
+                if ((buildListMappings != null) && (buildListMappings.Count() > 0))
                 {
                     App.ShowBubble(Resource.Bubble_GettingSP, NotificationTypes.Information, System.Windows.Forms.ToolTipIcon.Info, null, 10);
 
-                    foreach (MappingDataGeneric item in BuildDriveingList)
+                    foreach (MappingDataGeneric item in buildListMappings)
                     {
                         Messages.CurrentMsg = Resource.MessagesCurrentMsg2 + " " + item.driveLetter;
                         string[] data = null;
                         // The data array gets a "CreateAsFolder" element before the custom-drive
                         // flag only when the mapping is created as a folder.
-                        if (!Convert.ToBoolean(item.createAsFolder.ToString()))
+                        if (!item.createAsFolder)
                             data = new string[] { item.driveLetter, item.primaryWebUrl?.ToString(), item.driveLabel, item.isCustomDrive.ToString() };
                         else
                             data = new string[] { item.driveLetter, item.primaryWebUrl?.ToString(), item.driveLabel, "CreateAsFolder", item.isCustomDrive.ToString() };
@@ -625,7 +625,7 @@ namespace FENDAVIO
                     App.Stop(Resource.stop_1029, NotificationTypes.Authentication, 1);
                 else
                 {
-                    log.Entry(30402, EventLogEntryType.Error, false, $" {df.ToString()}");
+                    log.Entry(30402, EventLogEntryType.Error, false, $" {df}");
                     ProcessIcons.showError = true;
                 }
             }
@@ -672,7 +672,7 @@ namespace FENDAVIO
             Random rand = new Random();
             // Random.Next(115) returns 0 to 114 inclusive. The random spread varies when the
             // rebuild fires from one run to the next.
-            res = res + Convert.ToInt32(rand.Next(115));
+            res = res + rand.Next(115);
             return res;
         }
         private static void WebClientServiceHandler()

@@ -267,7 +267,7 @@ namespace FENDAVIO.Helper
             }
             catch(Exception cx)
             {
-                log.Entry(34028, EventLogEntryType.Information, false, cx.Message.ToString());
+                log.Entry(34028, EventLogEntryType.Information, false, cx.Message);
             }
         }
            
@@ -301,7 +301,7 @@ namespace FENDAVIO.Helper
             }
             catch (Exception ex)
             {
-                log.Entry(30321, EventLogEntryType.Error, false, ex.Message.ToString());
+                log.Entry(30321, EventLogEntryType.Error, false, ex.Message);
                 // A directory failure marks the user as not authenticated, and the method returns
                 // null.
                 UserDetails.IsAuthenticated = false;

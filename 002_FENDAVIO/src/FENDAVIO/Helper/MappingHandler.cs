@@ -62,7 +62,7 @@ namespace FENDAVIO.Helper
             {
                 // Any failure in any line stops the whole pass. The app is stopped with an unmap
                 // notification and a bare exception is rethrown so the caller also aborts.
-                log.Entry(34088, EventLogEntryType.Error, false, ex.Message.ToString());
+                log.Entry(34088, EventLogEntryType.Error, false, ex.Message);
                 App.Stop(Language.Resource.stop_1045, NotificationTypes.Unmap, 15);
                 throw new Exception();
             }
@@ -940,7 +940,7 @@ namespace FENDAVIO.Helper
             }
             catch (Exception exception)
             {
-                CdmLogger.Log.Entry(34038, EventLogEntryType.Error, false, exception.Message.ToString());
+                CdmLogger.Log.Entry(34038, EventLogEntryType.Error, false, exception.Message);
             }
         }
 
