@@ -247,9 +247,9 @@ namespace FENDAVIO.Helper
                     var word = baseKey.OpenSubKey($"SOFTWARE\\Policies\\Microsoft\\Office\\{version}\\Word\\Coauthoring");
                     if (word != null)
                     {
-                        var x1 = (int)word.GetValue("disablecoauthoring", 0);
-                        var x2 = (int)word.GetValue("disablerealtimecoauth", 0);
-                        return (x1 == 0) && (x2 == 0);
+                        var disableCoauthoring = (int)word.GetValue("disablecoauthoring", 0);
+                        var disableRealtimeCoauth = (int)word.GetValue("disablerealtimecoauth", 0);
+                        return (disableCoauthoring == 0) && (disableRealtimeCoauth == 0);
                     }
 
                     return true;
@@ -259,8 +259,8 @@ namespace FENDAVIO.Helper
                     var powerpoint = baseKey.OpenSubKey($"SOFTWARE\\Policies\\Microsoft\\Office\\{version}\\Powerpoint\\Coauthoring");
                     if (powerpoint != null)
                     {
-                        var x1 = (int)powerpoint.GetValue("disablecoauthoring", 0);
-                        return (x1 == 0);
+                        var disableCoauthoring = (int)powerpoint.GetValue("disablecoauthoring", 0);
+                        return (disableCoauthoring == 0);
                     }
                     return true;
                 default:
@@ -689,75 +689,75 @@ namespace FENDAVIO.Helper
         public void RegisterCom(ComDetails comDetail, AssemblyDetails assembly, bool is64)
         {
             var token = assembly?.AssemblyPublicToken ?? "null";
-            var xtre = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry64)?.OpenSubKey(@"SOFTWARE\Classes", true);
+            var classesKey = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry64)?.OpenSubKey(@"SOFTWARE\Classes", true);
 
             // Class Key
-            var x0_0 = xtre?.CreateSubKey($"{comDetail?.AssemblyName}.{comDetail?.ClassName}", true);
-            x0_0?.SetValue("", $"{comDetail?.AssemblyName}.{comDetail?.ClassName}");
+            var progIdKey = classesKey?.CreateSubKey($"{comDetail?.AssemblyName}.{comDetail?.ClassName}", true);
+            progIdKey?.SetValue("", $"{comDetail?.AssemblyName}.{comDetail?.ClassName}");
 
             // Class Key CLSID
-            var x0_0_0 = x0_0?.CreateSubKey($"CLSID");
-            x0_0_0?.SetValue("", $"{{{comDetail?.ComGuid}}}");
+            var progIdClsidKey = progIdKey?.CreateSubKey($"CLSID");
+            progIdClsidKey?.SetValue("", $"{{{comDetail?.ComGuid}}}");
 
             // CLSID Key
-            var x0 = is64
+            var clsidClassesKey = is64
                 ? RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry64)?.OpenSubKey(@"SOFTWARE\Classes", true)
                 : RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry64)?.OpenSubKey(@"SOFTWARE\Classes\Wow6432Node", true);
 
-            var x1 = x0?.OpenSubKey("CLSID", true);
-            var x2 = x1?.CreateSubKey($"{{{comDetail?.ComGuid}}}");
-            x2?.SetValue("", $"{comDetail?.AssemblyName}.{comDetail?.ClassName}");
+            var clsidKey = clsidClassesKey?.OpenSubKey("CLSID", true);
+            var classIdKey = clsidKey?.CreateSubKey($"{{{comDetail?.ComGuid}}}");
+            classIdKey?.SetValue("", $"{comDetail?.AssemblyName}.{comDetail?.ClassName}");
 
             // CLSID/InprocServer32
-            var x3 = x2?.CreateSubKey($"InprocServer32", true);
-            x3?.SetValue("", "mscoree.dll");
-            x3?.SetValue("ThreadingModel", "Both");
-            x3?.SetValue("Class", $"{comDetail?.AssemblyName}.{comDetail?.ClassName}");
-            x3?.SetValue("Assembly", $"{comDetail?.AssemblyName}, Version={assembly?.Version}, Culture=neutral, PublicKeyToken={token}");
-            x3?.SetValue("RuntimeVersion", "v4.0.30319");
+            var inprocServerKey = classIdKey?.CreateSubKey($"InprocServer32", true);
+            inprocServerKey?.SetValue("", "mscoree.dll");
+            inprocServerKey?.SetValue("ThreadingModel", "Both");
+            inprocServerKey?.SetValue("Class", $"{comDetail?.AssemblyName}.{comDetail?.ClassName}");
+            inprocServerKey?.SetValue("Assembly", $"{comDetail?.AssemblyName}, Version={assembly?.Version}, Culture=neutral, PublicKeyToken={token}");
+            inprocServerKey?.SetValue("RuntimeVersion", "v4.0.30319");
 
-            var x9 = x3?.CreateSubKey($"{assembly?.Version}", true);
-            x9?.SetValue("Class", $"{comDetail?.AssemblyName}.{comDetail?.ClassName}");
-            x9?.SetValue("Assembly", $"{comDetail?.AssemblyName}, Version={assembly?.Version}, Culture=neutral, PublicKeyToken={token}");
-            x9?.SetValue("CodeBase", $"file:///{assembly?.AssemblyLocation?.Replace(@"\", "/")}");
-            x9?.SetValue("RuntimeVersion", "v4.0.30319");
+            var inprocVersionKey = inprocServerKey?.CreateSubKey($"{assembly?.Version}", true);
+            inprocVersionKey?.SetValue("Class", $"{comDetail?.AssemblyName}.{comDetail?.ClassName}");
+            inprocVersionKey?.SetValue("Assembly", $"{comDetail?.AssemblyName}, Version={assembly?.Version}, Culture=neutral, PublicKeyToken={token}");
+            inprocVersionKey?.SetValue("CodeBase", $"file:///{assembly?.AssemblyLocation?.Replace(@"\", "/")}");
+            inprocVersionKey?.SetValue("RuntimeVersion", "v4.0.30319");
 
             // CLSID/ProgId
-            var x4 = x2?.CreateSubKey($"ProgId", true);
-            x4?.SetValue("", $"{comDetail?.AssemblyName}.{comDetail?.ClassName}");
+            var classProgIdKey = classIdKey?.CreateSubKey($"ProgId", true);
+            classProgIdKey?.SetValue("", $"{comDetail?.AssemblyName}.{comDetail?.ClassName}");
 
             // CLSID/Imp Categories 
-            var x5 = x2?.CreateSubKey($"Implemented Categories");
-            x5?.CreateSubKey($@"{{62C8FE65-4EBB-45E7-B440-6E39B2CDBF29}}");
+            var categoriesKey = classIdKey?.CreateSubKey($"Implemented Categories");
+            categoriesKey?.CreateSubKey($@"{{62C8FE65-4EBB-45E7-B440-6E39B2CDBF29}}");
 
 
             // Addin Key
-            var x6 = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry64).OpenSubKey(@"SOFTWARE\", true);
-            var x7 = x6?.OpenSubKey($@"Microsoft")?.OpenSubKey("Office")?.OpenSubKey($@"{comDetail?.AppName}", true);
+            var softwareKey = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry64).OpenSubKey(@"SOFTWARE\", true);
+            var officeAppKey = softwareKey?.OpenSubKey($@"Microsoft")?.OpenSubKey("Office")?.OpenSubKey($@"{comDetail?.AppName}", true);
 
-            var x8 = x7?.CreateSubKey($@"Addins", true);
+            var addinsKey = officeAppKey?.CreateSubKey($@"Addins", true);
 
-            var x11 = x8?.CreateSubKey($@"{comDetail?.AssemblyName}.{comDetail?.ClassName}", true);
-            x11?.SetValue("Description", $@"Cloud Drive Mapper COM Add-In for MS {comDetail?.AppName}");
-            x11?.SetValue("FriendlyName", @"Cloud Drive Mapper");
-            x11?.SetValue("LoadBehavior", 3, RegistryValueKind.DWord);
+            var addinKey = addinsKey?.CreateSubKey($@"{comDetail?.AssemblyName}.{comDetail?.ClassName}", true);
+            addinKey?.SetValue("Description", $@"Cloud Drive Mapper COM Add-In for MS {comDetail?.AppName}");
+            addinKey?.SetValue("FriendlyName", @"Cloud Drive Mapper");
+            addinKey?.SetValue("LoadBehavior", 3, RegistryValueKind.DWord);
         }
 
         private void UnRegisterCom(ComDetails comDetail, bool is64)
         {
-            var x = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry64)?.OpenSubKey(@"SOFTWARE\Classes", true);
-            x?.DeleteSubKeyTree(comDetail?.AssemblyName + "." + comDetail?.ClassName, false);
+            var classesKey = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry64)?.OpenSubKey(@"SOFTWARE\Classes", true);
+            classesKey?.DeleteSubKeyTree(comDetail?.AssemblyName + "." + comDetail?.ClassName, false);
 
-            var x2 = is64
+            var clsidClassesKey = is64
                 ? RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry64)?.OpenSubKey(@"SOFTWARE\Classes", true)
                 : RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry64)?.OpenSubKey(@"SOFTWARE\Classes\Wow6432Node", true);
 
-            var x3 = x2?.OpenSubKey("CLSID", true);
-            x3?.DeleteSubKeyTree($"{{{comDetail?.ComGuid}}}", false);
+            var clsidKey = clsidClassesKey?.OpenSubKey("CLSID", true);
+            clsidKey?.DeleteSubKeyTree($"{{{comDetail?.ComGuid}}}", false);
 
-            var x4 = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry64)?.OpenSubKey(@"SOFTWARE\", true);
-            var x5 = x4?.OpenSubKey($@"Microsoft")?.OpenSubKey("Office")?.OpenSubKey($@"{comDetail?.AppName}")?.OpenSubKey($@"Addins", true);
-            x5?.DeleteSubKeyTree(comDetail?.AssemblyName + "." + comDetail?.ClassName, false);
+            var softwareKey = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry64)?.OpenSubKey(@"SOFTWARE\", true);
+            var addinsKey = softwareKey?.OpenSubKey($@"Microsoft")?.OpenSubKey("Office")?.OpenSubKey($@"{comDetail?.AppName}")?.OpenSubKey($@"Addins", true);
+            addinsKey?.DeleteSubKeyTree(comDetail?.AssemblyName + "." + comDetail?.ClassName, false);
         }
 
         #endregion
