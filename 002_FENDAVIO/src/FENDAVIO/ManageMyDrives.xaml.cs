@@ -1259,14 +1259,14 @@ namespace FENDAVIO
 
         private bool AddShortcuts(CustomListViewData lvc = null)
         {
-            string foo = "[shortcuts]";
+            string siteId = "[shortcuts]";
             var site = FENDAVIO.Language.Resource.Manage_Shortcuts;
 
             string drive, id, friendlyName, link;
             try
             {
                 drive = CbDriveLetter.SelectedValue?.ToString();
-                id = foo;
+                id = siteId;
                 friendlyName = (TxtODFriendlyName.Text.Equals(FENDAVIO.Language.Resource.Manage_FriendlyName)) ? null : TxtODFriendlyName.Text;
                 link = null;
                 try
@@ -1282,7 +1282,7 @@ namespace FENDAVIO
                     Site = site,
                     FriendlyName = friendlyName,
                     WebUrl = new Uri("https://" + link + id),
-                    SiteId = foo,
+                    SiteId = siteId,
                     DriveType = DriveMapType.Shortcuts
                 });
                 if (lvc != null) drivesToUnMap.Add(new MappingDataGeneric { driveLabel = lvc.FriendlyName, driveLetter = lvc.Drive, primaryWebUrl = lvc.WebUrl });
@@ -1297,7 +1297,7 @@ namespace FENDAVIO
 
         private bool AddOneDrive(CustomListViewData lvc = null)
         {
-            string foo = "[mysite]";
+            string siteId = "[mysite]";
             var site = FENDAVIO.Language.Resource.Manage_MyOD;
 
             string drive, id, friendlyName;
@@ -1307,7 +1307,7 @@ namespace FENDAVIO
             try
             {
                 drive = CbDriveLetter.SelectedValue?.ToString();
-                id = foo;
+                id = siteId;
                 friendlyName = (TxtODFriendlyName.Text.Equals(FENDAVIO.Language.Resource.Manage_FriendlyName)) ? null : TxtODFriendlyName.Text;
                 webUrl = new Uri($"{LANLALOR.CDM.Models.AzureEndpoints.OneDriveEndpoint}{id}");
                 odRoot = Task.Run(() => OneDriveHandler.ODDiscovery(webUrl, LANLALOR.CDM.Models.CacheRetrieval.Default)).ConfigureAwait(false).GetAwaiter().GetResult();
@@ -1326,7 +1326,7 @@ namespace FENDAVIO
                     Site = site,
                     FriendlyName = friendlyName,
                     WebUrl = webUrl,
-                    SiteId = foo,
+                    SiteId = siteId,
                     DriveType = DriveMapType.OneDrive
                 });
                 if (lvc != null) drivesToUnMap.Add(new MappingDataGeneric { driveLabel = lvc.FriendlyName, driveLetter = lvc.Drive, primaryWebUrl = lvc.WebUrl });
@@ -1342,33 +1342,33 @@ namespace FENDAVIO
         private bool AddRowConverged(CustomListViewData lvc = null)
         {
             var c = (ComboData)ConvergedDropDown.SelectedItem;
-            string foo = string.Empty;
+            string siteId = string.Empty;
             string site = string.Empty;
 
             if (c.Id.Equals("[teamsites]"))
             {
-                foo = "[teamsites]";
+                siteId = "[teamsites]";
                 site = FENDAVIO.Language.Resource.Manage_AllTeams;
             }
             else if (c.Id.Equals("[sharepointsites]"))
             {
-                foo = "[sharepointsites]";
+                siteId = "[sharepointsites]";
                 site = FENDAVIO.Language.Resource.Manage_AllSP;
             }
             else if (c.Id.Equals("[fullconverge]"))
             {
-                foo = "[fullconverge]";
+                siteId = "[fullconverge]";
                 site = FENDAVIO.Language.Resource.Manage_AllSPTeams;
             }
 
-            if (String.IsNullOrEmpty(foo)) return false;
+            if (String.IsNullOrEmpty(siteId)) return false;
 
             string drive, id, friendlyName, link;
             Uri webUrl;
             try
             {
                 drive = CbDriveLetter.SelectedValue?.ToString();
-                id = foo;
+                id = siteId;
                 friendlyName = (TxtFriendlyName.Text.Equals(FENDAVIO.Language.Resource.Manage_FriendlyName)) ? null : TxtFriendlyName.Text;
                 link = null;
                 try
