@@ -21,7 +21,7 @@ namespace FENDAVIO
         /// </summary>
         public static bool isFirst;
         static Window? firstWindow;
-        static bool validUS;
+        static bool validUsername;
 
         public AuthenticateADAL()
         {
@@ -81,11 +81,11 @@ namespace FENDAVIO
 
         private void TbUsername_TextChanged(object sender, TextChangedEventArgs e)
         {
-            if (!string.IsNullOrEmpty(TbUsername.Text)) { validUS = true; }
-            else { validUS = false; }
+            if (!string.IsNullOrEmpty(TbUsername.Text)) { validUsername = true; }
+            else { validUsername = false; }
 
             // Save stays disabled while the username box is empty.
-            BttnSave.IsEnabled = validUS;
+            BttnSave.IsEnabled = validUsername;
         }
 
         private void chbSave_Checked(object sender, RoutedEventArgs e)

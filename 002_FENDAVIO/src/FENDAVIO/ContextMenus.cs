@@ -110,12 +110,11 @@ namespace FENDAVIO
                         GeneralSettings.Verbose = true;
                         // %DATE% stays literal in the stored path rather than being expanded here.
                         var writeLogToFile = GeneralSettings.defaultLogPath + @"\CDMLog-%DATE%.txt";
-                        var tempLoc = GeneralSettings.WriteLogToFile;
                         // An existing path keeps its location but has its environment variables
                         // expanded. The default path is used only when none is set.
                         GeneralSettings.WriteLogToFile = String.IsNullOrEmpty(GeneralSettings.WriteLogToFile)
                         ? writeLogToFile
-                        : Environment.ExpandEnvironmentVariables(tempLoc);
+                        : Environment.ExpandEnvironmentVariables(GeneralSettings.WriteLogToFile);
                         SetCoAuthLogDetails();
                     };
                     Item.DropDownItems.Add(enableSessionLogging);
@@ -189,10 +188,9 @@ namespace FENDAVIO
                         // Unlike the session item, this builds a concrete dated file name with the
                         // M_d_yyyy pattern, with no leading zeros and underscores as separators.
                         var writeLogToFile = GeneralSettings.defaultLogPath + @"\CDMLog-" + DateTime.Now.ToString("M_d_yyyy") + ".txt";
-                        var tempLoc = GeneralSettings.WriteLogToFile;
                         GeneralSettings.WriteLogToFile = String.IsNullOrEmpty(GeneralSettings.WriteLogToFile)
                         ? writeLogToFile
-                        : Environment.ExpandEnvironmentVariables(tempLoc);
+                        : Environment.ExpandEnvironmentVariables(GeneralSettings.WriteLogToFile);
                         // Verbose and the path are set before the auth flag, so the three-way
                         // status above reads "sensitive" on the next rebuild.
                         GeneralSettings.IncludeAuthInfoInLogs = true;
@@ -520,15 +518,15 @@ namespace FENDAVIO
                 };
                 changeLanguage.DropDownItems.Add(frenchSelection);
 
-                var portugeseSelection = new ToolStripMenuItem
+                var portugueseSelection = new ToolStripMenuItem
                 {
                     Text = "Português",
                 };
-                portugeseSelection.Click += (sender, eventArgs) =>
+                portugueseSelection.Click += (sender, eventArgs) =>
                 {
                     Thread.CurrentThread.CurrentUICulture = new System.Globalization.CultureInfo("pt-PT");
                 };
-                changeLanguage.DropDownItems.Add(portugeseSelection);
+                changeLanguage.DropDownItems.Add(portugueseSelection);
 
                 var russianSelection = new ToolStripMenuItem
                 {

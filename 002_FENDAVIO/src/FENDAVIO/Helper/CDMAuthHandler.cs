@@ -219,10 +219,10 @@ namespace FENDAVIO.Helper
                     //
                     // Configure ADAttribute to use
                     //
-                    bool clCb = false;
+                    bool attributeFromCommandLine = false;
                     if (CommandLineParameters.ADAttribute != null)
                     {
-                        clCb = true;
+                        attributeFromCommandLine = true;
                         UserDetails.ADAttribute = CommandLineParameters.ADAttribute;
                     }
                     else
@@ -233,7 +233,7 @@ namespace FENDAVIO.Helper
 
                     // The userPrincipalName fallback is tried only for the default "mail"
                     // attribute, never for an attribute named on the command line.
-                    if (!clCb && string.IsNullOrEmpty(identifiedUsername))
+                    if (!attributeFromCommandLine && string.IsNullOrEmpty(identifiedUsername))
                     {
                         log.Entry(34025, System.Diagnostics.EventLogEntryType.Information, true, null);
 

@@ -547,7 +547,7 @@ namespace FENDAVIO.Helper
                     // Setting ExpandedPath on the known folder writes the new location for the
                     // current user.
                     kf1.ExpandedPath = dir.Path;
-                    var yada = kf1.DefaultPath;
+                    var defaultPath = kf1.DefaultPath;
 
                     log.Entry((int)Logger.LogEventID.FolderRedir_Redirected, EventLogEntryType.Information, true, " " + dir.Path);
                     // Set only after a successful move, so a queue where every entry fails and no

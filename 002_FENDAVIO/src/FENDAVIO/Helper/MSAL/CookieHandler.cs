@@ -237,12 +237,12 @@ namespace FENDAVIO.Helper.MSAL
         internal static SharepointCookieContainer ReadCookiesFromDisk(Uri domain)
         {
 
-            SharepointCookieDiskRaw spCodkieRaw = ReadCookiesFromDiskRaw();
+            SharepointCookieDiskRaw spCookieRaw = ReadCookiesFromDiskRaw();
             SharepointCookieContainer value = null;
             // Returns null when there is no usable file. A host with no entry also yields null
             // through TryGetValue.
-            if (spCodkieRaw == null) return null;
-            else spCodkieRaw.SPOCookies.TryGetValue(domain.Host, out value);
+            if (spCookieRaw == null) return null;
+            else spCookieRaw.SPOCookies.TryGetValue(domain.Host, out value);
             return value;
         }
 
