@@ -616,10 +616,8 @@ namespace FENDAVIO.Helper
 
         private Version GetOfficeVersion(string exePath)
         {
-            Version result;
             var fileInfo = FileVersionInfo.GetVersionInfo(exePath);
-            result = new Version(fileInfo.FileVersion);
-            return result;
+            return new Version(fileInfo.FileVersion);
         }
 
         private bool RegisterCOM(OfficeAppsComDetail app, DirectoryInfo binaryLocation)
@@ -842,8 +840,7 @@ namespace FENDAVIO.Helper
         private static int GetDriveNumber(MappingDataGeneric mapping, out char driveLetter)
         {
             driveLetter = mapping.driveLetter[0];
-            var result = driveLetter - 64 + LocationStart;
-            return result;
+            return driveLetter - 64 + LocationStart;
         }
 
         #endregion

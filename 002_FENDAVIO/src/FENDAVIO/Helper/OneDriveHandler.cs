@@ -192,8 +192,7 @@ namespace FENDAVIO.Helper
 
                 // When discovery fails, the caller's own URI stands in for the drive root. Only
                 // webUrl is set, so sharepointIds is null on this result.
-                ODRootInfo result = new() { webUrl = $"{currentUri}" };
-                return result;
+                return new ODRootInfo { webUrl = $"{currentUri}" };
             }
             
             if (webUrlResponse.webUrl.Equals("{Provision}"))
@@ -223,8 +222,7 @@ namespace FENDAVIO.Helper
                 if (webUrlResponse.webUrl.Equals("{Provision}"))
                 {
                     log.Entry(39256, EventLogEntryType.Warning, false, null);
-                    ODRootInfo result = new() { webUrl = $"{currentUri}" };
-                    return result;
+                    return new ODRootInfo { webUrl = $"{currentUri}" };
                 }
             }
             // Only the bare URL is kept in memory, while the registry copy below carries the
