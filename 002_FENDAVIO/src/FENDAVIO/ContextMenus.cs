@@ -223,7 +223,7 @@ namespace FENDAVIO
                 finalMenu.Items.Add(separatorBelow);
             }
             bool processing = false;
-            // t may be null before any worker thread has started. The null-conditional treats that
+            // mappingThread may be null before any worker thread has started. The null-conditional treats that
             // as not alive.
             if ((MainWindow.mappingThread?.IsAlive ?? false) || MappingHandler.MapAllIsInProcess || MappingHandler.DriveRebuildIsInProcess)
             {
