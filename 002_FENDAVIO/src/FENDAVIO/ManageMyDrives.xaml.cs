@@ -1801,7 +1801,7 @@ namespace FENDAVIO
             var lvc = (ListViewData)NetworkDriveList.SelectedItem;
             if (lvc != null)
             {
-                bool isConverged = (lvc.Type == DriveType.GenericConverge ? true : false);
+                bool isConverged = lvc.Type == DriveType.GenericConverge;
                 var networkDrive = new TelmeMex.Network.NetworkDrive() { LocalDrive = lvc.Drive, DriveLabel = null };
                 networkDrive.UnMapDrive(isConverged, false, false, false);
             }

@@ -201,7 +201,7 @@ namespace FENDAVIO
                 App.Args[App.Args.Length - 1] = "/PreClear=false";
             }
 
-            if (MainWindow.mappingThread == null || MainWindow.mappingThread.IsAlive != true)
+            if (MainWindow.mappingThread == null || !MainWindow.mappingThread.IsAlive)
             {
                 MainWindow.mappingThread = new Thread(new ThreadStart(() => { Program.Main2(App.Args); }));
                 MainWindow.mappingThread.SetApartmentState(ApartmentState.STA);

@@ -771,13 +771,13 @@ namespace FENDAVIO
             rebuilderThread(false);
         }
 
-        private static System.Threading.Thread fswT;
+        private static System.Threading.Thread fileWatcherRefreshThread;
         private static void OnFileCreated()
         {
             // While an earlier refresh thread is still alive, further notifications are dropped. A
             // burst of file events therefore triggers only one refresh.
-            if (fswT?.IsAlive ?? false) return;
-            fswT = new System.Threading.Thread(() =>
+            if (fileWatcherRefreshThread?.IsAlive ?? false) return;
+            fileWatcherRefreshThread = new System.Threading.Thread(() =>
             {
                 if (!string.IsNullOrEmpty(UserDetails.FolderRedirectionDesktop))
                     FolderRedirection.FolderRefresh(UserDetails.FolderRedirectionDesktopPath);
@@ -807,8 +807,8 @@ namespace FENDAVIO
                 {
                 }
             });
-            fswT.SetApartmentState(ApartmentState.STA);
-            fswT.Start();
+            fileWatcherRefreshThread.SetApartmentState(ApartmentState.STA);
+            fileWatcherRefreshThread.Start();
         }
 
         internal static void rebuilderThread(bool initialRebuild)

@@ -218,7 +218,7 @@ namespace FENDAVIO.Helper
                 }
 
                 // More than four segments means the mapping points below the library root.
-                var isDeepLink = (myOD.driveUrl?.Segments.Count() > 4) ? true : false;
+                var isDeepLink = myOD.driveUrl?.Segments.Count() > 4;
 
 
                 // AzureEndpoints.OneDriveEndpoint is a shared static, overwritten by each
@@ -262,7 +262,7 @@ namespace FENDAVIO.Helper
 
                 var myODRoot = myOD.driveUrl;
                 if (myOD.driveUrl?.Segments != null && myOD.driveUrl?.Segments.Count() > 3) myODRoot = new Uri($"{_root}{myOD.driveUrl.Segments[1]}{myOD.driveUrl.Segments[2]}");
-                var isDeepLink = (myOD.driveUrl?.Segments.Count() > 4) ? true : false;
+                var isDeepLink = myOD.driveUrl?.Segments.Count() > 4;
 
                 AzureEndpoints.OneDriveEndpoint = new Uri($@"{_root.GetLeftPart(UriPartial.Authority)}/_forms/default.aspx{GeneralSettings.LoginUrlSuffix}");
 
