@@ -177,7 +177,7 @@ namespace FENDAVIO
                     {
                         ni.Tag = href;
                         ni.BalloonTipClicked += new EventHandler(ni_urlClick);
-                        ni.BalloonTipClosed += new EventHandler(ni_Closed5);
+                        ni.BalloonTipClosed += new EventHandler(ni_urlClosed);
                     }
                     ni.ShowBalloonTip(1500, title, message, BubbleType);
                 }
@@ -303,10 +303,10 @@ namespace FENDAVIO
             ni.BalloonTipClosed -= new EventHandler(ni_Closed4);
         }
 
-        private void ni_Closed5(object sender, EventArgs e)
+        private void ni_urlClosed(object sender, EventArgs e)
         {
             ni.BalloonTipClicked -= new EventHandler(ni_urlClick);
-            ni.BalloonTipClosed -= new EventHandler(ni_Closed5);
+            ni.BalloonTipClosed -= new EventHandler(ni_urlClosed);
         }
 
         private void ni_Click(object sender, EventArgs e)
@@ -324,7 +324,7 @@ namespace FENDAVIO
                 System.Diagnostics.Process.Start("IExplore.exe", item.Tag.ToString());
 
             ni.BalloonTipClicked -= new EventHandler(ni_urlClick);
-            ni.BalloonTipClosed -= new EventHandler(ni_Closed5);
+            ni.BalloonTipClosed -= new EventHandler(ni_urlClosed);
         }
 
         /// <summary>
