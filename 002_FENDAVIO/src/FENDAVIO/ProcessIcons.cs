@@ -47,7 +47,7 @@ namespace FENDAVIO
         private bool evenCycle = true;
 
         Microsoft.Win32.RegistryKey myKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"software\TelmeMex\CloudDriveMapper", Microsoft.Win32.RegistryKeyPermissionCheck.ReadSubTree);
-        public static bool isStopped, showError, isExit, get_ni_details, stop, restart;
+        public static bool isStopped, showError, isExit, showDriveDetails, stop, restart;
         public static bool signout { get; set; } = false;
         private bool stopOnce = true;
         public static bool showErrorMsg = false;
@@ -470,12 +470,12 @@ namespace FENDAVIO
                         ni.Text = ("CDM - " + driveDetailsMsg).TruncateLongString(63);
 
                         if (LANLALOR.CDM.Models.Balloon.notificationType == LANLALOR.CDM.Models.NotificationTypes.Mandatory || !LANLALOR.CDM.Models.Balloon.notificationType.IsSet(LANLALOR.CDM.Models.GeneralSettings.DisableNotifications))
-                            if (get_ni_details && PreviousDriveCount != allMappings && PreviousDriveCount != 0)
+                            if (showDriveDetails && PreviousDriveCount != allMappings && PreviousDriveCount != 0)
                             {
                                 ni.ShowBalloonTip(1500, Resource.About_ProductName, driveDetailsMsg, ToolTipIcon.Info);
                                 PreviousDriveCount = allMappings;
 
-                                get_ni_details = false;
+                                showDriveDetails = false;
                             }
                     }
                     ni.ContextMenuStrip = null;

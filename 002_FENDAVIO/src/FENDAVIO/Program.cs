@@ -634,7 +634,7 @@ namespace FENDAVIO
             // earlier returns skip them.
             MappingHandler.MapAllIsInProcess = false;
             ProcessIcons.isStopped = true;
-            ProcessIcons.get_ni_details = true;
+            ProcessIcons.showDriveDetails = true;
         }
 
         #region Support Methods
