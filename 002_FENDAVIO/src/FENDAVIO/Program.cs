@@ -360,7 +360,7 @@ namespace FENDAVIO
             }
             catch (Exception h)
             {
-                log.Entry(39356, EventLogEntryType.Error, false, h.Message.ToString());
+                log.Entry(39356, EventLogEntryType.Error, false, h.Message);
                 ProcessIcons.showError = true;
                 return;
             }
@@ -468,7 +468,7 @@ namespace FENDAVIO
             }
             catch (Exception sx)
             {
-                log.Entry(39564, EventLogEntryType.Error, false, $" {sx.ToString()}");
+                log.Entry(39564, EventLogEntryType.Error, false, $" {sx}");
             }
 
             // Authenticate/DriveMapper
@@ -555,19 +555,19 @@ namespace FENDAVIO
                 if (!TimerControls.SessionHandler(false, false, true)) TimerControls.SessionHandler(true, false, true);
 
                 // Get the Urls
-                List<MappingDataGeneric> BuildDriveingList = MappingDataList.AllMappings.Where(d => d.driveStatus == DriveStatus.BuildList).ToList();
+                List<MappingDataGeneric> buildListMappings = MappingDataList.AllMappings.Where(d => d.driveStatus == DriveStatus.BuildList).ToList();
                 // Only mappings still in BuildList status are prepared here.
-                if ((BuildDriveingList != null) && (BuildDriveingList.Count() > 0))
+                if ((buildListMappings != null) && (buildListMappings.Count() > 0))
                 {
                     App.ShowBubble(Resource.Bubble_GettingSP, NotificationTypes.Information, System.Windows.Forms.ToolTipIcon.Info, null, 10);
 
-                    foreach (MappingDataGeneric item in BuildDriveingList)
+                    foreach (MappingDataGeneric item in buildListMappings)
                     {
                         Messages.CurrentMsg = Resource.MessagesCurrentMsg2 + " " + item.driveLetter;
                         string[] data = null;
                         // The data array gets a "CreateAsFolder" element before the custom-drive
                         // flag only when the mapping is created as a folder.
-                        if (!Convert.ToBoolean(item.createAsFolder.ToString()))
+                        if (!item.createAsFolder)
                             data = new string[] { item.driveLetter, item.primaryWebUrl?.ToString(), item.driveLabel, item.isCustomDrive.ToString() };
                         else
                             data = new string[] { item.driveLetter, item.primaryWebUrl?.ToString(), item.driveLabel, "CreateAsFolder", item.isCustomDrive.ToString() };
@@ -581,7 +581,7 @@ namespace FENDAVIO
                 // If there are valid changes => set globals and start all the timers
                 if (MappingDataList.AllMappings.Any(d => d?.successfullyMapped ?? false))
                 {
-                    ProcessIcons.isStoped = true;
+                    ProcessIcons.isStopped = true;
                     App.ShowBubble(Resource.Bubble_AllDrives, NotificationTypes.Information, System.Windows.Forms.ToolTipIcon.None, null, 3);
                     SessionTimerStart();
                     driveListRebuildTimerStart();
@@ -625,7 +625,7 @@ namespace FENDAVIO
                     App.Stop(Resource.stop_1029, NotificationTypes.Authentication, 1);
                 else
                 {
-                    log.Entry(30402, EventLogEntryType.Error, false, $" {df.ToString()}");
+                    log.Entry(30402, EventLogEntryType.Error, false, $" {df}");
                     ProcessIcons.showError = true;
                 }
             }
@@ -633,8 +633,8 @@ namespace FENDAVIO
             // These flags are reset after every path that reaches the end of the method. The
             // earlier returns skip them.
             MappingHandler.MapAllIsInProcess = false;
-            ProcessIcons.isStoped = true;
-            ProcessIcons.get_ni_details = true;
+            ProcessIcons.isStopped = true;
+            ProcessIcons.showDriveDetails = true;
         }
 
         #region Support Methods
@@ -672,7 +672,7 @@ namespace FENDAVIO
             Random rand = new Random();
             // Random.Next(115) returns 0 to 114 inclusive. The random spread varies when the
             // rebuild fires from one run to the next.
-            res = res + Convert.ToInt32(rand.Next(115));
+            res = res + rand.Next(115);
             return res;
         }
         private static void WebClientServiceHandler()
@@ -742,7 +742,7 @@ namespace FENDAVIO
                 sessionTimerThread = new System.Threading.Thread(() =>
                 {
                     if (!TimerControls.SessionHandler()) TimerControls.SessionHandler(true);
-                    ProcessIcons.isStoped = true;
+                    ProcessIcons.isStopped = true;
                 });
 
                 sessionTimerThread.SetApartmentState(ApartmentState.STA);
@@ -771,13 +771,13 @@ namespace FENDAVIO
             rebuilderThread(false);
         }
 
-        private static System.Threading.Thread fswT;
+        private static System.Threading.Thread fileWatcherRefreshThread;
         private static void OnFileCreated()
         {
             // While an earlier refresh thread is still alive, further notifications are dropped. A
             // burst of file events therefore triggers only one refresh.
-            if (fswT?.IsAlive ?? false) return;
-            fswT = new System.Threading.Thread(() =>
+            if (fileWatcherRefreshThread?.IsAlive ?? false) return;
+            fileWatcherRefreshThread = new System.Threading.Thread(() =>
             {
                 if (!string.IsNullOrEmpty(UserDetails.FolderRedirectionDesktop))
                     FolderRedirection.FolderRefresh(UserDetails.FolderRedirectionDesktopPath);
@@ -807,8 +807,8 @@ namespace FENDAVIO
                 {
                 }
             });
-            fswT.SetApartmentState(ApartmentState.STA);
-            fswT.Start();
+            fileWatcherRefreshThread.SetApartmentState(ApartmentState.STA);
+            fileWatcherRefreshThread.Start();
         }
 
         internal static void rebuilderThread(bool initialRebuild)
@@ -821,7 +821,7 @@ namespace FENDAVIO
                     // The rebuild runs on the thread pool, and this dedicated thread blocks until
                     // it finishes. Only then is the stopped flag set.
                     Task.Run(() => TimerControls.driveListRebuild(initialRebuild)).ConfigureAwait(false).GetAwaiter().GetResult();
-                    ProcessIcons.isStoped = true;
+                    ProcessIcons.isStopped = true;
                 });
 
                 driveListRebuildTimerThread.SetApartmentState(ApartmentState.STA);

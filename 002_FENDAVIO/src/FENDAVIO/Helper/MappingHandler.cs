@@ -62,7 +62,7 @@ namespace FENDAVIO.Helper
             {
                 // Any failure in any line stops the whole pass. The app is stopped with an unmap
                 // notification and a bare exception is rethrown so the caller also aborts.
-                log.Entry(34088, EventLogEntryType.Error, false, ex.Message.ToString());
+                log.Entry(34088, EventLogEntryType.Error, false, ex.Message);
                 App.Stop(Language.Resource.stop_1045, NotificationTypes.Unmap, 15);
                 throw new Exception();
             }
@@ -218,7 +218,7 @@ namespace FENDAVIO.Helper
                 }
 
                 // More than four segments means the mapping points below the library root.
-                var isDeepLink = (myOD.driveUrl?.Segments.Count() > 4) ? true : false;
+                var isDeepLink = myOD.driveUrl?.Segments.Count() > 4;
 
 
                 // AzureEndpoints.OneDriveEndpoint is a shared static, overwritten by each
@@ -262,7 +262,7 @@ namespace FENDAVIO.Helper
 
                 var myODRoot = myOD.driveUrl;
                 if (myOD.driveUrl?.Segments != null && myOD.driveUrl?.Segments.Count() > 3) myODRoot = new Uri($"{_root}{myOD.driveUrl.Segments[1]}{myOD.driveUrl.Segments[2]}");
-                var isDeepLink = (myOD.driveUrl?.Segments.Count() > 4) ? true : false;
+                var isDeepLink = myOD.driveUrl?.Segments.Count() > 4;
 
                 AzureEndpoints.OneDriveEndpoint = new Uri($@"{_root.GetLeftPart(UriPartial.Authority)}/_forms/default.aspx{GeneralSettings.LoginUrlSuffix}");
 
@@ -940,7 +940,7 @@ namespace FENDAVIO.Helper
             }
             catch (Exception exception)
             {
-                CdmLogger.Log.Entry(34038, EventLogEntryType.Error, false, exception.Message.ToString());
+                CdmLogger.Log.Entry(34038, EventLogEntryType.Error, false, exception.Message);
             }
         }
 
